@@ -1,0 +1,112 @@
+using UnityEngine;
+using SmartLocalization;
+using UnityEngine.UI;
+
+public class LocalisationManager : MonoBehaviour {
+	
+	private static LocalisationManager _instance;
+	private string currentLang = string.Empty;
+	
+	private GameObject translatableText;
+	private GameObject[] translatableTexts;
+	private Text[] allTexts;
+	private string correntKey;
+
+
+
+	/// <summary>
+	/// Uses an existing instance or instantiates the Resources prefab "LocalisationManager". Only
+	/// the created one is kept across scene loads.
+	/// </summary>
+	public static LocalisationManager Instance
+	{
+		get
+		{
+			if (_instance == null)
+			{
+				_instance = (LocalisationManager)FindObjectOfType(typeof(LocalisationManager));
+
+				if (_instance == null)
+				{
+					GameObject singleton = (GameObject)Instantiate(Resources.Load<GameObject>("LocalisationManager"));
+					_instance = singleton.GetComponent<LocalisationManager>();
+					singleton.name = "(singleton) " + typeof(LocalisationManager).ToString();
+					DontDestroyOnLoad(singleton);
+				}
+			}
+			return _instance;
+		}
+	}
+
+	/// <summary>
+	/// Sets the system language, then fills every active object tagged TranslatableText, using the
+	/// object's name as the key.
+	/// </summary>
+	private void Translate(){
+		currentLang = LanguageHelper.Get2LetterISOCodeFromSystemLanguage();
+		SmartLocalization.LanguageManager.Instance.ChangeLanguage (currentLang);
+		translatableTexts = GameObject.FindGameObjectsWithTag ("TranslatableText");
+		foreach (var obj in translatableTexts) {
+			// A failure on one object, such as no Text component, is swallowed so the rest still
+			// translate.
+			try{
+				correntKey = SmartLocalization.LanguageManager.Instance.GetTextValue (obj.name);
+				if(correntKey != null){
+					obj.GetComponent<Text> ().text = correntKey;
+				}
+			}
+			catch{
+			}
+		}
+	}
+
+	private void Translate(GameObject parent){
+		currentLang = LanguageHelper.Get2LetterISOCodeFromSystemLanguage();
+		SmartLocalization.LanguageManager.Instance.ChangeLanguage (currentLang);
+		// Inactive children are included here, so hidden panels are translated before they show.
+		allTexts = parent.GetComponentsInChildren<Text>(true);
+
+		foreach (var obj in allTexts) {
+
+            if (obj.CompareTag("TranslatableText"))
+            {
+                try {
+				    correntKey = SmartLocalization.LanguageManager.Instance.GetTextValue (obj.name);
+				    if (correntKey != null) {
+					    obj.text = correntKey;
+				    }
+			    } catch {
+			    }
+			}
+        }
+	}
+
+    private string TranslateWord(string key)
+    {
+        currentLang = LanguageHelper.Get2LetterISOCodeFromSystemLanguage();
+        SmartLocalization.LanguageManager.Instance.ChangeLanguage (currentLang);
+
+        correntKey = SmartLocalization.LanguageManager.Instance.GetTextValue (key);
+        // A key with no value gives an empty string.
+        if (correntKey != null)
+        {
+            return correntKey;
+        }
+
+	    return string.Empty;
+	}
+	
+	public static void Initialise(){
+		Instance.Translate();
+	}
+
+	public static void Initialise(GameObject parent)
+	{
+		Instance.Translate(parent);
+	}
+
+    public static string Translate (string key)
+    {
+        return Instance.TranslateWord(key);
+    }
+}

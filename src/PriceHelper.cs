@@ -1,0 +1,47 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System.Collections;
+
+public class PriceHelper : MonoBehaviour {
+    public GameObject PurchaseManager;
+
+    public string productId;
+	CompleteProject.PurchasesManager pm;
+
+	string price;
+    bool cooldown = false;
+    float coolDownTime = 1f;
+
+    void OnEnable(){
+        pm = PurchaseManager.GetComponent<CompleteProject.PurchasesManager>();
+		price = pm.GetProductPrice(productId);
+ 
+        GetComponent<Text>().text = price;
+    }
+
+    public void SetProductId(string id)
+    {
+        productId = id;
+        price = pm.GetProductPrice(productId);
+        GetComponent<Text>().text = price;
+    }
+
+    private void Update() {
+        if (price == "?" && !cooldown)
+            StartCoroutine(waitCour());
+    }
+
+    IEnumerator waitCour()
+    {
+        cooldown = true;
+        float pauseEndTime = Time.realtimeSinceStartup + coolDownTime;
+        while (Time.realtimeSinceStartup < pauseEndTime)
+        {
+            yield return null;
+
+        }
+        price = pm.GetProductPrice(productId);
+        GetComponent<Text>().text = price;
+        cooldown = false;
+    }
+}
