@@ -1,0 +1,196 @@
+// The host's typed commands, one a line: they drive the frame loop and the controls the way a player would
+// and print what is shown. Run() is what the console program and the tests call.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Commands
+{
+    static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+    static readonly Dictionary<string, PointerEventData> pointers = new Dictionary<string, PointerEventData>();
+
+    public const string Help =
+        "load SCENE | frames N | seconds S | click NAME | toggle NAME on|off | slider NAME V | dropdown NAME I |\n" +
+        "input NAME TEXT | down NAME [X Y] | drag NAME DX DY | up NAME | axis NAME V | button NAME down|up |\n" +
+        "key KEYCODE down|up | press KEYCODE | show | texts | screens | chars | prefs | addroom NAME PROPS... | quit";
+
+    // Starts a fresh engine with the game's scenes and prefabs, loads "menu", runs the commands and returns
+    // everything printed (logs included).
+    public static string Run(IEnumerable<string> lines, string prefsFile = null)
+    {
+        var output = new StringWriter();
+        TextWriter old = Debug.Out;
+        Debug.Out = output;
+        try
+        {
+            Start(prefsFile);
+            foreach (string line in lines) if (!Execute(line)) break;
+        }
+        finally { Debug.Out = old; }
+        return output.ToString();
+    }
+
+    public static void Start(string prefsFile)
+    {
+        EngineLoop.Reset();
+        pointers.Clear();
+        PlayerPrefs.Open(prefsFile ?? Environment.GetEnvironmentVariable("PLAYERPREFS_FILE") ?? Path.Combine(Directory.GetCurrentDirectory(), "playerprefs.txt"));
+        Scenes.Register();
+        SceneManager.LoadScene("menu");
+    }
+
+    static void Print(string s) { Debug.Out.WriteLine(s); }
+
+    // Returns false when the program should end.
+    public static bool Execute(string line)
+    {
+        line = line.Trim();
+        if (line.Length == 0 || line.StartsWith("#")) return true;
+        Print("> " + line);
+        string[] a = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        string rest = a.Length > 2 ? string.Join(" ", a.Skip(2)) : "";
+        try
+        {
+            switch (a[0])
+            {
+                case "load": SceneManager.LoadScene(a[1]); break;
+                case "frames": Frames(int.Parse(a[1], Inv)); break;
+                case "seconds": Frames(Mathf.CeilToInt(float.Parse(a[1], Inv) / EngineLoop.FrameStep)); break;
+                case "click": Click(a[1]); break;
+                case "toggle": Find<Toggle>(a[1]).isOn = a[2] == "on"; break;
+                case "slider": Find<Slider>(a[1]).value = float.Parse(a[2], Inv); break;
+                case "dropdown": Find<Dropdown>(a[1]).value = int.Parse(a[2], Inv); break;
+                case "input":
+                    InputField f = Find<InputField>(a[1]);
+                    f.text = rest;
+                    f.onEndEdit.Invoke(rest);
+                    break;
+                case "down": Pointer(a[1], "down", a.Length > 3 ? new Vector2(float.Parse(a[2], Inv), float.Parse(a[3], Inv)) : (Vector2?)null); break;
+                case "drag": Pointer(a[1], "drag", new Vector2(float.Parse(a[2], Inv), float.Parse(a[3], Inv))); break;
+                case "up": Pointer(a[1], "up", null); break;
+                case "axis": Input.SetAxis(a[1], float.Parse(a[2], Inv)); break;
+                case "button": Input.SetButton(a[1], a[2] == "down"); break;
+                case "key": Input.SetKey(Key(a[1]), a[2] == "down"); break;
+                case "press":
+                    Input.SetKey(Key(a[1]), true);
+                    Frames(1);
+                    Input.SetKey(Key(a[1]), false);
+                    break;
+                case "show": Screens(); Texts(); Characters(); break;
+                case "screens": Screens(); break;
+                case "texts": Texts(); break;
+                case "chars": Characters(); break;
+                case "prefs":
+                    foreach (var kv in PlayerPrefs.All()) Print("pref " + kv.Key + " = " + Convert.ToString(kv.Value, Inv));
+                    break;
+                case "addroom": Scenes.AddRoom(a.Skip(1).ToArray()); break;
+                case "help": Print(Help); break;
+                case "quit": Application.Quit(); break;
+                default: Print("unknown command: " + a[0] + "\n" + Help); break;
+            }
+        }
+        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException || e is KeyNotFoundException)
+        {
+            Print("bad command: " + line + " (" + e.Message + ")");
+        }
+        return !EngineLoop.QuitRequested;
+    }
+
+    public static void Frames(int n)
+    {
+        for (int i = 0; i < n && !EngineLoop.QuitRequested; i++) EngineLoop.Step();
+    }
+
+    static KeyCode Key(string s) { return (KeyCode)Enum.Parse(typeof(KeyCode), s, true); }
+
+    public static GameObject FindObject(string name)
+    {
+        GameObject g = EngineLoop.SceneObjects().FirstOrDefault(o => o.activeInHierarchy && (o.name == name || Path(o) == name || Path(o).EndsWith("/" + name)));
+        if (g == null) throw new ArgumentException("no active object named " + name);
+        return g;
+    }
+
+    static string Path(GameObject g) { return g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name; }
+
+    static T Find<T>(string name) where T : Component
+    {
+        T c = FindObject(name).GetComponent<T>();
+        if (c == null) throw new ArgumentException(name + " has no " + typeof(T).Name);
+        return c;
+    }
+
+    static void Click(string name)
+    {
+        GameObject g = FindObject(name);
+        Button b = g.GetComponent<Button>();
+        if (b != null)
+        {
+            if (b.interactable && b.enabled) b.onClick.Invoke();
+            else Print(name + " is not interactable");
+            return;
+        }
+        var data = new PointerEventData(EventSystem.current) { position = ScreenPoint(g) };
+        IPointerClickHandler[] h = g.GetComponents<IPointerClickHandler>();
+        if (h.Length == 0) Print(name + " is not clickable");
+        foreach (IPointerClickHandler x in h) x.OnPointerClick(data);
+    }
+
+    static Vector2 ScreenPoint(GameObject g)
+    {
+        Vector3 p = g.transform.position;
+        return new Vector2(p.x, p.y);
+    }
+
+    static void Pointer(string name, string kind, Vector2? v)
+    {
+        GameObject g = FindObject(name);
+        PointerEventData d;
+        if (kind == "down" || !pointers.TryGetValue(name, out d))
+        {
+            d = new PointerEventData(EventSystem.current) { position = v ?? ScreenPoint(g) };
+            d.pressPosition = d.position;
+            pointers[name] = d;
+        }
+        if (kind == "down") foreach (IPointerDownHandler h in g.GetComponents<IPointerDownHandler>()) h.OnPointerDown(d);
+        if (kind == "drag")
+        {
+            d.delta = v.Value;
+            d.position += v.Value;
+            foreach (IDragHandler h in g.GetComponents<IDragHandler>()) h.OnDrag(d);
+        }
+        if (kind == "up")
+        {
+            foreach (IPointerUpHandler h in g.GetComponents<IPointerUpHandler>()) h.OnPointerUp(d);
+            pointers.Remove(name);
+        }
+    }
+
+    static void Screens()
+    {
+        Print("scene " + SceneManager.GetActiveScene().name);
+        foreach (UIScreen s in EngineLoop.All<UIScreen>()) if (s.ScreenActivated) Print("screen " + s.screenType);
+        foreach (UISingleScreenBase s in EngineLoop.All<UISingleScreenBase>()) if (s.ScreenActivated) Print("panel " + s.name);
+    }
+
+    static void Texts()
+    {
+        foreach (Text t in EngineLoop.All<Text>())
+            if (t.enabled && !string.IsNullOrEmpty(t.text)) Print("text " + t.name + ": " + t.text.Replace("\n", " / "));
+    }
+
+    static void Characters()
+    {
+        foreach (CharacterStats c in EngineLoop.All<CharacterStats>())
+        {
+            NetworkAgent n = c.GetComponent<NetworkAgent>();
+            Print(string.Format(Inv, "char {0} team {1} health {2:F0}/{3:F0} at {4}", c.name,
+                n != null ? n.TeamId.ToString(Inv) : "?", c.currentHealth, c.maxHealth, c.transform.position));
+        }
+    }
+}
