@@ -1,16 +1,26 @@
-// Builds the game's scenes and prefabs in code, as the engine's editor files would.
+// Builds the game's scenes and prefabs in code, as the engine's editor files would. Each part lives in its
+// own file: MenuScene.cs ("menu"), LevelScene.cs ("game_level0"...), Prefabs.cs (Resources prefabs).
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public static partial class Scenes
 {
+    static bool prefabsBuilt;
+
     public static void Register()
     {
-        SceneManager.RegisterScene("menu", () => new GameObject("Main Camera") { tag = "MainCamera" });
+        if (!prefabsBuilt)
+        {
+            using (Resources.PrefabScope()) RegisterPrefabs();
+            prefabsBuilt = true;
+        }
+        RegisterMenu();
+        RegisterLevels();
     }
 
-    public static void AddRoom(string[] args)
-    {
-        Debug.Log("addroom: not available yet");
-    }
+    static partial void RegisterPrefabs();
+    static partial void RegisterMenu();
+    static partial void RegisterLevels();
+    static partial void AddRoomImpl(string[] args);
+
+    public static void AddRoom(string[] args) { AddRoomImpl(args); }
 }

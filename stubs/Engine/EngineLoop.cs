@@ -57,6 +57,10 @@ namespace UnityEngine
         {
             MethodInfo m = FindMethod(b.GetType(), name);
             if (m == null) return false;
+            int want = args == null ? 0 : args.Length;
+            if (m.GetParameters().Length != want)
+                m = m.DeclaringType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == want) ?? m;
             int n = m.GetParameters().Length;
             object[] a = n == 0 ? null : args != null && args.Length >= n ? args.Take(n).ToArray()
                 : m.GetParameters().Select((p, i) => args != null && i < args.Length ? args[i] : p.HasDefaultValue ? p.DefaultValue : null).ToArray();
