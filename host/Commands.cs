@@ -111,12 +111,12 @@ public static class Commands
 
     public static GameObject FindObject(string name)
     {
-        GameObject g = EngineLoop.SceneObjects().FirstOrDefault(o => o.activeInHierarchy && (o.name == name || Path(o) == name || Path(o).EndsWith("/" + name)));
+        GameObject g = EngineLoop.SceneObjects().FirstOrDefault(o => o.activeInHierarchy && (o.name == name || PathOf(o) == name || PathOf(o).EndsWith("/" + name)));
         if (g == null) throw new ArgumentException("no active object named " + name);
         return g;
     }
 
-    static string Path(GameObject g) { return g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name; }
+    static string PathOf(GameObject g) { return g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name; }
 
     static T Find<T>(string name) where T : Component
     {

@@ -71,8 +71,8 @@ public class Ai : MonoBehaviour
     private int myTeamId;
     private int myPlayerId;
     private Transform target;
-    private Shooter shooter;
-    private Hover hover;
+    private NetworkAgent shooter;
+    private LocalHover hover;
 
     private NavMeshAgent navMeshAgent;
 
@@ -99,7 +99,7 @@ public class Ai : MonoBehaviour
     private Quaternion startRotation;
     private Vector3 targetPosFrameAgo;
     private Vector3 myPosFrameAgo;
-    private Shooter shooterScript;
+    private NetworkAgent shooterScript;
     private Coroutine thinkCoroutine;
     private Transform lookControl;
     private Transform lookControlTwinstick;

@@ -86,7 +86,7 @@ public class BulletMortar : Bullet {
 		hits = 0;
         // A direct hit takes full damage alone, and the splash loop is skipped.
         if (directHitCollider != null) {
-            SetDamage(directHitCollider, explosionPos);
+            SetDamage(directHitCollider, explosionPos, 1f, false, false);
         } else {
             foreach (var col in colliders) {
                 if (col == directHitCollider) {

@@ -1,5 +1,3 @@
-using EasyFramework.Utils;
-using Hydrogen.Application;
 using System.Xml.Serialization;
 using UnityEngine;
 

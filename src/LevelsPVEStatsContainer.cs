@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.IO;
 using UnityEngine;
-using EasyFramework.Utils;
-using Hydrogen.Application;
-using Hydrogen.Singleton;
 
 [XmlRoot("LevelsPVEStatsCollection")]
 public class LevelsPVEStatsContainer

@@ -42,7 +42,7 @@ public class PlayerController : MonoBehaviour
     private WeaponManager weaponManager;
     private HumanoidAnimationControl humanoidAnimationControl;
     private AbilitiesManager abilitiesManager;
-    private Shooter shooterScript;
+    private NetworkAgent shooterScript;
     private bool activeShootingState = false;
     private bool turnToMoveDirectionCooldown = false;
     private bool turnToMoveDirection = false;

@@ -4,7 +4,7 @@ public class RotationStabilisator : MonoBehaviour {
 
     public bool stabilizeRotation;
     private Transform myTransform;
-    public Shooter shooter;
+    public NetworkAgent shooter;
 
     // Use this for initialization
     void Start()
@@ -14,7 +14,7 @@ public class RotationStabilisator : MonoBehaviour {
 
     void OnEnable()
     {
-        shooter = GetComponentInParent<Shooter>();
+        shooter = GetComponentInParent<NetworkAgent>();
         if (shooter != null)
         {
             if (!shooter.LocalControl)

@@ -55,7 +55,7 @@ public class UIScreenRespawn : UIScreen
 
 
 
-		if (PlayerSpawner.MyGameMode == PlayerSpawner.GameMode.OrbitalDefence || PlayerSpawner.MyGameMode == PlayerSpawner.GameMode.TeamAssault) {
+		if (PlayerSpawner.MyGameMode == PlayerSpawner.GameMode.TeamDeathmatch || PlayerSpawner.MyGameMode == PlayerSpawner.GameMode.TeamAssault) {
 
 
 			if (switchTeamButton != null  && !teamChanged) {

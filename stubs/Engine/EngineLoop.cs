@@ -139,6 +139,7 @@ namespace UnityEngine
             var go = o as GameObject;
             if (go != null)
             {
+                if (go.activeInHierarchy) Deactivate(go);
                 foreach (Transform ch in go.transform.children.ToArray()) DestroyNow(ch.gameObject);
                 foreach (Component c in go.components.ToArray()) DestroyNow(c);
                 go.destroyed = true;

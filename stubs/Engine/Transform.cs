@@ -120,6 +120,7 @@ namespace UnityEngine
 
         public void Translate(Vector3 d) { Translate(d, Space.Self); }
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
+        public void Translate(float x, float y, float z, Space space) { Translate(new Vector3(x, y, z), space); }
         public void Translate(Vector3 d, Space space) { position += space == Space.Self ? TransformDirection(d) : d; }
         public void Translate(Vector3 d, Transform relativeTo) { position += relativeTo == null ? d : relativeTo.TransformDirection(d); }
         public void Rotate(Vector3 euler) { Rotate(euler, Space.Self); }

@@ -1,0 +1,44 @@
+// Stand-in for UnityEngine.WWW: a real asynchronous HTTP GET; a coroutine that yields it waits until it is done.
+using System;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        readonly CancellationTokenSource cancel = new CancellationTokenSource();
+        volatile bool done;
+        byte[] data;
+        string failure;
+
+        public WWW(string url)
+        {
+            Task.Run(() => Get(url));
+        }
+
+        async Task Get(string address)
+        {
+            try
+            {
+                using (HttpResponseMessage r = await client.GetAsync(address, cancel.Token))
+                {
+                    data = await r.Content.ReadAsByteArrayAsync();
+                    if (!r.IsSuccessStatusCode) failure = (int)r.StatusCode + " " + r.ReasonPhrase;
+                }
+            }
+            catch (Exception e) { failure = e is OperationCanceledException && cancel.IsCancellationRequested ? "Aborted" : e.Message; }
+            done = true;
+        }
+
+        public bool isDone { get { return done; } }
+        public string error { get { return done ? failure : null; } }
+        public byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
+        public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
+        public override bool keepWaiting { get { return !done; } }
+
+        public void Dispose() { if (!done) cancel.Cancel(); }
+    }
+}
