@@ -1,5 +1,6 @@
 // Builds the game's scenes and prefabs in code, as the engine's editor files would. Each part lives in its
-// own file: MenuScene.cs ("menu"), LevelScene.cs ("game_level0"...), Prefabs.cs (Resources prefabs).
+// own file: MenuScene.cs ("menu"), LevelScene.cs ("game_level0"...), Prefabs.cs (Resources prefabs),
+// Effects.cs (world effects), MultiplayerScene.cs (the multiplayer screen).
 using UnityEngine;
 
 public static partial class Scenes
@@ -21,6 +22,11 @@ public static partial class Scenes
     static partial void RegisterMenu();
     static partial void RegisterLevels();
     static partial void AddRoomImpl(string[] args);
+    // Effects.cs: world effects placed in a level or menu scene, and the effect components of a player model.
+    static partial void AddWorldEffects(Transform root);
+    static partial void AddModelEffects(GameObject model, int index);
+    // MultiplayerScene.cs: the multiplayer screen's panels, built under the menu's MenuMultiplayerUI screen.
+    static partial void BuildMultiplayerUI(Transform screen);
 
     public static void AddRoom(string[] args) { AddRoomImpl(args); }
 }
