@@ -67,9 +67,7 @@ public static class Commands
                 case "slider": Find<Slider>(a[1]).value = float.Parse(a[2], Inv); break;
                 case "dropdown": Find<Dropdown>(a[1]).value = int.Parse(a[2], Inv); break;
                 case "input":
-                    InputField f = Find<InputField>(a[1]);
-                    f.text = rest;
-                    f.onEndEdit.Invoke(rest);
+                    if (!Find<InputField>(a[1]).Enter(rest)) Print(a[1] + " is not interactable");
                     break;
                 case "down": Pointer(a[1], "down", a.Length > 3 ? new Vector2(float.Parse(a[2], Inv), float.Parse(a[3], Inv)) : (Vector2?)null); break;
                 case "drag": Pointer(a[1], "drag", new Vector2(float.Parse(a[2], Inv), float.Parse(a[3], Inv))); break;
@@ -131,8 +129,7 @@ public static class Commands
         Button b = g.GetComponent<Button>();
         if (b != null)
         {
-            if (b.interactable && b.enabled) b.onClick.Invoke();
-            else Print(name + " is not interactable");
+            if (!b.Press()) Print(name + " is not interactable");
             return;
         }
         var data = new PointerEventData(EventSystem.current) { position = ScreenPoint(g) };
