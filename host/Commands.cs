@@ -18,7 +18,7 @@ public static class Commands
     public const string Help =
         "load SCENE | frames N | seconds S | click NAME | toggle NAME on|off | slider NAME V | dropdown NAME I |\n" +
         "input NAME TEXT | down NAME [X Y] | drag NAME DX DY | up NAME | axis NAME V | button NAME down|up |\n" +
-        "key KEYCODE down|up | press KEYCODE | show | texts | screens | chars | prefs | addroom NAME PROPS... | quit";
+        "key KEYCODE down|up | press KEYCODE | show | texts | screens | chars | effects | prefs | addroom NAME PROPS... | quit";
 
     // Starts a fresh engine with the game's scenes and prefabs, loads "menu", runs the commands and returns
     // everything printed (logs included).
@@ -41,6 +41,7 @@ public static class Commands
         EngineLoop.Reset();
         pointers.Clear();
         PlayerPrefs.Open(prefsFile ?? Environment.GetEnvironmentVariable("PLAYERPREFS_FILE") ?? Path.Combine(Directory.GetCurrentDirectory(), "playerprefs.txt"));
+        if (Environment.GetEnvironmentVariable("TIME_SERVER_URL") == null) Environment.SetEnvironmentVariable("TIME_SERVER_URL", TimeServer.Url);
         Scenes.Register();
         SceneManager.LoadScene("menu");
     }
@@ -84,6 +85,7 @@ public static class Commands
                 case "screens": Screens(); break;
                 case "texts": Texts(); break;
                 case "chars": Characters(); break;
+                case "effects": Scenes.PrintEffects(); break;
                 case "prefs":
                     foreach (var kv in PlayerPrefs.All()) Print("pref " + kv.Key + " = " + Convert.ToString(kv.Value, Inv));
                     break;

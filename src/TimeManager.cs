@@ -11,7 +11,7 @@ public class TimeManager : MonoBehaviour {
 	}
 
 	IEnumerator GetServerTime(System.Action<string> action) {
-		WWW www = new WWW("http://203.0.113.10/~gameserver/gettime.php");
+		WWW www = new WWW(Environment.GetEnvironmentVariable("TIME_SERVER_URL") ?? "http://203.0.113.10/~gameserver/gettime.php");
 		yield return www;
 		if (www.error != null) {
 		} else {

@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using Assets.Scripts.Common;
+using UnityEngine;
+using UnityStandardAssets.Effects;
+using Xunit;
+
+// Jobs 23-26 through the host: world effects, server time, remote settings, helpers.
+public class EffectsTests
+{
+    static string Run(params string[] lines)
+    {
+        string prefs = Path.Combine(Path.GetTempPath(), "fx" + Guid.NewGuid().ToString("N") + ".txt");
+        return Commands.Run(lines, prefs);
+    }
+
+    static T One<T>() where T : class { return EngineLoop.All<T>().First(); }
+
+    static float Seconds(float s, Func<bool> until = null)
+    {
+        float t0 = Time.time;
+        while (Time.time - t0 < s && (until == null || !until())) Commands.Frames(1);
+        return Time.time - t0;
+    }
+
+    [Fact]
+    public void WeatherCycleDimsTheLightAndShowsThenHidesTheRain()
+    {
+        Run("load game_level0", "frames 2");
+        WeatherManager w = One<WeatherManager>();
+        Light sun = w.mainGameLight;
+        Assert.Equal("Sun", sun.name);
+        Assert.False(w.weatherEffect.activeSelf);
+        Seconds(25f, () => w.weatherEffect.activeSelf);
+        Assert.True(w.weatherEffect.activeSelf);
+        Assert.InRange(sun.intensity, w.effectOnLightPower, w.effectOnLightPower + 0.02f);
+        Assert.True(sun.intensity < w.effectOffLightPower);
+        Seconds(25f, () => !w.weatherEffect.activeSelf);
+        Assert.False(w.weatherEffect.activeSelf);
+        Assert.Equal(w.effectOffLightPower, sun.intensity, 2);
+    }
+
+    [Fact]
+    public void DeadBodyStopsCollidingAfterItsPhysicsTimeAndReturnsToThePool()
+    {
+        Run("load game_level0", "frames 2");
+        CharacterStats enemy = EngineLoop.All<CharacterStats>().First(c => c.deadBodyPrefab != null && !c.GetComponent<NetworkAgent>().IsPlayer);
+        enemy.TakeDamage(1e6f, enemy.transform.position, Bullet.BulletType.Ballistic, 0);
+        Commands.Frames(1);
+        DeadBodyLifetime body = One<DeadBodyLifetime>();
+        Collider col = body.GetComponentInChildren<Collider>();
+        Seconds(1.4f);
+        Assert.True(col.enabled);
+        Seconds(0.2f);
+        Assert.False(col.enabled);
+        Seconds(1.5f);
+        Assert.False(body.gameObject.activeSelf);
+        Assert.Equal("ObjectPool", body.transform.parent.name);
+        // The next death takes the same body from the pool, colliding again.
+        EngineLoop.All<CharacterStats>().First(c => c.deadBodyPrefab != null && !c.GetComponent<NetworkAgent>().IsPlayer)
+            .TakeDamage(1e6f, Vector3.zero, Bullet.BulletType.Ballistic, 0);
+        Commands.Frames(1);
+        Assert.True(body.gameObject.activeInHierarchy && col.enabled);
+    }
+
+    [Fact]
+    public void TimeServersAnswerBecomesTheStoredLaunchDay()
+    {
+        Run("frames 1");
+        for (int i = 0; i < 500 && !PlayerPrefs.HasKey(DailyBonusManager.thisLaunchedDayKey); i++)
+        {
+            Thread.Sleep(10);
+            Commands.Frames(1);
+        }
+        string day = B64X.Decrypt(PlayerPrefs.GetString(DailyBonusManager.thisLaunchedDayKey), DailyBonusManager.dateFormat);
+        float today = Mathf.Floor((float)DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400);
+        Assert.InRange(float.Parse(day), today - 1, today);
+        Assert.Contains(DailyBonusManager.thisLaunchedDayKey, File.ReadAllText(PlayerPrefs.FilePath));
+    }
+
+    [Fact]
+    public void RemoteUpdateWithAChangedConstantSetsTheFlagAndClampsSHLimit()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllLines(file, new[] { "SHLimit=25", "AppVersionAndroid=60", "StartLevelExpAndroid=6000", "LevelRiseSpeedAndroid=2.5" });
+        Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", file);
+        try { Run("frames 3"); }
+        finally { Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", null); }
+        Assert.Equal(10f, RemoteSettingsManager.SHLimit);
+        Assert.Equal(60, RemoteSettingsManager.appVersion);
+        Assert.Equal(1, PlayerPrefs.GetInt(RemoteSettingsManager.levSettingsUpdatedK));
+        Func<string, string> dec = k => B64X.Decrypt(PlayerPrefs.GetString(k), CrystalsManager.ep);
+        Assert.Equal("6000", dec(RemoteSettingsManager.progrConstCountK));
+        Assert.Equal("1.29", dec(RemoteSettingsManager.progrConstSpeedK));
+        Assert.Equal("5000", dec(RemoteSettingsManager.prevProgrConstCountK));
+        Assert.Equal("1.08", dec(RemoteSettingsManager.prevProgrConstSpeedK));
+    }
+
+    [Fact]
+    public void EffectRules()
+    {
+        Run("frames 2", "click SettingsButton", "slider MusicLevelSlider -12", "slider MusicLayer3Slider -30");
+        float v;
+        Assert.True(One<MixLevels>().masterMixer.GetFloat("musicVol", out v) && v == -12f);
+        Assert.True(One<LayerLevels>().layersMixer.GetFloat("l3Vol", out v) && v == -30f);
+        // The graphics switch stops the weather and restores the sun light.
+        WeatherManager w = One<WeatherManager>();
+        Commands.Execute("dropdown GraphicsDropdown 0");
+        Assert.False(w.enabled);
+        Commands.Execute("dropdown GraphicsDropdown 1");
+        Assert.True(w.enabled);
+
+        // Beacon: 1 s off, 1 s on. Storm: the first burst flashes 5 to 10 times the base light above it.
+        Light beacon = One<LightBlink>().GetComponent<Light>(), flash = One<WeatherManagerStorm>().mainGameLight;
+        float peak = 0;
+        Seconds(0.5f, () => (peak = Mathf.Max(peak, flash.intensity)) < 0);
+        float a = beacon.intensity;
+        Seconds(1f, () => (peak = Mathf.Max(peak, flash.intensity)) < 0);
+        Assert.True(beacon.intensity == 1f - a && peak > 1f);
+        FireLight fire = One<FireLight>();
+        Assert.InRange(fire.GetComponent<Light>().intensity, 0f, 2f);
+        fire.Extinguish();
+        Assert.False(fire.GetComponent<Light>().enabled);
+        ExtinguishableParticleSystem eps = One<ExtinguishableParticleSystem>();
+        foreach (ParticleSystem p in eps.GetComponentsInChildren<ParticleSystem>()) { var e = p.emission; e.enabled = false; }
+        eps.Extinguish();
+        Assert.All(eps.GetComponentsInChildren<ParticleSystem>(), p => Assert.True(p.emission.enabled));
+        LineRenderer arc = One<LightningEffect>().GetComponent<LineRenderer>();
+        Assert.Equal(9, arc.positionCount);
+        Assert.Equal(new Vector3(0, 0, 4), arc.GetPosition(8));
+        Assert.Equal(40f, One<LaserSightScript>().GetComponent<LineRenderer>().GetPosition(1).z);
+
+        // Player models: hover, tracks, humanoid melee action, melee weapon material.
+        GameObject hover = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PlayerModel3"));
+        GameObject tank = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PlayerModel0"));
+        Transform antenna = tank.transform.Find("Antenna");
+        float yaw = antenna.localEulerAngles.y;
+        Seconds(1f);
+        Assert.InRange(Mathf.Abs(hover.GetComponentInChildren<LocalHover>().transform.localPosition.y), 0.001f, 0.25f);
+        Assert.InRange(Mathf.DeltaAngle(yaw, antenna.localEulerAngles.y), 29f, 31f);
+        TankTrackControl tracks = tank.GetComponentInChildren<TankTrackControl>();
+        Assert.Equal(0f, tracks.engineAudio.volume);   // Start runs the loop before it reads the start volume, so it is 0
+        tracks.Speed = 1f;
+        Commands.Frames(2);
+        Assert.Equal(0.2f, tracks.engineAudio.volume, 3);
+        Assert.True(tracks.rend.material.mainTextureOffset.x < 0f);
+        HumanoidAnimationControl human = One<HumanoidAnimationControl>();
+        Animator anim = human.GetComponent<Animator>();
+        int layer = anim.GetLayerIndex("MeleeAttackLayer");
+        human.StartAction(0, 2);
+        Assert.Equal(1f, anim.GetLayerWeight(layer));
+        Assert.Equal(2, anim.GetInteger("MeleeHitType_i"));
+        human.StopAction();
+        Seconds(2f);
+        Assert.True(anim.GetLayerWeight(layer) < 0.05f);
+        Assert.Empty(EngineLoop.All<LaserRay>());   // the spawn beam narrowed and switched off
+        MaterialManager mm = human.transform.root.GetComponent<MaterialManager>();
+        mm.SetDefaultMaterial(2);
+        Assert.Same(mm.materialSets[2].materialMesh, human.GetComponentInChildren<WeaponCustomizerMelee>().meshRenderers[0].sharedMaterial);
+    }
+
+    [Fact]
+    public void ServiceAndHelperRules()
+    {
+        Run("frames 1");
+        string answer = new HttpClient().GetStringAsync(Environment.GetEnvironmentVariable("TIME_SERVER_URL")).Result;
+        Assert.InRange(long.Parse(answer), DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 5, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+
+        // An update that keeps the constants leaves the flag unset.
+        string file = Path.GetTempFileName();
+        File.WriteAllLines(file, new[] { "SHLimit=1", "StartLevelExpAndroid=5000" });
+        Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", file);
+        try { Run("frames 3"); }
+        finally { Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", null); }
+        Assert.Equal(1.05f, RemoteSettingsManager.SHLimit);
+        Assert.False(PlayerPrefs.HasKey(RemoteSettingsManager.levSettingsUpdatedK));
+
+        string lang = Environment.GetEnvironmentVariable("LANGUAGE");
+        Environment.SetEnvironmentVariable("LANGUAGE", "de_DE.UTF-8");
+        try
+        {
+            Assert.Equal("de", LanguageHelper.Get2LetterISOCodeFromSystemLanguage());
+            Assert.Contains("no language file for 'de'", Run("frames 2"));
+        }
+        finally { Environment.SetEnvironmentVariable("LANGUAGE", lang); }
+
+        Run("load game_level0", "frames 2");
+        ActiveCharactersHelper helper = One<ActiveCharactersHelper>();
+        ActiveCharactersHelper.AddToActiveCharacters("Player", helper.transform);
+        Assert.Same(helper, ActiveCharactersHelper.instance);
+        Assert.Single(EngineLoop.All<ActiveCharactersHelper>());
+        Assert.Same(CharacterStats.searhableCharacters, One<SCchecker>().searhcbleCharacrers);
+    }
+}
