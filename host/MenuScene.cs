@@ -1,6 +1,7 @@
 // The "menu" scene as the editor saved it: MenuCreator instantiating the menu prefab (MenuManager with its
-// screens and panels, settings, controls layout, store, level buttons), the camera, the demo battle's
-// PlayerSpawner and the scene services. Also the "LocalisationManager" Resources prefab.
+// screens and panels, settings, controls layout, store, level buttons; the multiplayer screen's panels come
+// from MultiplayerScene.cs), the camera, the demo battle's PlayerSpawner, the world and the scene services.
+// Also the "LocalisationManager" Resources prefab.
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
@@ -20,6 +21,7 @@ public static partial class Scenes
 
     static GameObject menuPrefab;
     static MenuManager mm;
+    static UIManager clicks;   // whose clickPlay the buttons being built call
 
     static partial void RegisterMenu()
     {
@@ -47,7 +49,12 @@ public static partial class Scenes
         new GameObject("GraphicsSettingsHelper", typeof(GraphicsSettingsHelper));
         new GameObject("RemoteSettingsManager", typeof(RemoteSettingsManager));
         new GameObject("AdManager", typeof(AdManager));
-        new GameObject("PlayerSpawnPosPVE");
+        var sun = new GameObject("Directional Light").AddComponent<Light>();
+        sun.type = LightType.Directional;
+        sun.transform.rotation = Quaternion.Euler(50, -30, 0);
+        GameObject world = new GameObject("World");
+        new GameObject("PlayerSpawnPosPVE").transform.SetParent(world.transform, false);
+        AddWorldEffects(world.transform);
 
         var ps = new GameObject("PlayerSpawner", typeof(PhotonView)).AddComponent<PlayerSpawner>();
         ps.models = new GameObject[12];
@@ -66,7 +73,7 @@ public static partial class Scenes
     static Button MButton(Transform p, string name, string key, string label, Object target, string method, object arg = null)
     {
         Button b = UiKit.Button(p, name, key, label);
-        UiKit.Call(b.onClick, mm, "clickPlay");
+        if (clicks != null) UiKit.Call(b.onClick, clicks, "clickPlay");
         if (target != null) UiKit.Call(b.onClick, target, method, arg);
         return b;
     }
@@ -95,7 +102,7 @@ public static partial class Scenes
     {
         GameObject root = UiKit.Group(null, "Menu");
         Transform r = root.transform;
-        mm = root.AddComponent<MenuManager>();
+        clicks = mm = root.AddComponent<MenuManager>();
         var click = root.AddComponent<AudioSource>();
         click.playOnAwake = false;
         click.clip = AudioClip.Create("click", 4410, 1, 44100, false);
@@ -113,7 +120,7 @@ public static partial class Scenes
         // front of each other.
         Transform panels = UiKit.Group(r, "Panels").transform;
         BuildPanels(panels, pm);
-        BuildControlsPanels(panels, csm);
+        BuildControlsPanels(panels, csm, mm);
 
         // Screens
         BuildMainScreen(r);
@@ -124,7 +131,7 @@ public static partial class Scenes
         MButton(armory.transform, "GetCrystalsButton_Armory", "GetCrystalsText", "Get crystals", mm, "ShowGetCrystalsScreen");
         MButton(armory.transform, "GetExpButton_Armory", "GetExpText", "Get experience", mm, "ShowGetExpScreen");
         MButton(armory.transform, "BackButton_Armory", "BackText", "Back", mm, "GoToDefaultScreen");
-        BuildMultiplayer(r);
+        BuildMultiplayerUI(UiKit.Screen<UIScreenMultiplayer>(r, "MultiplayerScreen", S.MenuMultiplayerUI).transform);
         BuildSettings(r, settings, csm);
 
         var login = UiKit.Screen<UIScreenSimple>(r, "LoginScreen", S.MenuLoginUI);
@@ -249,10 +256,12 @@ public static partial class Scenes
         mm.pleaseRateScreen = rate;
     }
 
-    // The controls layout editor: one mirror per on-screen control, the selection marker, scale slider and
-    // camera mode dropdown, and its unsaved-changes dialog.
-    static void BuildControlsPanels(Transform p, ControlsSettingsManager csm)
+    // The controls layout editor: one mirror per on-screen control (PlayerPrefs keys MoveJoy, LookJoy, FireBtn,
+    // WeaponBtns, AbilityBtn), the selection marker, scale slider and camera mode dropdown, and its
+    // unsaved-changes dialog. A level can build it too and fill in each element's live controls; ui plays the clicks.
+    internal static void BuildControlsPanels(Transform p, ControlsSettingsManager csm, UIManager ui)
     {
+        clicks = ui;
         var panel = Panel<UISingleScreenControlsSettings>(p, "ControlsSettingsPanel", "ControlsSettingsTitleText", "Controls layout");
         Transform layout = UiKit.Group(panel.transform, "ControlsLayout").transform;
         csm.controlElements = new[]
@@ -310,10 +319,11 @@ public static partial class Scenes
         sm.regionDropdown = UiKit.Dropdown(t, "RegionDropdown", "Europe", "USA", "South America", "Asia", "South Korea", "Australia", "India", "Russia", "Automatic");
         UiKit.Text(t, "RegionText", "Server region");
         foreach (Toggle c in new[] { sm.musicToggle, sm.soundsToggle, sm.dynJoyToggle, sm.thirdPersonModeToggle })
-            UiKit.Call(c.onValueChanged, mm, "clickPlay");
-        UiKit.Call(sm.graphicsDropdown.onValueChanged, mm, "clickPlay");
-        UiKit.Call(sm.regionDropdown.onValueChanged, mm, "clickPlay");
+            UiKit.Call(c.onValueChanged, clicks, "clickPlay");
+        UiKit.Call(sm.graphicsDropdown.onValueChanged, clicks, "clickPlay");
+        UiKit.Call(sm.regionDropdown.onValueChanged, clicks, "clickPlay");
         sm.masterMixer = new AudioMixer { name = "MasterMixer" };
+        AddMenuEffects(t, sm.masterMixer);
 
         MButton(t, "ControlsSettingsButton", "ControlsSettingsText", "Controls layout", csm, "ShowControlsSettingsScreen");
         Transform gp = UiKit.Group(t, "GPPanels").transform;
@@ -323,90 +333,5 @@ public static partial class Scenes
         MButton(s.gpSignedInPanel.transform, "CloudSaveButton_Settings", "CloudSaveText", "Save in cloud", mm, "SaveGameInCloud");
         MButton(s.gpSignedInPanel.transform, "LeaderboardButton_Settings", "LeaderboardText", "Leaderboard", mm, "ShowLeaderboard");
         MButton(t, "BackButton_Settings", "BackText", "Back", mm, "GoToDefaultScreen");
-    }
-
-    // Multiplayer screen: main, server browser and server create panels, NetworkLauncher with the server list,
-    // the password check and version info panels and the connecting status.
-    static void BuildMultiplayer(Transform r)
-    {
-        Transform s = UiKit.Screen<UIScreenMultiplayer>(r, "MultiplayerScreen", S.MenuMultiplayerUI).transform;
-        var ui = UiKit.Group(s, "MultiplayerUIManager").AddComponent<MultiplayerUIManager>();
-        GameObject launcherGo = UiKit.Group(s, "NetworkLauncher");
-        var nl = launcherGo.AddComponent<NetworkLauncher>();
-        var list = launcherGo.AddComponent<ServerListUI>();
-        list.networkDnsStats = "";
-        list.networkPortStats = "";
-
-        Transform main = UiKit.Group(s, "MultiplayerMainPanel").transform;
-        UiKit.Text(main, "MultiplayerTitleText", "Multiplayer");
-        MButton(main, "QuickPlayButton", "QuickPlayText", "Quick play", nl, "JoinRandom");
-        UiKit.Button(main, "ServerBrowserButton", "ServerBrowserText", "Server list", ui, "ActivateServerBrowserScreen");
-        UiKit.Button(main, "CreateServerButton", "CreateServerText", "Create server", ui, "ActivateServerCreateScreen");
-        MButton(main, "BackButton_Multiplayer", "BackText", "Back", mm, "GoToDefaultScreen");
-        ui.multiplayerUiPanelMain = main.gameObject;
-
-        Transform browser = UiKit.Group(s, "ServerBrowserPanel").transform;
-        list.panel = UiKit.Group(browser, "ServerList").transform;
-        GameObject bin = UiKit.Group(browser, "TrashBin");
-        bin.SetActive(false);
-        list.trashBin = bin.transform;
-        list.cooldownPanel = UiKit.Node(browser, "RefreshingPanel");
-        UiKit.Text(list.cooldownPanel.transform, "RefreshingText", "Refreshing...");
-        list.serverListElement = ServerRowPrefab();
-        MButton(browser, "RefreshButton", "RefreshText", "Refresh", list, "PopulateServerList");
-        MButton(browser, "JoinServerButton", "JoinText", "Join", nl, "JoinRoom");
-        UiKit.Button(browser, "BackButton_ServerBrowser", "BackText", "Back", ui, "ActivateMainMultiplayerScreen");
-        ui.multiplayerUiPanelServerBrowser = browser.gameObject;
-        ui.serverListUi = list;
-
-        GameObject create = UiKit.Group(s, "ServerCreatePanel");
-        var sc = create.AddComponent<MultiplayerUIServerCreate>();
-        Transform c = create.transform;
-        sc.serverNameInputField = UiKit.Input(c, "ServerNameInput", "ServerNameText", "Server name");
-        sc.serverPasswordInputField = UiKit.Input(c, "ServerPasswordInput", "PasswordText", "Password");
-        sc.serverMapDropdown = UiKit.Dropdown(c, "ServerMapDropdown", mapNames);
-        sc.serverModeDropdown = UiKit.Dropdown(c, "ServerModeDropdown", "Team deathmatch", "Deathmatch", "Defence", "Co-op assault", "Team assault");
-        sc.playerCountSlider = UiKit.Slider(c, "PlayerCountSlider", 2, 8, 4);
-        sc.playerCountSlider.wholeNumbers = true;
-        UiKit.Call(sc.playerCountSlider.onValueChanged, sc, "ServerPlayerCountChange");
-        sc.playerCountText = UiKit.Text(c, "PlayerCountValue", "4", false);
-        MButton(c, "CreateButton", "CreateText", "Create", sc, "CreateRoom");
-        UiKit.Button(c, "BackButton_ServerCreate", "BackText", "Back", ui, "ActivateMainMultiplayerScreen");
-        ui.multiplayerUiPanelServerCreate = create;
-
-        var pass = UiKit.Panel<MultiplayerUIPasswordCheck>(s, "PasswordCheckPanel");
-        UiKit.Text(pass.transform, "EnterPasswordText", "Enter the password");
-        pass.passwordInputField = UiKit.Input(pass.transform, "PasswordInput", null, null);
-        MButton(pass.transform, "PasswordOkButton", "OkText", "OK", pass, "CheckPassword");
-        Closes(MButton(pass.transform, "PasswordCancelButton", "CancelText", "Cancel", null, null), pass);
-        nl.multiplayerUIPasswordCheck = pass;
-        nl.serverIsNewerInfoPanel = InfoPanel(s, "ServerIsNewerPanel", "ServerIsNewerText", "The server runs a newer version: update the game");
-        nl.serverIsOlderInfoPanel = InfoPanel(s, "ServerIsOlderPanel", "ServerIsOlderText", "The server runs an older version");
-        nl.gameIsHackedInfoPanel = InfoPanel(s, "GameIsHackedPanel", "GameIsHackedText", "This copy of the game is modified");
-        nl.connectingStatusPanel = UiKit.Group(s, "ConnectingStatusPanel");
-        UiKit.Text(nl.connectingStatusPanel.transform, "ConnectingText", "Connecting");
-        nl.feedbackText = UiKit.Text(nl.connectingStatusPanel.transform, "FeedbackText", "", false);
-    }
-
-    static UISingleScreenBase InfoPanel(Transform p, string name, string key, string text)
-    {
-        var panel = Panel<MultiplayerUIInfoPanel>(p, name, key, text);
-        Closes(MButton(panel.transform, "OkButton_" + name, "OkText", "OK", null, null), panel);
-        return panel;
-    }
-
-    // One server browser row; ServerListUI pools copies of it.
-    static GameObject ServerRowPrefab()
-    {
-        GameObject row = UiKit.Node(null, "ServerListElement", 0, 0, 600, 40);
-        row.AddComponent<Image>();
-        var e = row.AddComponent<ServerListElementUI>();
-        e.serverNameText = UiKit.Text(row.transform, "ServerName", "", false, -200);
-        e.playersText = UiKit.Text(row.transform, "Players", "", false, -50);
-        e.mapText = UiKit.Text(row.transform, "Map", "", false, 50);
-        e.modeText = UiKit.Text(row.transform, "Mode", "", false, 150);
-        e.passwordIcon = UiKit.Image(row.transform, "PasswordIcon", 250, 0, 32, 32).gameObject;
-        e.wrongVersionIcon = UiKit.Image(row.transform, "WrongVersionIcon", 280, 0, 32, 32).gameObject;
-        return row;
     }
 }

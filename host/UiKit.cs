@@ -92,7 +92,7 @@ public static class UiKit
         GameObject g = Node(parent, name);
         g.AddComponent<Image>();
         Dropdown d = g.AddComponent<Dropdown>();
-        d.captionText = Text(g.transform, "Label", "", false);
+        d.captionText = Text(g.transform, name + "Label", "", false);
         d.AddOptions(new System.Collections.Generic.List<string>(options));
         return d;
     }

@@ -91,7 +91,7 @@ public class AbilitiesManager : MonoBehaviour
             Transform place = spawnPoint != null ? spawnPoint : transform;
             if (networkAgent != null && !string.IsNullOrEmpty(ability.prefabName))
             {
-                networkAgent.ClientSpawn(ability.prefabName, false, place.position, place.rotation);
+                networkAgent.ClientSpawn(ability.prefabName, DroneModeControl.DefenceMode, place.position, place.rotation);
             }
             return;
         }
