@@ -1,0 +1,240 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// Jobs 18-22 through the host's typed commands, then the rules they rest on.
+public class MultiplayerTests
+{
+    static string prefs;
+
+    static string Run(params string[] lines)
+    {
+        prefs = Path.GetTempFileName();
+        return Commands.Run(lines, prefs);
+    }
+
+    static T Find<T>(string name) where T : Component { return Commands.FindObject(name).GetComponent<T>(); }
+
+    static bool Icon(string row, string icon) { return Commands.FindObject(row).transform.Find(icon).gameObject.activeSelf; }
+
+    static NetworkLauncher Launcher { get { return Object.FindObjectOfType<NetworkLauncher>(); } }
+
+    static readonly string[] Open = { "frames 3", "click MultiplayerButton", "frames 3" };
+
+    [Fact]
+    public void Job18_ConnectsWithStatusPanelAndDisconnectsOnLeaving()
+    {
+        string o = Run("frames 3", "click MultiplayerButton", "texts", "frames 3", "screens");
+        Assert.Contains("text FeedbackText: Connecting...", o);
+        Assert.Contains("Connect to Automatically chosen region", o);
+        Assert.True(PhotonNetwork.connected);
+        Assert.False(Launcher.connectingStatusPanel.activeSelf);
+        Assert.Equal("0", PlayerPrefs.GetString("NetworkVersion"));
+        Assert.Equal("0", Launcher.NetworkVersion);
+        Assert.Contains("text RoundTripTimeValue: 30", Exec("texts"));
+
+        o = Exec("click BackButton_Multiplayer", "seconds 0.5", "click SettingsButton", "seconds 0.5", "dropdown RegionDropdown 1",
+            "click BackButton_Settings", "seconds 0.5", "click MultiplayerButton", "frames 3");
+        Assert.Contains("Connect to Manually chosen region: us", o);
+        Assert.Equal(CloudRegionCode.us, PhotonNetwork.networkingPeer.CloudRegion);
+        Exec("click BackButton_Multiplayer", "frames 2");
+        Assert.False(PhotonNetwork.connected);
+    }
+
+    static string Exec(params string[] lines)
+    {
+        var w = new StringWriter();
+        TextWriter old = Debug.Out;
+        Debug.Out = w;
+        try { foreach (string l in lines) Commands.Execute(l); }
+        finally { Debug.Out = old; }
+        return w.ToString();
+    }
+
+    static readonly string[] Rooms =
+    {
+        "addroom alpha version=0 pass= name=Alpha map=1 mode=1",
+        "addroom beta version=30 pass= name=Beta map=2 mode=0",
+        "addroom gamma version=0 pass=secret name=Gamma map=3 mode=0 max=8 players=3",
+    };
+
+    [Fact]
+    public void Job19_BrowserListsRoomsMarksVersionAndSelects()
+    {
+        string o = Run(Open.Concat(Rooms).Concat(new[] { "seconds 3", "click ServerBrowserButton", "frames 5", "texts", "click Row_beta" }).ToArray());
+        Assert.Contains("text ServerName: Beta", o);
+        Assert.Contains("text Players: 3/8", o);
+        Assert.Contains("text Mode: Deathmatch", o);
+        Assert.True(Icon("Row_beta", "WrongVersionIcon"));
+        Assert.False(Icon("Row_alpha", "WrongVersionIcon"));
+        Assert.True(Icon("Row_gamma", "PasswordIcon"));
+        Assert.False(Icon("Row_alpha", "PasswordIcon"));
+        Assert.Equal("beta", Launcher.SelectedRoomName);
+        Assert.Equal(Color.yellow, Find<Image>("Row_beta").color);
+        Assert.Equal(Color.white, Find<Image>("Row_alpha").color);
+    }
+
+    [Fact]
+    public void Job20_CreateServerRestoresFormAndLoadsItsLevel()
+    {
+        Run(Open.Concat(new[] { "click CreateServerButton", "frames 2", "input ServerNameInput Mine", "input ServerPasswordInput pw",
+            "dropdown ServerMapDropdown 2", "dropdown ServerModeDropdown 2" }).ToArray());
+        Slider count = Find<Slider>("PlayerCountSlider");
+        Assert.Equal(4, count.maxValue);
+        Exec("slider PlayerCountSlider 3", "click CreateButton", "frames 5");
+        Assert.Equal("game_level2", SceneManager.GetActiveScene().name);
+        Assert.Equal(3, PhotonNetwork.room.MaxPlayers);
+        Assert.Equal("Mine", PhotonNetwork.room.CustomProperties["name"]);
+        Assert.Equal("pw", PhotonNetwork.room.CustomProperties["pass"]);
+        Assert.Equal(PlayerSpawner.GameMode.Defence, PlayerSpawner.MyGameMode);
+
+        Commands.Run(Open.Concat(new[] { "click CreateServerButton", "frames 2" }), prefs);
+        Assert.Equal("Mine", Find<InputField>("ServerNameInput").text);
+        Assert.Equal(2, Find<Dropdown>("ServerMapDropdown").value);
+        Assert.Equal(2, Find<Dropdown>("ServerModeDropdown").value);
+    }
+
+    [Fact]
+    public void Job21_JoinsThroughVersionAndPasswordPanelsAndAtRandom()
+    {
+        Run(Open.Concat(Rooms).Concat(new[] { "seconds 3", "click ServerBrowserButton", "frames 5", "click Row_beta", "click JoinServerButton", "frames 2" }).ToArray());
+        Assert.True(Launcher.gameIsHackedInfoPanel.ScreenActivated);
+        Exec("click OkButton_GameIsHackedPanel", "click Row_gamma", "click JoinServerButton", "frames 2", "input PasswordInput Secret", "click PasswordOkButton");
+        Image field = Find<Image>("PasswordInput");
+        Assert.Equal(new Color(1, 0, 0), field.color);
+        Exec("seconds 1");
+        Assert.Equal(Color.white, field.color);
+        Assert.False(PhotonNetwork.inRoom);
+        Exec("input PasswordInput secret", "click PasswordOkButton", "frames 5");
+        Assert.Equal("gamma", PhotonNetwork.room.Name);
+        Assert.Equal("game_level3", SceneManager.GetActiveScene().name);
+        Assert.Contains("screen GameRespawnUI", Exec("frames 5", "screens"));
+        Assert.False(PhotonNetwork.isMasterClient);
+
+        Run(Open.Concat(new[] { "addroom locked version=0 pass=x map=0 mode=1", "addroom free version=0 pass= map=4 mode=1", "click QuickPlayButton", "frames 5" }).ToArray());
+        Assert.Equal("free", PhotonNetwork.room.Name);
+        Assert.Equal("game_level4", SceneManager.GetActiveScene().name);
+    }
+
+    static readonly string[] CreateTeamDeathmatch = Open.Concat(new[] { "click CreateServerButton", "frames 2",
+        "dropdown ServerModeDropdown 0", "dropdown ServerMapDropdown 1", "click CreateButton", "frames 10" }).ToArray();
+
+    [Fact]
+    public void Job22_OnlineLevelTeamsSyncPingMasterSwitchAndChecksDisconnectToMenu()
+    {
+        Run(CreateTeamDeathmatch);
+        Assert.Equal("game_level1", SceneManager.GetActiveScene().name);
+        Assert.Equal(PlayerSpawner.GameMode.TeamDeathmatch, PlayerSpawner.MyGameMode);
+        Assert.True(PlayerSpawner.TeamBasedGameMode);
+        Assert.Equal(1, PlayerSpawner.TeamId);
+        Assert.Contains(PhotonNetwork.StandInSentRpcs, r => (string)r[1] == "LoadMyScene" && "game_level1".Equals(((object[])r[3])[0]));
+        Assert.Equal(1, PlayerSpawner.myScoreCounter.photonView.StandInLastStream.ToArray()[0]);
+
+        Exec("seconds 11");
+        Assert.Equal(30f, PhotonNetwork.player.CustomProperties["Ping"]);
+        PhotonPlayer bob = PhotonNetwork.StandInPlayerJoin("Bob");
+        bob.CustomProperties["Ping"] = 10f;
+        Exec("seconds 16");
+        Assert.True(bob.IsMasterClient);
+        Assert.False(PhotonNetwork.isMasterClient);
+
+        Time.timeScale = 2;
+        string o = Exec("seconds 8", "screens");
+        Assert.Contains("scene menu", o);
+        Assert.Contains("panel DisconnectedPanel", o);
+        Assert.True(PhotonNetwork.offlineMode);
+
+        Run(CreateTeamDeathmatch);
+        PlayerPrefs.SetString("PUNCloudManualRegion", "eu");
+        PhotonNetwork.StandInPing = 300;
+        Assert.Contains("panel PingDisconnectedPanel", Exec("seconds 11", "screens"));
+    }
+
+    [Fact]
+    public void Rules_VersionComparisonPasswordCheckAndRoomFilter()
+    {
+        Run(Open.Concat(Rooms).Concat(new[] { "addroom shut version=0 pass= name=S map=0 mode=0 open=false",
+            "addroom hid version=0 pass= name=H map=0 mode=0 visible=false", "addroom bare version=0 pass= name=B map=0",
+            "seconds 3", "click ServerBrowserButton", "frames 5" }).ToArray());
+        Assert.Equal("Row_alpha Row_beta Row_gamma", Rows());
+        Exec("addroom alpha version=0 pass= name=Alpha map=1 mode=1 open=false", "click RefreshButton", "frames 5");
+        Assert.Equal("Row_alpha Row_beta Row_gamma", Rows());
+        Exec("seconds 3", "click RefreshButton", "frames 5");
+        Assert.Equal("Row_beta Row_gamma", Rows());
+
+        NetworkLauncher nl = Launcher;
+        nl.NetworkVersion = "30";
+        nl.SelectRoom("31", "beta", "");
+        nl.JoinRoom();
+        Assert.True(nl.serverIsNewerInfoPanel.ScreenActivated);
+        nl.SelectRoom("29", "beta", "");
+        nl.JoinRoom();
+        Assert.True(nl.serverIsOlderInfoPanel.ScreenActivated);
+        nl.NetworkVersion = "0";
+        nl.SelectRoom("30", "beta", "");
+        nl.JoinRoom();
+        Assert.True(nl.gameIsHackedInfoPanel.ScreenActivated);
+
+        nl.SelectRoom("0", "gamma", "secret");
+        nl.JoinRoom();
+        MultiplayerUIPasswordCheck pass = nl.multiplayerUIPasswordCheck;
+        Assert.True(pass.ScreenActivated);
+        pass.EnterPassword("secret ");
+        pass.CheckPassword();
+        Exec("frames 3");
+        Assert.False(PhotonNetwork.inRoom);
+        pass.EnterPassword("secret");
+        pass.CheckPassword();
+        Exec("frames 3");
+        Assert.Equal("gamma", PhotonNetwork.room.Name);
+    }
+
+    static string Rows() { return string.Join(" ", EngineLoop.All<ServerListElementUI>().Select(r => r.name).OrderBy(n => n)); }
+
+    [Fact]
+    public void Rules_NetworkAgentStreamWrittenByOwnerIsReadByRemoteCopy()
+    {
+        Run(CreateTeamDeathmatch.Concat(new[] { "click RespawnButton", "frames 5" }).ToArray());
+        PhotonPlayer bob = PhotonNetwork.StandInPlayerJoin("Bob");
+        Exec("frames 2");
+        GameObject prefab = Resources.Load<GameObject>(PlayerSpawner.myActivePlayer.name.Replace("(Clone)", ""));
+        PhotonView pv = prefab.GetComponent<PhotonView>();
+        pv.ownerId = bob.ID;
+        GameObject remote = Object.Instantiate(prefab);
+        pv.ownerId = 0;
+
+        NetworkAgent a = PlayerSpawner.myActivePlayer.GetComponent<NetworkAgent>(), b = remote.GetComponent<NetworkAgent>();
+        PhotonView view = a.photonView;
+        PhotonStream last = view.StandInLastStream;
+        while (view.StandInLastStream == last)
+        {
+            a.CurrentHealth = 77;
+            a.WpRotAngle = 15;
+            a.BattlePlatformRotationAngle = 30;
+            a.WeaponPlatformRotationAngle = 45;
+            a.ActiveVeaponNum = 1;
+            a.Shooting = true;
+            Commands.Frames(1);
+        }
+        Assert.False(b.LocalControl);
+        remote.GetComponent<PhotonView>().StandInDeliver(view.StandInLastStream);
+        Assert.Equal(77, b.CurrentHealth);
+        Assert.Equal(a.MaxHealth, b.MaxHealth);
+        Assert.Equal(15, b.WpRotAngle);
+        Assert.Equal(30, b.BattlePlatformRotationAngle);
+        Assert.Equal(45, b.WeaponPlatformRotationAngle);
+        Assert.Equal(1, b.ActiveVeaponNum);
+        Assert.True(b.Shooting);
+
+        var st = new GameObject("SerializeTest", typeof(PhotonView)).AddComponent<SerializeTest>();
+        st.testFloat = 5;
+        Exec("frames 5");
+        var copy = new GameObject("SerializeTestCopy", typeof(PhotonView)).AddComponent<SerializeTest>();
+        copy.photonView.ownerId = bob.ID;
+        copy.photonView.StandInDeliver(st.photonView.StandInLastStream);
+        Assert.Equal(5, copy.testFloat);
+    }
+}
