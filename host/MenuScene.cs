@@ -149,7 +149,7 @@ public static partial class Scenes
     static void BuildMainScreen(Transform r)
     {
         Transform m = UiKit.Screen<UIScreenSimple>(r, "MainMenuScreen", S.MenuMainUI).transform;
-        UiKit.Text(m, "GameTitle", "CyberSphere Online", false);
+        UiKit.Text(m, "GameTitle", "Vehicle Shooter", false);
         Go(m, "PlayButton", "PlayText", "Play", S.MenuLevelSelectUI);
         Go(m, "MultiplayerButton", "MultiplayerText", "Multiplayer", S.MenuMultiplayerUI);
         Go(m, "ArmoryButton", "ArmoryText", "Armory", S.MenuArmoryUI);
@@ -222,7 +222,7 @@ public static partial class Scenes
         MButton(getCrystals.transform, "CloseButton_GetCrystals", "CloseText", "Close", mm, "HideGetCrystalsScreen");
         mm.getCrystalsPanel = getCrystals;
 
-        var expShop = Panel<UISingleScreenExpShop>(p, "ExpShopPanel", "ExpShopText", "Buy Cyber Scale to the Max");
+        var expShop = Panel<UISingleScreenExpShop>(p, "ExpShopPanel", "ExpShopText", "Buy the maximum level");
         UiKit.Text(expShop.transform, "LevelLabelText", "Level");
         expShop.levelText = UiKit.Text(expShop.transform, "LevelValue", "", false);
         UiKit.Text(expShop.transform, "ExperienceLabelText", "Experience");

@@ -45,9 +45,10 @@ public static class UiKit
         return Node(parent, name, x, y, w, h).AddComponent<Image>();
     }
 
+    // Scene files keep an enum argument (a screen type) as its number.
     public static void Call(UnityEventBase e, Object target, string method, object arg = null)
     {
-        e.AddPersistentListener(target, method, arg);
+        e.AddPersistentListener(target, method, arg is System.Enum ? System.Convert.ToInt32(arg) : arg);
     }
 
     // A button with its image and (when labelKey is given) a translatable label child.

@@ -27,7 +27,6 @@ namespace UnityEngine.Events
                 case 3: return stringArg;
                 case 4: return boolArg;
                 case 5: return objectArg;
-                case 6: return Enum.ToObject(Type.GetType(stringArg), intArg);
                 default: return null;
             }
         }
@@ -57,7 +56,10 @@ namespace UnityEngine.Events
                     if (ps.Length != args.Length) continue;
                     bool ok = true;
                     for (int i = 0; i < ps.Length && ok; i++)
+                    {
+                        if (args[i] is int && ps[i].ParameterType.IsEnum) args[i] = Enum.ToObject(ps[i].ParameterType, args[i]);
                         ok = args[i] == null ? !ps[i].ParameterType.IsValueType : ps[i].ParameterType.IsInstanceOfType(args[i]);
+                    }
                     if (ok) return m;
                 }
             return null;
@@ -80,7 +82,6 @@ namespace UnityEngine.Events
             else if (arg is string) { c.argKind = 3; c.stringArg = (string)arg; }
             else if (arg is bool) { c.argKind = 4; c.boolArg = (bool)arg; }
             else if (arg is Object) { c.argKind = 5; c.objectArg = (Object)arg; }
-            else if (arg is Enum) { c.argKind = 6; c.intArg = Convert.ToInt32(arg); c.stringArg = arg.GetType().AssemblyQualifiedName; }
             else if (arg != null) throw new ArgumentException("Unsupported persistent argument type " + arg.GetType());
             m_PersistentCalls.Add(c);
         }
