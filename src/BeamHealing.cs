@@ -201,7 +201,7 @@ public class BeamHealing : Bullet
                 continue;
             }
             
-            if (sc.scTeamId == playerId)
+            if (sc.scTeamId == teamId)
             {
                 continue;
             }
