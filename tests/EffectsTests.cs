@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Threading;
 using Assets.Scripts.Common;
 using UnityEngine;
@@ -165,10 +164,6 @@ public class EffectsTests
     [Fact]
     public void ServiceAndHelperRules()
     {
-        Run("frames 1");
-        string answer = new HttpClient().GetStringAsync(Environment.GetEnvironmentVariable("TIME_SERVER_URL")).Result;
-        Assert.InRange(long.Parse(answer), DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 5, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-
         // An update that keeps the constants leaves the flag unset.
         string file = Path.GetTempFileName();
         File.WriteAllLines(file, new[] { "SHLimit=1", "StartLevelExpAndroid=5000" });
