@@ -185,6 +185,8 @@ public static class Commands
 
     static void Characters()
     {
+        foreach (NetworkScoreCounter s in EngineLoop.All<NetworkScoreCounter>())
+            Print(string.Format(Inv, "score player {0} team {1}: score {2} kills {3} deaths {4}", s.playerId, s.teamId, s.score, s.kills, s.deaths));
         foreach (CharacterStats c in EngineLoop.All<CharacterStats>())
         {
             NetworkAgent n = c.GetComponent<NetworkAgent>();
