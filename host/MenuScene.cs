@@ -128,6 +128,15 @@ public static partial class Scenes
         var armory = UiKit.Screen<UIScreenArmory>(r, "ArmoryScreen", S.MenuArmoryUI);
         var am = UiKit.Group(armory.transform, "ArmoryManager").AddComponent<ArmoryManager>();
         for (int i = 0; i < 3; i++) MButton(armory.transform, "SelectWeaponButton" + i, null, null, am, "SelectWeapon", i);
+        var items = new[] { (ArmoryManager.ItemType.PlayerModel, 6), (ArmoryManager.ItemType.PlayerModel, 1), (ArmoryManager.ItemType.PlayerModel, 2),
+            (ArmoryManager.ItemType.Weapon, 0), (ArmoryManager.ItemType.Weapon, 5), (ArmoryManager.ItemType.SuppotDrone, 1) };
+        am.items = new ArmoryItem[items.Length];
+        for (int i = 0; i < items.Length; i++)
+        {
+            string n = items[i].Item1.ToString() + items[i].Item2;
+            Text price = UiKit.Text(UiKit.Node(armory.transform, "Item_" + n, -300 + 120 * i, -200).transform, "Price_" + n, "", false);
+            am.items[i] = new ArmoryItem { itemType = items[i].Item1, itemId = items[i].Item2, priceText = price };
+        }
         MButton(armory.transform, "GetCrystalsButton_Armory", "GetCrystalsText", "Get crystals", mm, "ShowGetCrystalsScreen");
         MButton(armory.transform, "GetExpButton_Armory", "GetExpText", "Get experience", mm, "ShowGetExpScreen");
         MButton(armory.transform, "BackButton_Armory", "BackText", "Back", mm, "GoToDefaultScreen");

@@ -1,4 +1,14 @@
 using UnityEngine;
+using UnityEngine.UI;
+
+// One armory item: its kind, its id within that kind and the label that shows its price.
+[System.Serializable]
+public class ArmoryItem
+{
+    public ArmoryManager.ItemType itemType;
+    public int itemId;
+    public Text priceText;
+}
 
 // The armory panel's item logic. Items are unlocked under their prefix + item id in PlayerPrefs;
 // playerKey holds the selected player model (6 by default, the start model).
@@ -18,8 +28,58 @@ public class ArmoryManager : MonoBehaviour
     public static string playerKey = "playerKey";
 
     public bool initialized;
+    public ArmoryItem[] items;
 
     int selectedWeapon;
+    bool pricesShown;
+
+    // Once the armory screen has initialized the manager, each item's label shows its price, or the
+    // localised "owned" text when the item is unlocked.
+    void Update()
+    {
+        if (initialized && !pricesShown)
+        {
+            ShowPrices();
+        }
+    }
+
+    void ShowPrices()
+    {
+        pricesShown = true;
+        if (items == null)
+        {
+            return;
+        }
+        foreach (ArmoryItem item in items)
+        {
+            if (item.priceText == null)
+            {
+                continue;
+            }
+            item.priceText.text = PlayerPrefs.GetInt(UnlockKey(item.itemType) + item.itemId, 0) == 1
+                ? LocalisationManager.Translate("OwnedText")
+                : PriceChecker.CheckPrice(item.itemType, item.itemId, 0).ToString();
+        }
+    }
+
+    static string UnlockKey(ItemType type)
+    {
+        switch (type)
+        {
+            case ItemType.PlayerModel:
+                return plUnl;
+            case ItemType.SuppotDrone:
+                return drUnl;
+            case ItemType.Melee:
+                return mwUnl;
+            case ItemType.Material:
+                return mtUnl;
+            case ItemType.Perk:
+                return peUnl;
+            default:
+                return wpUnl;
+        }
+    }
 
     // Shows a weapon on the demo model: bots subscribed to OnSelectWeaponEvent switch to it.
     public void SelectWeapon(int weaponNum)
