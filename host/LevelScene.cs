@@ -1,7 +1,8 @@
 // The level scenes "game_level0".. as the editor saved them, one builder for all by level number: ground,
 // walls and rocks, spawn points, camera, enemies standing in the level (none in PVP modes; bases in base
 // modes), the GameManager with the game screens and their controls, and PlayerSpawner with its models and
-// directors. LevelControls is the scene object the HUD buttons call to reach the vehicle spawned at run time.
+// directors, and the controls layout editor whose live controls are the HUD's. LevelControls is the scene
+// object the HUD buttons call to reach the vehicle spawned at run time.
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -210,25 +211,29 @@ public static class LevelScene
         sm.masterMixer = new UnityEngine.Audio.AudioMixer { name = "MasterMixer" };
         sm.twinStickControlsMove = Stick(m, "MoveJoystick", -350, "Horizontal", "Vertical").gameObject;
         sm.twinStickControlsLook = Stick(m, "LookJoystick", 350, "HorizontalLook", "VerticalLook").gameObject;
-        MyTouchPad pad = UiKit.Image(m, "TouchPad", 240, 0, 480, 600).gameObject.AddComponent<MyTouchPad>();
+        // The pad covers the right half from the screen's centre, so its fire button shares the other controls' frame.
+        MyTouchPad pad = UiKit.Image(m, "TouchPad", 0, 0, 640, 720).gameObject.AddComponent<MyTouchPad>();
+        ((RectTransform)pad.transform).pivot = new Vector2(0, 0.5f);
         pad.horizontalAxisName = "HorizontalLook";
         pad.axesToUse = MyTouchPad.AxisOption.OnlyHorizontal;
-        pad.fireButtonArea = (RectTransform)UiKit.Image(pad.transform, "FireButton", 0, 0, 140, 140).transform;
+        pad.fireButtonArea = (RectTransform)UiKit.Image(pad.transform, "FireButton", 350, -200, 140, 140).transform;
         pad.buttonListener = listener;
         sm.thirdPersonControls = pad.gameObject;
+        Transform weapons = UiKit.Node(m, "WeaponButtons", 0, 250, 360, 90).transform;
         for (int i = 0; i < 3; i++)
         {
-            Button b = Btn(m, "WeaponButton" + i, null, null, lc, "WeaponChange", i);
-            b.transform.localPosition = new Vector3(-100 + 100 * i, 250, 0);
+            Button b = Btn(weapons, "WeaponButton" + i, null, null, lc, "WeaponChange", i);
+            b.transform.localPosition = new Vector3(-100 + 100 * i, 0, 0);
             b.gameObject.AddComponent<WeaponButtonHelper>().weaponType = (WeaponManager.WeaponType)i;
             UiKit.Text(b.transform, "Text", "", false);
             Images(b.transform, "CooldownImage", "ActiveImage", "ErrorImage");
         }
         string[] abilities = { "DroneText", "ShieldText", "SlowTimeText", "HackText" };
+        Transform specials = UiKit.Node(m, "SpecialButtons", 250, 0, 90, 90).transform;
         for (int i = 0; i < 4; i++)
         {
-            Button b = Btn(m, "SpecialButton" + i, null, null, lc, "SpecialFire", i);
-            b.transform.localPosition = new Vector3(250, 100 * i - 100, 0);
+            Button b = Btn(specials, "SpecialButton" + i, null, null, lc, "SpecialFire", i);
+            b.transform.localPosition = new Vector3(0, 100 * i - 100, 0);
             b.gameObject.AddComponent<WeaponSpecialButtonHelper>();
             UiKit.Text(b.transform, "Text", abilities[i].Replace("Text", ""), false);
             Images(b.transform, "CooldownImage", "FlashImage", "ErrorImage");
@@ -265,6 +270,8 @@ public static class LevelScene
         pause.forcedTimeScale = 0;
         UiKit.Text(pause.transform, "PausedText", "Paused");
         Btn(pause.transform, "ResumeButton", "ResumeText", "Resume", gm, "ChangeMode", S.GameMainUI);
+        var csm = UiKit.Group(r, "ControlsSettingsManager").AddComponent<ControlsSettingsManager>();
+        Btn(pause.transform, "ControlsSettingsButton", "ControlsSettingsText", "Controls layout", csm, "ShowControlsSettingsScreen");
         Btn(pause.transform, "RestartButton_Pause", "RestartText", "Restart", ps, "RestartGame");
         Btn(pause.transform, "LeaveButton_Pause", "LeaveText", "Leave", gm, "LeaveGame");
 
@@ -304,6 +311,17 @@ public static class LevelScene
         feed.feedText = UiKit.Text(feed.transform, "FeedText", "", false);
         var notes = UiKit.Group(r, "NotificationsManager").AddComponent<NotificationsManager>();
         notes.notificationText = UiKit.Text(notes.transform, "NotificationText", "", false);
+
+        // The controls layout editor (opened from the pause screen) with the HUD as its live controls: its Awake
+        // moves them to the saved layout, Save moves them again.
+        Scenes.BuildControlsPanels(UiKit.Group(r, "Panels").transform, csm, gm);
+        RectTransform[] live = { sm.twinStickControlsMove.transform as RectTransform, sm.twinStickControlsLook.transform as RectTransform,
+            pad.fireButtonArea, weapons as RectTransform, specials as RectTransform };
+        for (int i = 0; i < live.Length; i++)
+        {
+            csm.controlElements[i].rectTransform = live[i];
+            if (i < 2) csm.controlElements[i].rectTransformChild = live[i].GetComponent<JoystickAdvanced>().joystickHandle;
+        }
         root.SetActive(true);
     }
 }

@@ -84,7 +84,7 @@ public class LevelTests
 
         // Third person: the touch pad turns the vehicle and its fire button fires the active weapon.
         float yaw = platform.eulerAngles.y;
-        Do("click CameraModeButton", "click WeaponButton1", "down TouchPad", "drag TouchPad 40 0", "seconds 1", "up TouchPad", "frames 1");
+        Do("click CameraModeButton", "click WeaponButton1", "down TouchPad 350 -200", "drag TouchPad 40 0", "seconds 1", "up TouchPad", "frames 1");
         Assert.True(SettingsManager.enableThirdPersonMode);
         Assert.NotEqual(yaw, platform.eulerAngles.y, 0);
         Assert.True(int.Parse(Find<Text>("WeaponButton1/Text").text) < 10);

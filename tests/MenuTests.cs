@@ -132,6 +132,17 @@ public class MenuTests
         Assert.DoesNotContain("panel Controls", o);
         Assert.Contains("pref MoveJoyX1 = -350", o);
         Assert.Equal(1f, PlayerPrefs.GetFloat("MoveJoyS1"));
+
+        // The live controls are the level's HUD: Save from the pause screen moves them, the next start reads the layout.
+        Exec("load game_level0; frames 10; click RespawnButton; frames 15");
+        RectTransform stick = Find<RectTransform>("MoveJoystick");
+        Assert.Equal(new Vector2(-350, -200), stick.anchoredPosition);
+        Exec("click PauseButton; seconds 0.5; click ControlsSettingsButton; frames 2; down MoveJoystickMirror; drag MoveJoystickMirror 50 20;" +
+            "slider ScaleSlider 1.2; click SaveControlsButton");
+        Assert.Equal(new Vector2(-300, -180), stick.anchoredPosition);
+        Assert.Equal(240f, stick.sizeDelta.x, 3);
+        Again("load game_level0; frames 10; click RespawnButton; frames 15");
+        Assert.Equal(new Vector2(-300, -180), Find<RectTransform>("MoveJoystick").anchoredPosition);
     }
 
     [Fact]
