@@ -17,7 +17,11 @@ public static partial class Scenes
         { "game_level0", "game_level1", "game_level2", "game_level3", "game_level4", "game_level5", "game_level6", "game_level7", "game_level8", "game_level19" };
     static readonly string[] mapKeys = { "IslandText", "DesertText", "IcebergText", "MoonText", "LavaText", "BridgeText", "MarsText", "TowerText", "MountainText" };
     static readonly string[] mapNames = { "Island", "Desert", "Iceberg", "Moon", "Lava", "Bridge", "Mars", "Tower", "Mountain" };
-    const string Shop = "com.cyteno.cybersphereonline.";
+    // The store id PurchasesManager keeps in the given field, as the scene file would hold it.
+    static string Product(string field)
+    {
+        return (string)typeof(PurchasesManager).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+    }
 
     static GameObject menuPrefab;
     static MenuManager mm;
@@ -201,12 +205,12 @@ public static partial class Scenes
     // The crystal packs with their PriceHelper labels, and the ad reward.
     static void StoreButtons(Transform p, PurchasesManager pm, string suffix)
     {
-        foreach (string pack in new[] { "10crystals", "20crystals2", "50crystals", "120crystals" })
+        foreach (string n in new[] { "10", "20", "50", "120" })
         {
-            string n = pack.Replace("crystals2", "").Replace("crystals", "");
-            Button b = MButton(p, "Buy" + n + "CrystalsButton" + suffix, null, null, pm, "BuyProduct", Shop + pack);
+            string pack = Product("product" + n + "Crystals");
+            Button b = MButton(p, "Buy" + n + "CrystalsButton" + suffix, null, null, pm, "BuyProduct", pack);
             UiKit.Text(b.transform, "Crystals" + n, n, false);
-            PriceLabel(b.transform, "Price" + n + "Crystals" + suffix, pm, Shop + pack);
+            PriceLabel(b.transform, "Price" + n + "Crystals" + suffix, pm, pack);
         }
         MButton(p, "WatchAdButton" + suffix, "WatchAdText", "Watch a video: +1 crystal", mm, "ShowAd", "crystals");
     }
@@ -236,8 +240,8 @@ public static partial class Scenes
         expShop.levelText = UiKit.Text(expShop.transform, "LevelValue", "", false);
         UiKit.Text(expShop.transform, "ExperienceLabelText", "Experience");
         expShop.expText = UiKit.Text(expShop.transform, "ExperienceValue", "", false);
-        Button max = MButton(expShop.transform, "BuyMaxLevelButton", "BuyMaxLevelText", "Max level", pm, "BuyProduct", Shop + "maxlevel");
-        PriceLabel(max.transform, "PriceMaxLevel", pm, Shop + "maxlevel");
+        Button max = MButton(expShop.transform, "BuyMaxLevelButton", "BuyMaxLevelText", "Max level", pm, "BuyProduct", Product("productMaxLevel"));
+        PriceLabel(max.transform, "PriceMaxLevel", pm, Product("productMaxLevel"));
         expShop.buyMaxButton = max.gameObject;
         Closes(MButton(expShop.transform, "CloseButton_ExpShop", "CloseText", "Close", null, null), expShop);
 

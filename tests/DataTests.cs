@@ -25,3 +25,14 @@ public class DataTests
         Assert.Equal(3, level.BossWaveEvery);
     }
 }
+
+// A new scratch file's path beside the test binaries (cleaned with the build output, not left in /tmp).
+static class Scratch
+{
+    public static string File()
+    {
+        string dir = System.IO.Path.Combine(System.AppContext.BaseDirectory, "scratch");
+        System.IO.Directory.CreateDirectory(dir);
+        return System.IO.Path.Combine(dir, System.Guid.NewGuid().ToString("N") + ".txt");
+    }
+}

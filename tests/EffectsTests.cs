@@ -12,7 +12,7 @@ public class EffectsTests
 {
     static string Run(params string[] lines)
     {
-        string prefs = Path.Combine(Path.GetTempPath(), "fx" + Guid.NewGuid().ToString("N") + ".txt");
+        string prefs = Scratch.File();
         return Commands.Run(lines, prefs);
     }
 
@@ -83,7 +83,7 @@ public class EffectsTests
     [Fact]
     public void RemoteUpdateWithAChangedConstantSetsTheFlagAndClampsSHLimit()
     {
-        string file = Path.GetTempFileName();
+        string file = Scratch.File();
         File.WriteAllLines(file, new[] { "SHLimit=25", "AppVersionAndroid=60", "StartLevelExpAndroid=6000", "LevelRiseSpeedAndroid=2.5" });
         Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", file);
         try { Run("frames 3"); }
@@ -165,7 +165,7 @@ public class EffectsTests
     public void ServiceAndHelperRules()
     {
         // An update that keeps the constants leaves the flag unset.
-        string file = Path.GetTempFileName();
+        string file = Scratch.File();
         File.WriteAllLines(file, new[] { "SHLimit=1", "StartLevelExpAndroid=5000" });
         Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", file);
         try { Run("frames 3"); }

@@ -12,7 +12,7 @@ public class LevelTests
 
     static string Prefs(params string[] lines)
     {
-        string file = Path.GetTempFileName();
+        string file = Scratch.File();
         File.WriteAllLines(file, lines);
         return file;
     }

@@ -13,13 +13,17 @@ using Xunit;
 // rules they rest on.
 public class MenuTests
 {
-    const string Shop = "com.cyteno.cybersphereonline.";
+    // The store id the game names in the given PurchasesManager field.
+    static string Product(string field)
+    {
+        return (string)typeof(CompleteProject.PurchasesManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+    }
     static string prefs;
 
     // A launch with a fresh PlayerPrefs file holding the saved lines.
     static string RunWith(string[] saved, string commands)
     {
-        prefs = Path.GetTempFileName();
+        prefs = Scratch.File();
         File.WriteAllLines(prefs, saved);
         return Again(commands);
     }
@@ -68,7 +72,7 @@ public class MenuTests
         Assert.NotNull(GameObject.Find("directorDemo(Clone)"));
         Assert.True(PlayerSpawner.myActivePlayer.GetComponent<Ai>().enabled);
 
-        string remote = Path.GetTempFileName();
+        string remote = Scratch.File();
         File.WriteAllLines(remote, new[] { "AppVersionAndroid=60" });
         RemoteSettingsManager.versionChecked = false;
         string[] p = WithEnv("REMOTE_SETTINGS_FILE", remote,
@@ -204,7 +208,7 @@ public class MenuTests
         string[] p = o.Split("> frames 3");
         Assert.Contains("text Price10Crystals: ?", p[0]);
         Assert.Matches(@"text Price10Crystals: \d+\.\d\d \$", p[1]);
-        Has(o, "Product: '" + Shop + "10crystals', PurchaseFailureReason: PaymentDeclined", "RestorePurchases FAIL. Not supported on this platform");
+        Has(o, "Product: '" + Product("product10Crystals") + "', PurchaseFailureReason: PaymentDeclined", "RestorePurchases FAIL. Not supported on this platform");
         Assert.Equal(0, Crystals);
     }
 
@@ -263,7 +267,7 @@ public class MenuTests
     public void PaidPurchasesGrantCrystalsOrMaximumExperience()
     {
         Run("frames 3; click GetCrystalsButton; seconds 0.5");
-        foreach (string p in new[] { "10crystals", "20crystals2", "50crystals", "120crystals", "maxlevel" }) StandInStore.MarkPaid(Shop + p);
+        foreach (string p in new[] { "10Crystals", "20Crystals", "50Crystals", "120Crystals", "MaxLevel" }) StandInStore.MarkPaid(Product("product" + p));
         int[] packs = { 10, 20, 50, 120 };
         string o = string.Concat(packs.Select(n => Exec("click Buy" + n + "CrystalsButton; frames 2")));
         o += Exec("click BackButton_GetCrystals; seconds 0.5; click GetExpButton; frames 2; click ExpShopButton; frames 2;" +

@@ -12,7 +12,7 @@ public class MultiplayerTests
 
     static string Run(params string[] lines)
     {
-        prefs = Path.GetTempFileName();
+        prefs = Scratch.File();
         return Commands.Run(lines, prefs);
     }
 
