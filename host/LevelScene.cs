@@ -123,15 +123,7 @@ public static class LevelScene
 
         GameObject spawnerGo = new GameObject("PlayerSpawner", typeof(PhotonView));
         spawnerGo.SetActive(false);
-        PlayerSpawner ps = spawnerGo.AddComponent<PlayerSpawner>();
-        ps.models = new GameObject[12];
-        for (int i = 0; i < 12; i++) ps.models[i] = Resources.Load<GameObject>("PlayerModel" + i);
-        ps.directorDemo = Resources.Load<GameObject>("directorDemo");
-        ps.directorSurvive = Resources.Load<GameObject>("directorSurvive");
-        ps.directorDefence = Resources.Load<GameObject>("directorDefence");
-        ps.directorDeathmatch = Resources.Load<GameObject>("directorDeathmatch");
-        ps.directorAssault = Resources.Load<GameObject>("directorAssault");
-        ps.directorTraining = Resources.Load<GameObject>("directorTraining");
+        PlayerSpawner ps = Scenes.AddPlayerSpawner(spawnerGo);
 
         BuildUI(ps);
 

@@ -60,15 +60,7 @@ public static partial class Scenes
         new GameObject("PlayerSpawnPosPVE").transform.SetParent(world.transform, false);
         AddWorldEffects(world.transform);
 
-        var ps = new GameObject("PlayerSpawner", typeof(PhotonView)).AddComponent<PlayerSpawner>();
-        ps.models = new GameObject[12];
-        for (int i = 0; i < ps.models.Length; i++) ps.models[i] = Resources.Load<GameObject>("PlayerModel" + i);
-        ps.directorDemo = Resources.Load<GameObject>("directorDemo");
-        ps.directorSurvive = Resources.Load<GameObject>("directorSurvive");
-        ps.directorDefence = Resources.Load<GameObject>("directorDefence");
-        ps.directorDeathmatch = Resources.Load<GameObject>("directorDeathmatch");
-        ps.directorAssault = Resources.Load<GameObject>("directorAssault");
-        ps.directorTraining = Resources.Load<GameObject>("directorTraining");
+        AddPlayerSpawner(new GameObject("PlayerSpawner", typeof(PhotonView)));
 
         new GameObject("MenuCreator").AddComponent<MenuCreator>().menuPrefab = menuPrefab;
     }

@@ -29,4 +29,19 @@ public static partial class Scenes
     static partial void BuildMultiplayerUI(Transform screen);
 
     public static void AddRoom(string[] args) { AddRoomImpl(args); }
+
+    // PlayerSpawner with its inspector values: the player models and the mode directors.
+    internal static PlayerSpawner AddPlayerSpawner(GameObject go)
+    {
+        PlayerSpawner ps = go.AddComponent<PlayerSpawner>();
+        ps.models = new GameObject[12];
+        for (int i = 0; i < ps.models.Length; i++) ps.models[i] = Resources.Load<GameObject>("PlayerModel" + i);
+        ps.directorDemo = Resources.Load<GameObject>("directorDemo");
+        ps.directorSurvive = Resources.Load<GameObject>("directorSurvive");
+        ps.directorDefence = Resources.Load<GameObject>("directorDefence");
+        ps.directorDeathmatch = Resources.Load<GameObject>("directorDeathmatch");
+        ps.directorAssault = Resources.Load<GameObject>("directorAssault");
+        ps.directorTraining = Resources.Load<GameObject>("directorTraining");
+        return ps;
+    }
 }
