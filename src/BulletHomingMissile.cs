@@ -27,18 +27,11 @@ public class BulletHomingMissile : BulletSlow
         }
     }
 
-    void OnEnable()
+    protected override void OnEnable()
     {
-        if (myTrailRenderer != null)
-        {
-            myTrailRenderer.Clear();
-        }
-        start = true;
-        collided = false;
-        travelledDistance = 0f;
+        base.OnEnable();
         target = null;
         searchTime = 0f;
-        ShowBullet(true);
     }
 
     void Update()

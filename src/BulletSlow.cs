@@ -27,7 +27,7 @@ public class BulletSlow : Bullet
         myParticleSystem = GetComponentInChildren<ParticleSystem>();
     }
 
-    void OnEnable()
+    protected virtual void OnEnable()
     {
         if (myTrailRenderer != null)
         {
