@@ -39,8 +39,7 @@ public static class PhotonNetwork
 
     // Stand-in server settings: its latency (ms), the region its ping test finds best, whether it answers at all.
     public static int StandInPing = 30;
-    public static CloudRegionCode StandInBestRegion = CloudRegionCode.eu;
-    public static bool StandInUnreachable;
+    const CloudRegionCode BestRegion = CloudRegionCode.eu;
     // Every RPC that left this client for the others: { viewID, method name, PhotonTargets, object[] args }.
     public static readonly List<object[]> StandInSentRpcs = new List<object[]>();
 
@@ -81,7 +80,7 @@ public static class PhotonNetwork
     public static bool ConnectUsingSettings(string gameVersion)
     {
         CloudRegionCode best = Region.Parse(PlayerPrefs.GetString(BestRegionKey, string.Empty));
-        return Connect(best == CloudRegionCode.none ? StandInBestRegion : best, best == CloudRegionCode.none);
+        return Connect(best == CloudRegionCode.none ? BestRegion : best, best == CloudRegionCode.none);
     }
 
     public static bool ConnectToRegion(CloudRegionCode region, string gameVersion)
@@ -101,12 +100,6 @@ public static class PhotonNetwork
         state = Net.Connecting;
         Later(() =>
         {
-            if (StandInUnreachable)
-            {
-                state = Net.Disconnected;
-                Send("OnFailedToConnectToPhoton", DisconnectCause.ExceptionOnConnect);
-                return;
-            }
             if (storeBest) PlayerPrefs.SetString(BestRegionKey, r.ToString());
             region = r;
             peer.Sample(true);
@@ -519,37 +512,6 @@ public static class PhotonNetwork
         return p;
     }
 
-    // Another player leaves the room this client is in; when it was the master, the lowest id takes over.
-    public static void StandInPlayerLeave(PhotonPlayer other)
-    {
-        if (offline || current == null || other == null || other == local) return;
-        Room r = current;
-        Later(() =>
-        {
-            if (!r.players.Contains(other)) return;
-            bool wasMaster = other.ID == r.masterId;
-            r.Remove(other);
-            if (wasMaster && r.masterId != 0) Send("OnMasterClientSwitched", PhotonPlayer.Find(r.masterId));
-            Send("OnPhotonPlayerDisconnected", other);
-        });
-    }
-
-    // The server drops this client (a timeout): OnConnectionFail and OnDisconnectedFromPhoton a frame later.
-    public static void StandInDropConnection()
-    {
-        if (offline || state == Net.Disconnected) return;
-        bool wasInRoom = LeaveServerRoom();
-        state = Net.Disconnected;
-        region = CloudRegionCode.none;
-        session++;
-        Later(() =>
-        {
-            if (wasInRoom) Send("OnLeftRoom");
-            Send("OnConnectionFail", DisconnectCause.DisconnectByServerTimeout);
-            Send("OnDisconnectedFromPhoton");
-        });
-    }
-
     // Back to a fresh client and an empty server (also run by EngineLoop.Reset).
     public static void StandInReset()
     {
@@ -572,7 +534,5 @@ public static class PhotonNetwork
         sendRate = 20;
         sendRateOnSerialize = 10;
         StandInPing = 30;
-        StandInBestRegion = CloudRegionCode.eu;
-        StandInUnreachable = false;
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine.Audio
 
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
         public bool GetFloat(string name, out float value) { return values.TryGetValue(name, out value); }
-        public bool ClearFloat(string name) { return values.Remove(name); }
     }
 }
 
@@ -37,7 +36,6 @@ namespace UnityEngine
         public bool loop, mute, playOnAwake = true;
         [NonSerialized] bool playing;
         [NonSerialized] float startedAt;
-        [NonSerialized] public AudioClip lastOneShot;
 
         // A clip plays for length / |pitch| seconds of real time unless it loops.
         public bool isPlaying
@@ -57,8 +55,6 @@ namespace UnityEngine
             startedAt = Time.realtimeSinceStartup;
         }
         public void Stop() { playing = false; }
-        public void PlayOneShot(AudioClip c) { lastOneShot = c; }
-        public void PlayOneShot(AudioClip c, float volumeScale) { lastOneShot = c; }
 
         protected internal override void OnEngineEnable() { if (playOnAwake) Play(); }
         protected internal override void OnEngineDisable() { playing = false; }

@@ -123,7 +123,6 @@ namespace UnityEngine.Purchasing
             ProductDefinition[] defs = builder.products.ToArray();
             NextFrame.Post(() =>
             {
-                if (defs.Length == 0) { listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable); return; }
                 var c = new StandInStore.Controller(listener, defs);
                 listener.OnInitialized(c, c);
             });
@@ -184,7 +183,6 @@ namespace UnityEngine.Purchasing
         {
             readonly IStoreListener listener;
             readonly ProductCollection collection;
-            bool busy;
 
             internal Controller(IStoreListener listener, ProductDefinition[] defs)
             {
@@ -200,11 +198,8 @@ namespace UnityEngine.Purchasing
 
             public void InitiatePurchase(Product product)
             {
-                if (busy) { NextFrame.Post(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending)); return; }
-                busy = true;
                 NextFrame.Post(() =>
                 {
-                    busy = false;
                     if (product == null || !collection.all.Contains(product) || !product.availableToPurchase)
                         listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
                     else if (product.definition.type != ProductType.Consumable && owned.Contains(product.definition.id))
