@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// Relays HUD and armory button presses to whoever listens (PlayerController, PlayerSpawner).
+// Relays HUD button presses to whoever listens (PlayerController); PlayerSpawner subscribes to PlayerModelChangeEvent.
 public class ButtonsListener : MonoBehaviour
 {
     public delegate void PlayerWeaponFireAutoAction(bool fire);
@@ -14,17 +14,6 @@ public class ButtonsListener : MonoBehaviour
         if (OnPlayerWeaponFireAuto != null)
         {
             OnPlayerWeaponFireAuto(fire);
-        }
-    }
-
-    // PlayerSpawner respawns the player with the model stored under ArmoryManager.playerKey.
-    public void PlayerModelChange(int modelNum)
-    {
-        PlayerPrefs.SetInt(ArmoryManager.playerKey, modelNum);
-        PlayerPrefs.Save();
-        if (PlayerModelChangeEvent != null)
-        {
-            PlayerModelChangeEvent(modelNum);
         }
     }
 }

@@ -62,7 +62,6 @@ namespace UnityEngine
     {
         [NonSerialized] internal List<Coroutine> coroutines = new List<Coroutine>();
         [NonSerialized] internal List<EngineLoop.Invocation> invokes = new List<EngineLoop.Invocation>();
-        public bool useGUILayout;
 
         public static void print(object message) { Debug.Log(message); }
 
@@ -99,8 +98,7 @@ namespace UnityEngine
             coroutines.Clear();
         }
 
-        public void Invoke(string method, float time) { invokes.Add(new EngineLoop.Invocation { method = method, at = Time.time + time, rate = -1 }); }
-        public void InvokeRepeating(string method, float time, float rate) { invokes.Add(new EngineLoop.Invocation { method = method, at = Time.time + time, rate = rate }); }
+        public void Invoke(string method, float time) { invokes.Add(new EngineLoop.Invocation { method = method, at = Time.time + time }); }
         public void CancelInvoke() { invokes.Clear(); }
         public void CancelInvoke(string method) { invokes.RemoveAll(i => i.method == method); }
         public bool IsInvoking(string method) { return invokes.Any(i => i.method == method); }

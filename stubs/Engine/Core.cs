@@ -16,11 +16,7 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad { get { return time - levelStart; } }
-        public static float fixedDeltaTime = 0.02f;
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static int frameCount { get; private set; }
-        static float levelStart;
         internal static void Advance(float step)
         {
             frameCount++;
@@ -30,25 +26,20 @@ namespace UnityEngine
             unscaledTime += step;
             realtimeSinceStartup += step;
         }
-        internal static void LevelLoaded() { levelStart = time; }
-        internal static void ResetClock() { timeScale = 1; deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = levelStart = 0; frameCount = 0; }
+        internal static void ResetClock() { timeScale = 1; deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = 0; frameCount = 0; }
     }
 
     public static class Debug
     {
         public static TextWriter Out = Console.Out;
-        public static bool isDebugBuild { get { return true; } }
         static void Write(string kind, object m) { Out.WriteLine(kind + (m == null ? "Null" : m.ToString())); }
         public static void Log(object m) { Write("[log] ", m); }
         public static void Log(object m, Object context) { Write("[log] ", m); }
-        public static void LogFormat(string f, params object[] a) { Write("[log] ", string.Format(f, a)); }
         public static void LogWarning(object m) { Write("[warning] ", m); }
         public static void LogWarning(object m, Object context) { Write("[warning] ", m); }
         public static void LogError(object m) { Write("[error] ", m); }
         public static void LogError(object m, Object context) { Write("[error] ", m); }
         public static void LogException(Exception e) { Write("[exception] ", e); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c = default(Color), float d = 0) { }
-        public static void DrawRay(Vector3 a, Vector3 dir, Color c = default(Color), float d = 0) { }
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
@@ -64,13 +55,9 @@ namespace UnityEngine
     public static class Application
     {
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return false; } }
         public static string identifier { get { return "com.vehicleshooter.game"; } }
         public static string version { get { return "1.0"; } }
-        public static string persistentDataPath { get { return Path.GetTempPath(); } }
         public static int targetFrameRate = -1;
-        public static bool runInBackground;
 
         public static SystemLanguage systemLanguage
         {
@@ -104,15 +91,12 @@ namespace UnityEngine
         }
     }
 
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
     public static class Screen
     {
         public static int width = 1280;
         public static int height = 720;
         public static float dpi = 160;
-        public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
-        public static int sleepTimeout;
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha0 = 48, Alpha1, Alpha2, Alpha3, A = 97, D = 100, S = 115, W = 119, Mouse0 = 323 }
@@ -120,34 +104,28 @@ namespace UnityEngine
     public static class Input
     {
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        static readonly HashSet<string> buttons = new HashSet<string>(), buttonsDown = new HashSet<string>(), buttonsUp = new HashSet<string>();
-        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+        static readonly HashSet<string> buttons = new HashSet<string>(), buttonsDown = new HashSet<string>();
+        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
         public static Vector3 mousePosition;
-        public static int touchCount { get { return 0; } }
 
         public static void SetAxis(string name, float value) { axes[name] = Mathf.Clamp(value, -1, 1); }
         public static void SetButton(string name, bool down)
         {
             if (down && buttons.Add(name)) buttonsDown.Add(name);
-            if (!down && buttons.Remove(name)) buttonsUp.Add(name);
+            if (!down) buttons.Remove(name);
         }
         public static void SetKey(KeyCode key, bool down)
         {
-            if (down && keys.Add(key)) keysDown.Add(key);
-            if (!down && keys.Remove(key)) keysUp.Add(key);
+            if (down) keys.Add(key);
+            else keys.Remove(key);
         }
-        internal static void EndFrame() { buttonsDown.Clear(); buttonsUp.Clear(); keysDown.Clear(); keysUp.Clear(); }
+        internal static void EndFrame() { buttonsDown.Clear(); }
         internal static void Clear() { axes.Clear(); buttons.Clear(); keys.Clear(); EndFrame(); }
 
         public static float GetAxis(string name) { float v; return axes.TryGetValue(name, out v) ? v : 0f; }
         public static float GetAxisRaw(string name) { return GetAxis(name); }
-        public static bool GetButton(string name) { return buttons.Contains(name); }
         public static bool GetButtonDown(string name) { return buttonsDown.Contains(name); }
-        public static bool GetButtonUp(string name) { return buttonsUp.Contains(name); }
         public static bool GetKey(KeyCode k) { return keys.Contains(k); }
-        public static bool GetKeyDown(KeyCode k) { return keysDown.Contains(k); }
-        public static bool GetKeyUp(KeyCode k) { return keysUp.Contains(k); }
-        public static bool GetMouseButton(int b) { return GetKey(KeyCode.Mouse0 + b); }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }

@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        internal class Invocation { public string method; public float at, rate; }
+        internal class Invocation { public string method; public float at; }
 
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -237,7 +237,7 @@ namespace UnityEngine
                 foreach (Invocation i in b.invokes.ToArray())
                 {
                     if (i.at > Time.time || !b.invokes.Contains(i)) continue;
-                    if (i.rate > 0) i.at += i.rate; else b.invokes.Remove(i);
+                    b.invokes.Remove(i);
                     Call(b, i.method);
                 }
             }

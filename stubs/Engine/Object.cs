@@ -8,15 +8,12 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
-
     public class Object
     {
         [NonSerialized] internal bool destroyed;
         [NonSerialized] static int nextId;
         [NonSerialized] readonly int instanceId = ++nextId;
         string objectName = "";
-        public HideFlags hideFlags;
 
         public virtual string name { get { return objectName; } set { objectName = value; } }
         public int GetInstanceID() { return instanceId; }
@@ -40,7 +37,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             EngineLoop.QueueDestroy(obj, Time.time + t);
         }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) EngineLoop.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object obj)
         {
             GameObject go = obj as GameObject ?? (obj is Component ? ((Component)obj).gameObject : null);

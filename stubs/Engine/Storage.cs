@@ -45,8 +45,6 @@ namespace UnityEngine
                 Uri.EscapeDataString(kv.Key) + "\t" + Uri.EscapeDataString(Convert.ToString(kv.Value, CultureInfo.InvariantCulture))));
         }
         public static bool HasKey(string key) { Load(); return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Load(); values.Remove(key); }
-        public static void DeleteAll() { Load(); values.Clear(); }
         public static void SetInt(string key, int v) { Load(); values[key] = v; }
         public static void SetFloat(string key, float v) { Load(); values[key] = v; }
         public static void SetString(string key, string v) { Load(); values[key] = v ?? ""; }
@@ -96,7 +94,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded { get { return name != null; } }
     }
 
     public static class SceneManager
@@ -110,7 +107,6 @@ namespace UnityEngine.SceneManagement
             builders.RemoveAll(b => b.Key == name);
             builders.Add(new KeyValuePair<string, Action>(name, build));
         }
-        public static int sceneCountInBuildSettings { get { return builders.Count; } }
         public static Scene GetActiveScene() { return active; }
 
         public static void LoadScene(int index) { LoadScene(builders[index].Key); }
@@ -131,7 +127,6 @@ namespace UnityEngine.SceneManagement
             int i = builders.FindIndex(b => b.Key == name);
             active = new Scene { name = name, buildIndex = i };
             EngineLoop.LoadScene(name, builders[i].Value);
-            Time.LevelLoaded();
             if (sceneLoaded != null) sceneLoaded(active, LoadSceneMode.Single);
         }
     }

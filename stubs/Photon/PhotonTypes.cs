@@ -11,7 +11,6 @@ public enum PhotonLogLevel { ErrorsOnly, Informational, Full }
 public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
 public enum ViewSynchronization { Off, ReliableDeltaCompressed, Unreliable, UnreliableOnChange }
 public enum CloudRegionCode { eu, us, asia, jp, au, usw, sa, cae, kr, @in, ru, rue, none }
-public enum DisconnectCause { ExceptionOnConnect, DisconnectByServerTimeout }
 
 [AttributeUsage(AttributeTargets.Method)]
 public class PunRPC : Attribute { }
@@ -80,7 +79,6 @@ public class PhotonPlayer
     }
 
     public int ID { get; internal set; }
-    public bool IsLocal { get { return isLocal; } }
     public string NickName { get { return nickName; } set { nickName = value ?? string.Empty; } }
     public Hashtable CustomProperties { get { return props; } }
     public bool IsMasterClient { get { return PhotonNetwork.room != null ? PhotonNetwork.room.masterId == ID : isLocal && PhotonNetwork.offlineMode; } }
@@ -165,7 +163,6 @@ public class Room : RoomInfo
 
     public new bool IsOpen { get { return open; } set { open = value; } }
     public new bool IsVisible { get { return visible; } set { visible = value; } }
-    public string[] PropertiesListedInLobby { get { return lobbyProps; } }
     internal bool IsFull { get { return maxPlayers > 0 && players.Count >= maxPlayers; } }
 
     internal void Add(PhotonPlayer p)

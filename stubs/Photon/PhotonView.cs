@@ -30,7 +30,6 @@ public class PhotonView : Photon.MonoBehaviour
         }
     }
 
-    public object[] instantiationData { get { return instData; } set { instData = value; } }
     public bool isSceneView { get { return id / PhotonNetwork.MaxViewIds == 0; } }
     public PhotonPlayer owner { get { return PhotonPlayer.Find(ownerId); } }
 

@@ -37,7 +37,6 @@ namespace UnityEngine.AI
     {
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
         public float baseOffset { get; set; }
         public bool updatePosition { get; set; } = true;
@@ -48,8 +47,6 @@ namespace UnityEngine.AI
         [NonSerialized] Vector3 m_Destination;
 
         public bool isOnNavMesh { get { return isActiveAndEnabled; } }
-        public Vector3 destination { get { return m_Destination; } set { SetDestination(value); } }
-        public float remainingDistance { get { return hasPath ? Flat(m_Destination - transform.position).magnitude : 0f; } }
 
         public bool SetDestination(Vector3 target)
         {
@@ -59,12 +56,6 @@ namespace UnityEngine.AI
             return true;
         }
         public void ResetPath() { hasPath = false; velocity = Vector3.zero; }
-        public bool Warp(Vector3 newPosition)
-        {
-            ResetPath();
-            transform.position = new Vector3(newPosition.x, baseOffset, newPosition.z);
-            return true;
-        }
 
         static Vector3 Flat(Vector3 v) { return new Vector3(v.x, 0f, v.z); }
 

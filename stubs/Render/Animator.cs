@@ -53,7 +53,6 @@ namespace UnityEngine
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { triggers.Remove(id); }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-        public bool IsTriggerSet(int id) { return triggers.Contains(id); }
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { currentStateHash = stateNameHash; }
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { Play(StringToHash(stateName), layer, normalizedTime); }
@@ -67,13 +66,10 @@ namespace UnityEngine
         public float GetLayerWeight(int index) { return Get(layerWeights, index, index == 0 ? 1f : 0f); }
 
         public void SetIKPosition(AvatarIKGoal g, Vector3 p) { ikPos[g] = p; }
-        public Vector3 GetIKPosition(AvatarIKGoal g) { return Get(ikPos, g, Vector3.zero); }
         public void SetIKRotation(AvatarIKGoal g, Quaternion r) { ikRot[g] = r; }
-        public Quaternion GetIKRotation(AvatarIKGoal g) { return Get(ikRot, g, Quaternion.identity); }
         public void SetIKPositionWeight(AvatarIKGoal g, float w) { ikPosW[g] = Mathf.Clamp01(w); }
         public float GetIKPositionWeight(AvatarIKGoal g) { return Get(ikPosW, g, 0f); }
         public void SetIKRotationWeight(AvatarIKGoal g, float w) { ikRotW[g] = Mathf.Clamp01(w); }
-        public float GetIKRotationWeight(AvatarIKGoal g) { return Get(ikRotW, g, 0f); }
         public void SetLookAtWeight(float w) { lookAtWeight = Mathf.Clamp01(w); }
         public void SetLookAtPosition(Vector3 p) { lookAtPosition = p; }
 

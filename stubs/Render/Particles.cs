@@ -15,7 +15,6 @@ namespace UnityEngine
         [NonSerialized] bool playing, paused;
 
         public bool isPlaying { get { return playing && !paused; } }
-        public bool isPaused { get { return paused; } }
         public bool isStopped { get { return !playing; } }
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }

@@ -15,7 +15,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-        public bool receiveShadows = true;
         public Material[] sharedMaterials = new Material[1];
         [NonSerialized] bool ownsMaterial;
 
@@ -33,11 +32,6 @@ namespace UnityEngine
                 return sharedMaterial;
             }
             set { sharedMaterial = value; }
-        }
-        public Material[] materials
-        {
-            get { return (Material[])sharedMaterials.Clone(); }
-            set { sharedMaterials = (Material[])value.Clone(); ownsMaterial = false; }
         }
     }
 
@@ -169,7 +163,6 @@ namespace UnityEngine
             positions[index] = p;
         }
         public Vector3 GetPosition(int index) { return positions[index]; }
-        public void SetPositions(Vector3[] ps) { positions = (Vector3[])ps.Clone(); }
         public Gradient colorGradient { get { return gradient.Copy(); } set { gradient = value.Copy(); } }
         public Color startColor { get { return gradient.Evaluate(0f); } set { SetEnds(value, endColor); } }
         public Color endColor { get { return gradient.Evaluate(1f); } set { SetEnds(startColor, value); } }

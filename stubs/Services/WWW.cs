@@ -33,7 +33,6 @@ namespace UnityEngine
             done = true;
         }
 
-        public bool isDone { get { return done; } }
         public string error { get { return done ? failure : null; } }
         public byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
         public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }

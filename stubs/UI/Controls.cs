@@ -144,13 +144,6 @@ namespace UnityEngine.UI
             m_Options.AddRange(data);
             RefreshShownValue();
         }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
-        }
     }
 
     public class InputField : Selectable

@@ -85,7 +85,6 @@ namespace UnityEngine.Events
             else if (arg != null) throw new ArgumentException("Unsupported persistent argument type " + arg.GetType());
             m_PersistentCalls.Add(c);
         }
-        public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
         public void RemoveAllListeners() { Calls.Clear(); }
 
         protected void AddCall(Delegate d) { if (d != null) Calls.Add(d); }
