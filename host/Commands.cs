@@ -187,6 +187,12 @@ public static class Commands
     {
         foreach (NetworkScoreCounter s in EngineLoop.All<NetworkScoreCounter>())
             Print(string.Format(Inv, "score player {0} team {1}: score {2} kills {3} deaths {4}", s.playerId, s.teamId, s.score, s.kills, s.deaths));
+        foreach (Radar r in EngineLoop.All<Radar>())
+            Print("radar " + r.transform.root.name + ": " + string.Join(", ", r.GetComponentsInChildren<RadarArrow>()
+                .Select(a => a.arrowRenderers.FirstOrDefault(x => x.enabled)).Where(x => x != null).Select(x => x.name).OrderBy(x => x)));
+        foreach (Radar2 r in EngineLoop.All<Radar2>())
+            Print("radar2 " + r.transform.root.name + ": " + string.Join(", ", r.GetComponentsInChildren<MeshFilter>()
+                .Where(f => f.sharedMesh != null).Select(f => f.sharedMesh.name).OrderBy(x => x)));
         foreach (CharacterStats c in EngineLoop.All<CharacterStats>())
         {
             NetworkAgent n = c.GetComponent<NetworkAgent>();
