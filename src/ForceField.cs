@@ -73,4 +73,15 @@ public class ForceField : MonoBehaviour
             }
         }
     }
+
+    // The vehicle's force field: ComponentFinder's, else the first one below the component.
+    public static ForceField Find(Component c)
+    {
+        ComponentFinder componentFinder = c.transform.root.GetComponent<ComponentFinder>();
+        if (componentFinder != null && componentFinder.forceField != null)
+        {
+            return componentFinder.forceField;
+        }
+        return c.GetComponentInChildren<ForceField>(true);
+    }
 }

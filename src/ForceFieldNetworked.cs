@@ -14,15 +14,7 @@ public class ForceFieldNetworked : MonoBehaviour
     void Awake()
     {
         networkAgent = transform.root.GetComponent<NetworkAgent>();
-        ComponentFinder componentFinder = transform.root.GetComponent<ComponentFinder>();
-        if (componentFinder != null)
-        {
-            forceField = componentFinder.forceField;
-        }
-        if (forceField == null)
-        {
-            forceField = GetComponentInChildren<ForceField>(true);
-        }
+        forceField = ForceField.Find(this);
         if (forceField != null)
         {
             baseScale = forceField.transform.localScale;

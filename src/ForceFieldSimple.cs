@@ -11,15 +11,7 @@ public class ForceFieldSimple : MonoBehaviour
     void Awake()
     {
         networkAgent = transform.root.GetComponent<NetworkAgent>();
-        ComponentFinder componentFinder = transform.root.GetComponent<ComponentFinder>();
-        if (componentFinder != null)
-        {
-            forceField = componentFinder.forceField;
-        }
-        if (forceField == null)
-        {
-            forceField = GetComponentInChildren<ForceField>(true);
-        }
+        forceField = ForceField.Find(this);
         if (networkAgent != null)
         {
             networkAgent.ForceFieldSimple = this;
