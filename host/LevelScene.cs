@@ -1,8 +1,7 @@
 // The level scenes "game_level0".. as the editor saved them, one builder for all by level number: ground,
 // walls and rocks, spawn points, camera, enemies standing in the level (none in PVP modes; bases in base
 // modes), the GameManager with the game screens and their controls, and PlayerSpawner with its models and
-// directors, and the controls layout editor whose live controls are the HUD's. LevelControls is the scene
-// object the HUD buttons call to reach the vehicle spawned at run time.
+// directors, and the controls layout editor whose live controls are the HUD's.
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -191,7 +190,6 @@ public static class LevelScene
         gm.defaultScreen = S.GameMainUI;
         gm.clickSource = root.AddComponent<AudioSource>();
         gm.clickSource.playOnAwake = false;
-        LevelControls lc = root.AddComponent<LevelControls>();
         ButtonsListener listener = root.AddComponent<ButtonsListener>();
 
         // The HUD: sticks, the third-person touch pad with its fire button, weapon, ability, chat and mode buttons.
@@ -214,7 +212,7 @@ public static class LevelScene
         Transform weapons = UiKit.Node(m, "WeaponButtons", 0, 250, 360, 90).transform;
         for (int i = 0; i < 3; i++)
         {
-            Button b = Btn(weapons, "WeaponButton" + i, null, null, lc, "WeaponChange", i);
+            Button b = Btn(weapons, "WeaponButton" + i, null, null, listener, "WeaponChange", i);
             b.transform.localPosition = new Vector3(-100 + 100 * i, 0, 0);
             b.gameObject.AddComponent<WeaponButtonHelper>().weaponType = (WeaponManager.WeaponType)i;
             UiKit.Text(b.transform, "Text", "", false);
@@ -224,15 +222,15 @@ public static class LevelScene
         Transform specials = UiKit.Node(m, "SpecialButtons", 250, 0, 90, 90).transform;
         for (int i = 0; i < 4; i++)
         {
-            Button b = Btn(specials, "SpecialButton" + i, null, null, lc, "SpecialFire", i);
+            Button b = Btn(specials, "SpecialButton" + i, null, null, listener, "SpecialFire", i);
             b.transform.localPosition = new Vector3(0, 100 * i - 100, 0);
             b.gameObject.AddComponent<WeaponSpecialButtonHelper>();
             UiKit.Text(b.transform, "Text", abilities[i].Replace("Text", ""), false);
             Images(b.transform, "CooldownImage", "FlashImage", "ErrorImage");
         }
         string[] chat = { "ChatAttackText", "ChatDefendText", "ChatHelpText", "ChatThanksText" };
-        for (int i = 0; i < 4; i++) Btn(m, "ChatButton" + i, chat[i], chat[i].Substring(4).Replace("Text", "!"), lc, "Chat", i);
-        Btn(m, "DroneModeButton", "DroneModeText", "Drones", lc, "SwitchDroneMode");
+        for (int i = 0; i < 4; i++) Btn(m, "ChatButton" + i, chat[i], chat[i].Substring(4).Replace("Text", "!"), listener, "Chat", i);
+        Btn(m, "DroneModeButton", "DroneModeText", "Drones", listener, "SwitchDroneMode");
         Btn(m, "CameraModeButton", "CameraModeText", "Camera", sm, "ThirdPersonModeSwitch");
         Btn(m, "PauseButton", "PauseText", "Pause", gm, "ChangeMode", S.GamePauseUI);
         Btn(m, "HelpButton", "HelpText", "Help", gm, "ChangeMode", S.GameTutorialUI);
@@ -315,34 +313,5 @@ public static class LevelScene
             if (i < 2) csm.controlElements[i].rectTransformChild = live[i].GetComponent<JoystickAdvanced>().joystickHandle;
         }
         root.SetActive(true);
-    }
-}
-
-// The HUD's calls that reach the vehicle spawned at run time and the spawner's chat.
-public class LevelControls : MonoBehaviour
-{
-    static PlayerController Player
-    {
-        get { return PlayerSpawner.myActivePlayer != null ? PlayerSpawner.myActivePlayer.GetComponent<PlayerController>() : null; }
-    }
-
-    public void WeaponChange(int slot)
-    {
-        if (Player != null) Player.WeaponChange((WeaponManager.WeaponType)slot);
-    }
-
-    public void SpecialFire(int ability)
-    {
-        if (Player != null) Player.WeaponSpecialFire(ability);
-    }
-
-    public void SwitchDroneMode()
-    {
-        DroneModeControl.SwitchDroneModeRemote();
-    }
-
-    public void Chat(int messageType)
-    {
-        ObjectFinder.GetPlayerSpawner().SendChatRPC(messageType);
     }
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 
-// Relays HUD button presses to whoever listens (PlayerController); PlayerSpawner subscribes to PlayerModelChangeEvent.
+// Relays HUD button presses to whoever listens (PlayerController) and to the spawned vehicle, the drones and
+// the chat; PlayerSpawner subscribes to PlayerModelChangeEvent.
 public class ButtonsListener : MonoBehaviour
 {
     public delegate void PlayerWeaponFireAutoAction(bool fire);
@@ -15,5 +16,36 @@ public class ButtonsListener : MonoBehaviour
         {
             OnPlayerWeaponFireAuto(fire);
         }
+    }
+
+    static PlayerController Player
+    {
+        get { return PlayerSpawner.myActivePlayer != null ? PlayerSpawner.myActivePlayer.GetComponent<PlayerController>() : null; }
+    }
+
+    public void WeaponChange(int slot)
+    {
+        if (Player != null)
+        {
+            Player.WeaponChange((WeaponManager.WeaponType)slot);
+        }
+    }
+
+    public void SpecialFire(int ability)
+    {
+        if (Player != null)
+        {
+            Player.WeaponSpecialFire(ability);
+        }
+    }
+
+    public void SwitchDroneMode()
+    {
+        DroneModeControl.SwitchDroneModeRemote();
+    }
+
+    public void Chat(int messageType)
+    {
+        ObjectFinder.GetPlayerSpawner().SendChatRPC(messageType);
     }
 }
