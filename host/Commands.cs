@@ -156,11 +156,14 @@ public static class Commands
             d.pressPosition = d.position;
             pointers[name] = d;
         }
+        // A desktop pointer: the mouse is where it presses and drags.
+        Input.mousePosition = d.position;
         if (kind == "down") foreach (IPointerDownHandler h in g.GetComponents<IPointerDownHandler>()) h.OnPointerDown(d);
         if (kind == "drag")
         {
             d.delta = v.Value;
             d.position += v.Value;
+            Input.mousePosition = d.position;
             foreach (IDragHandler h in g.GetComponents<IDragHandler>()) h.OnDrag(d);
         }
         if (kind == "up")
@@ -196,8 +199,12 @@ public static class Commands
         foreach (CharacterStats c in EngineLoop.All<CharacterStats>())
         {
             NetworkAgent n = c.GetComponent<NetworkAgent>();
-            Print(string.Format(Inv, "char {0} team {1} health {2:F0}/{3:F0} at {4}", c.name,
-                n != null ? n.TeamId.ToString(Inv) : "?", c.currentHealth, c.maxHealth, c.transform.position));
+            ComponentFinder parts = c.GetComponent<ComponentFinder>();
+            Print(string.Format(Inv, "char {0} team {1} health {2:F0}/{3:F0} at {4} aiming {5:F0} bar {6}", c.name,
+                n != null ? n.TeamId.ToString(Inv) : "?", c.currentHealth, c.maxHealth, c.transform.position,
+                parts != null ? parts.WeaponPlatform().eulerAngles.y : c.transform.eulerAngles.y, c.healthFill != null ? c.healthFill.color.ToString() : "none"));
         }
+        if (Camera.main != null)
+            Print(string.Format(Inv, "camera at {0} facing {1:F0}", Camera.main.transform.position, Camera.main.transform.eulerAngles.y));
     }
 }
