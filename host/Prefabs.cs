@@ -272,10 +272,11 @@ public static class LevelPrefabs
             Reg(g);
         }
 
-        // Radar's arrow: one renderer per kind (0 enemy, 1 bonus, 2 ally). Radar2's: one mesh per kind.
+        // Radar's arrow: one renderer per kind (0 enemy, 1 bonus, 2 ally), saved hidden. Radar2's: one mesh per kind.
         var arrow = new GameObject("RadarArrow");
         arrow.AddComponent<RadarArrow>().arrowRenderers = new[] { "EnemyArrow", "BonusArrow", "AllyArrow" }
             .Select(n => (Renderer)Shape(Child(arrow.transform, n, 0, 0, 3), n + "Mesh")).ToArray();
+        foreach (Renderer r in arrow.GetComponent<RadarArrow>().arrowRenderers) r.enabled = false;
         Reg(arrow);
         var arrow2 = new GameObject("RadarArrow2");
         Shape(arrow2, "RadarArrowMesh");

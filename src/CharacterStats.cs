@@ -60,11 +60,19 @@ public class CharacterStats : MonoBehaviour
         {
             searhableCharacters.Add(searchable);
         }
+        PlayerSpawner.OnPlayerTeamChange += TeamChange;
     }
 
     void OnDisable()
     {
         searhableCharacters.Remove(searchable);
+        PlayerSpawner.OnPlayerTeamChange -= TeamChange;
+    }
+
+    // The local player changed team: allies and enemies swap their bar colours.
+    void TeamChange(int newTeamId)
+    {
+        ReInitializeHealthSlider();
     }
 
     // A new owner (master switch) takes over the last health it received.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 // The slots around a player that its protector drones keep. Each drone keeps the slot it got; the
@@ -10,10 +11,10 @@ public class DroneFormationHelper : MonoBehaviour
 
     private Dictionary<Transform, Transform> takenBy = new Dictionary<Transform, Transform>();
 
-    // Healers take the healer slots when there are any. Returns null when every slot is taken.
+    // Healers take a healer slot first, else a formation slot. Returns null when every slot is taken.
     public Transform getFormationPosition(Transform drone, bool healer)
     {
-        Transform[] slots = healer && healerPositions.Length > 0 ? healerPositions : formationPositions;
+        IEnumerable<Transform> slots = healer ? healerPositions.Concat(formationPositions) : formationPositions;
         Transform free = null;
         Transform owner;
         foreach (Transform slot in slots)

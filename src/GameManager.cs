@@ -67,6 +67,7 @@ public class GameManager : UIManager
 
     void Awake()
     {
+        LocalisationManager.Initialise();
         FindComponents();
     }
 
