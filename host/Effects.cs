@@ -1,8 +1,9 @@
-// World effects as the editor placed them: the level's weather cycle on its sun light with the rain particles,
-// the storm flashes with thunder, a fire (flames, smoke, flickering light), a blinking beacon, a lightning arc,
-// the spawn beam and the scene helpers; the effect parts of each player model (laser sight, antenna, level
-// health bar, tracks, hover pads, humanoid body with animator and melee weapon, energy arc); the menu's mixer
-// sliders and TimeManager; and the "effects" command's report of their state.
+// World effects as the editor placed them: the level's weather cycle on its sun light with the rain particles, the
+// high and low quality water of the graphics settings, the storm flashes with thunder, a fire (flames, smoke,
+// flickering light), a blinking beacon, a lightning arc, the spawn beam and the scene helpers; the effect parts of
+// each player model (laser sight, antenna, level health bar, tracks, hover pads, humanoid body with animator and
+// melee weapon, energy arc); the menu's mixer sliders and TimeManager; and the "effects" command's report of their
+// state.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -82,7 +83,12 @@ public static partial class Scenes
         weather.weatherEffect = Part(weather.transform, "Rain", new Vector3(0, 15, 0));
         Particles(weather.weatherEffect.transform, "RainDrops", 1.2f, 400f);
         Particles(weather.weatherEffect.transform, "RainSplashes", 0.4f, 150f);
-        foreach (GraphicsSettingsHelper g in UnityEngine.Object.FindObjectsOfType<GraphicsSettingsHelper>()) g.weatherManager = weather;
+        foreach (GraphicsSettingsHelper g in UnityEngine.Object.FindObjectsOfType<GraphicsSettingsHelper>())
+        {
+            g.weatherManager = weather;
+            g.highSettingsWater = Part(root, "WaterHigh", new Vector3(0, -0.2f, 0), typeof(MeshFilter), typeof(MeshRenderer));
+            g.lowSettingsWater = Part(root, "WaterLow", new Vector3(0, -0.2f, 0), typeof(MeshFilter), typeof(MeshRenderer));
+        }
 
         Light flash = Lamp(fx, "StormLight", new Vector3(0, 30, 0), LightType.Directional, 0.2f);
         var storm = flash.gameObject.AddComponent<WeatherManagerStorm>();
@@ -203,6 +209,8 @@ public static partial class Scenes
                 w.weatherEffect.activeSelf ? "shown, rate " + w.weatherEffect.GetComponentInChildren<ParticleSystem>().emission.rateOverTime.constant : "hidden");
         foreach (WeatherManagerStorm s in EngineLoop.All<WeatherManagerStorm>())
             P("storm {0}: light {1:F2}, thunder {2}", Id(s), s.mainGameLight.intensity, s.thunderSounds.Any(t => t.isPlaying) ? "playing" : "quiet");
+        foreach (GraphicsSettingsHelper g in EngineLoop.All<GraphicsSettingsHelper>())
+            P("water: high {0}, low {1}", g.highSettingsWater.activeSelf ? "shown" : "hidden", g.lowSettingsWater.activeSelf ? "shown" : "hidden");
         foreach (LightBlink b in EngineLoop.All<LightBlink>()) P("blink {0}: light {1:F2}", Id(b), b.GetComponent<Light>().intensity);
         foreach (FireLight f in EngineLoop.All<FireLight>())
         {

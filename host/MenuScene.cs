@@ -141,6 +141,7 @@ public static partial class Scenes
 
         var login = UiKit.Screen<UIScreenSimple>(r, "LoginScreen", S.MenuLoginUI);
         UiKit.Text(login.transform, "LoginInfoText", "Sign in to use leaderboards and cloud save");
+        MButton(login.transform, "SignInButton_Login", "SignInText", "Sign in", login.gameObject.AddComponent<GooglePGSHelper>(), "SignIn");
         Go(login.transform, "BackButton_Login", "BackText", "Back", S.Previous);
 
         var crystals = UiKit.Screen<UIScreenSimple>(r, "GetCrystalsScreen", S.MenuGetCrystalsUI, true);

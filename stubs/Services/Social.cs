@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Social / UnityEngine.SocialPlatforms, Google Play Games' PlayGamesPlatform and the
 // game's GooglePGSHelper sign-in helper: there is no sign-in service here, so nobody is signed in,
-// Authenticate answers false, score and achievement reports answer false, and the UI calls only log.
+// Authenticate answers false (the helper shows the UI's "loginFailed" notification), score and achievement
+// reports answer false, and the UI calls only log.
 using System;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
@@ -78,7 +79,8 @@ namespace GooglePlayGames
     }
 }
 
-public static class GooglePGSHelper
+// The helper is also a scene component, so that the login screen's sign-in button can call SignIn.
+public class GooglePGSHelper : MonoBehaviour
 {
     public static bool ShowLeaderboardAfterLogin;
     public static bool SaveAfterLogin;
@@ -91,18 +93,16 @@ public static class GooglePGSHelper
         Social.localUser.Authenticate(OnAuthenticated);
     }
 
+    public void SignIn() { Initialise(); }
+
+    // Nobody can sign in here: a failed sign-in is shown through the game's UI manager, ShowNotification("loginFailed").
     static void OnAuthenticated(bool success)
     {
-        if (!success) return;
-        if (ShowLeaderboardAfterLogin)
+        if (success) return;
+        foreach (MonoBehaviour ui in EngineLoop.All<MonoBehaviour>())
         {
-            ShowLeaderboardAfterLogin = false;
-            Social.ShowLeaderboardUI();
-        }
-        if (SaveAfterLogin)
-        {
-            SaveAfterLogin = false;
-            CloudSynchronise(false);
+            System.Reflection.MethodInfo show = ui.GetType().GetMethod("ShowNotification", new[] { typeof(string) });
+            if (show != null) show.Invoke(ui, new object[] { "loginFailed" });
         }
     }
 
