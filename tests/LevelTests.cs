@@ -59,7 +59,7 @@ public class LevelTests
         Assert.Equal(PlayerSpawner.GameMode.Single, PlayerSpawner.MyGameMode);
         Assert.NotNull(GameObject.Find("directorSurvive(Clone)"));
         Assert.Single(NetworkScoreCounter.NetworkScoreCounters);
-        Vector3 behind = Player.transform.position + Camera.main.GetComponent<CameraFollow>().offset;
+        Vector3 behind = Player.GetComponent<ComponentFinder>().LookControlHorizontal.GetChild(0).position;
         Assert.True(Vector3.Distance(Camera.main.transform.position, behind) < 0.5f);
     }
 
@@ -82,11 +82,13 @@ public class LevelTests
         Do("click SpecialButton1", "frames 1");
         Assert.True(Find<Transform>("SpecialButton1/ErrorImage").gameObject.activeSelf);
 
-        // Third person: the touch pad turns the vehicle and its fire button fires the active weapon.
+        // Third person: a drag to the left on the touch pad turns the vehicle and the camera left, and its fire button
+        // fires the active weapon.
         float yaw = platform.eulerAngles.y;
-        Do("click CameraModeButton", "click WeaponButton1", "down TouchPad 350 -200", "drag TouchPad 40 0", "seconds 1", "up TouchPad", "frames 1");
+        Do("click CameraModeButton", "click WeaponButton1", "down TouchPad 350 -200", "drag TouchPad -40 0", "seconds 1", "up TouchPad", "frames 1");
         Assert.True(SettingsManager.enableThirdPersonMode);
-        Assert.NotEqual(yaw, platform.eulerAngles.y, 0);
+        Assert.True(Mathf.DeltaAngle(yaw, platform.eulerAngles.y) < -5);
+        Assert.True(Mathf.Abs(Mathf.DeltaAngle(platform.eulerAngles.y, Camera.main.transform.eulerAngles.y)) < 5);
         Assert.True(int.Parse(Find<Text>("WeaponButton1/Text").text) < 10);
     }
 
@@ -148,6 +150,9 @@ public class LevelTests
         Transform slot = Player.GetComponentInChildren<DroneFormationHelper>().formationPositions[0];
         Assert.True(Vector3.Distance(drone.transform.position, new Vector3(slot.position.x, drone.transform.position.y, slot.position.z)) < 1.5f);
         Assert.Equal(0, GameObject.Find("EnemyTurret0").GetComponent<NetworkAgent>().TeamIdAi);
+        DroneFormationHelper formation = Player.GetComponentInChildren<DroneFormationHelper>();
+        Assert.Same(formation.healerPositions[0], formation.getFormationPosition(new GameObject("Healer1").transform, true));
+        Assert.Contains(formation.getFormationPosition(new GameObject("Healer2").transform, true), formation.formationPositions);
         Do("click DroneModeButton", "frames 1");
         Assert.False(DroneModeControl.DefenceMode || drone.Protector);
     }
@@ -232,13 +237,14 @@ public class LevelTests
     public void Job17_TheSwitchTeamButtonMovesThePlayerOfTheLargerTeamAndChatShowsInTheFeed()
     {
         string output = Commands.Run(new[] { "frames 3", "click MultiplayerButton", "seconds 1", "click CreateServerButton", "frames 5",
-            "dropdown ServerModeDropdown 0", "click CreateButton", "seconds 1", "texts", "click SwitchTeamButton", "frames 10", "texts" }, Prefs());
+            "dropdown ServerModeDropdown 4", "click CreateButton", "seconds 1", "texts", "click SwitchTeamButton", "frames 10", "texts" }, Prefs());
         string[] parts = output.Split("> click SwitchTeamButton");
         Assert.Contains("text NotificationText: You joined the blue team", parts[0]);
         Assert.Contains("text NotificationText: You joined the red team", parts[1]);
         Assert.Equal(0, PlayerSpawner.TeamId);
         Assert.Equal(0, PlayerSpawner.myScoreCounter.teamId);
         Assert.Equal(Color.red, Find<Image>("RespawnButton").color);
+        Assert.Equal(Char("AllyBase").allyColor, Char("AllyBase").healthFill.color);
         Assert.Contains("text FeedText: Player 1: Help me!", Do("click RespawnButton", "frames 15", "click ChatButton2", "texts"));
     }
 }

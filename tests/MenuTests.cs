@@ -68,7 +68,7 @@ public class MenuTests
     public void Job1_LaunchShowsTheMainMenuOverTheDemo()
     {
         string o = Run("frames 3; show; prefs");
-        Has(o, "screen MenuMainUI", "char PlayerModel6(Clone) team 0", "pref ProgrConstCountK = ", "game_level19 = 1", "plUnl6 = 1", "wpUnl30 = 1");
+        Has(o, "screen MenuMainUI", "char PlayerModel6(Clone) team 0", "radar PlayerModel6(Clone): \n", "pref ProgrConstCountK = ", "game_level19 = 1", "plUnl6 = 1", "wpUnl30 = 1");
         Assert.NotNull(GameObject.Find("directorDemo(Clone)"));
         Assert.True(PlayerSpawner.myActivePlayer.GetComponent<Ai>().enabled);
 
@@ -104,7 +104,7 @@ public class MenuTests
         string o = Run("frames 3; click SettingsButton; seconds 0.5; toggle MusicToggle off; toggle SoundsToggle off; toggle DynamicJoystickToggle on;" +
             "toggle ThirdPersonToggle off; slider SensitivitySlider 0.8; dropdown GraphicsDropdown 0; dropdown RegionDropdown 3; effects; prefs");
         Has(o, "pref enableMusic = 0", "pref enableSounds = 0", "pref enableDynJoy = 1", "pref enableThirdPerson = 0", "pref lookSensitivity = 0.8",
-            "pref graphicsQuality = 0", "Region = asia", "musicVol -80.0", "Weather: off");
+            "pref graphicsQuality = 0", "Region = asia", "musicVol -80.0", "Weather: off", "water: high hidden, low shown");
         Assert.Equal(LightShadows.None, Find<Light>("Directional Light").shadows);
 
         Has(Again("frames 3; click SettingsButton; seconds 0.5; texts; effects"), "GraphicsDropdownLabel: Minimum", "RegionDropdownLabel: Asia",
@@ -164,6 +164,7 @@ public class MenuTests
                 if (g.activeInHierarchy) Assert.Equal(lm.GetTextValue(g.name), g.GetComponent<Text>().text);
             }
         }
+        Has(Exec("click RespawnButton; frames 15; texts"), "text ChatHelpText: Help me!");
     }
 
     [Fact]
@@ -235,6 +236,7 @@ public class MenuTests
         Has(Run("frames 3; click LeaderboardButton; seconds 0.5; screens"), "PlayGamesPlatform: sign-in failed", "screen MenuLoginUI");
         Has(Exec("click BackButton_Login; seconds 0.5; screens; click CloudSaveButton; seconds 0.5; screens"), "screen MenuMainUI", "screen MenuLoginUI");
         Assert.True(GooglePGSHelper.ShowLeaderboardAfterLogin && GooglePGSHelper.SaveAfterLogin);
+        Has(Exec("click SignInButton_Login; frames 1; texts"), "text NotificationText: Sign-in failed");
     }
 
     [Fact]
