@@ -16,4 +16,14 @@ public class ButtonsListener : MonoBehaviour
             OnPlayerWeaponFireAuto(fire);
         }
     }
+
+    // Stores the chosen player model and tells PlayerSpawner to spawn it.
+    public static void PlayerModelChange(int modelNum)
+    {
+        PlayerPrefs.SetInt(ArmoryManager.playerKey, modelNum);
+        if (PlayerModelChangeEvent != null)
+        {
+            PlayerModelChangeEvent(modelNum);
+        }
+    }
 }
