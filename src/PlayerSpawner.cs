@@ -726,6 +726,7 @@ public class PlayerSpawner : Photon.PunBehaviour {
     void OnDisable()
     {
         StopAllCoroutines();
+        ButtonsListener.PlayerModelChangeEvent -= PlayerSpawn;
     }
 
     void OnApplicationQuit()
