@@ -81,6 +81,37 @@ public class ArmoryManager : MonoBehaviour
         }
     }
 
+    // A click on items[itemNum]: an owned player model is chosen and an owned weapon shown on the demo; an item
+    // not owned is bought for its price in crystals, or the get-crystals screen opens when they are too few.
+    public void ClickItem(int itemNum)
+    {
+        ArmoryItem item = items[itemNum];
+        string key = UnlockKey(item.itemType) + item.itemId;
+        if (PlayerPrefs.GetInt(key, 0) == 1)
+        {
+            if (item.itemType == ItemType.PlayerModel)
+            {
+                ButtonsListener.PlayerModelChange(item.itemId);
+            }
+            else if (item.itemType <= ItemType.Energy)
+            {
+                SelectWeapon(item.itemId);
+            }
+            return;
+        }
+
+        int price = PriceChecker.CheckPrice(item.itemType, item.itemId, int.Parse(item.priceText.text));
+        if (CrystalsManager.CrystalsCount < price)
+        {
+            ObjectFinder.GetMenuManager().ShowGetCrystalsScreen();
+            return;
+        }
+        CrystalsManager.changeCrystalsCount(-price);
+        PlayerPrefs.SetInt(key, 1);
+        PlayerPrefs.Save();
+        ReselectItem();
+    }
+
     // Shows a weapon on the demo model: bots subscribed to OnSelectWeaponEvent switch to it.
     public void SelectWeapon(int weaponNum)
     {
@@ -91,9 +122,10 @@ public class ArmoryManager : MonoBehaviour
         }
     }
 
-    // Selects the current item again after a purchase changed what is available.
+    // Shows the prices again and selects the current item again after a purchase changed what is available.
     public void ReselectItem()
     {
+        ShowPrices();
         SelectWeapon(selectedWeapon);
     }
 }

@@ -17,6 +17,15 @@ public static class CrystalsManager
     static int crystals;
     static int experience;
 
+    public static int CrystalsCount
+    {
+        get
+        {
+            CheckInitialised();
+            return crystals;
+        }
+    }
+
     public static int ExperienceCount
     {
         get
