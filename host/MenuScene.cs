@@ -2,6 +2,7 @@
 // screens and panels, settings, controls layout, store, level buttons; the multiplayer screen's panels come
 // from MultiplayerScene.cs), the camera, the demo battle's PlayerSpawner, the world and the scene services.
 // Also the "LocalisationManager" Resources prefab.
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
@@ -124,14 +125,16 @@ public static partial class Scenes
         var armory = UiKit.Screen<UIScreenArmory>(r, "ArmoryScreen", S.MenuArmoryUI);
         var am = UiKit.Group(armory.transform, "ArmoryManager").AddComponent<ArmoryManager>();
         for (int i = 0; i < 3; i++) MButton(armory.transform, "SelectWeaponButton" + i, null, null, am, "SelectWeapon", i);
-        var items = new[] { (ArmoryManager.ItemType.PlayerModel, 6), (ArmoryManager.ItemType.PlayerModel, 1), (ArmoryManager.ItemType.PlayerModel, 2),
-            (ArmoryManager.ItemType.Weapon, 0), (ArmoryManager.ItemType.Weapon, 5), (ArmoryManager.ItemType.SuppotDrone, 1) };
+        // An item button for each player model, then some weapons and a drone; each click calls ClickItem(its index).
+        var items = Enumerable.Range(0, 12).Select(m => (ArmoryManager.ItemType.PlayerModel, m)).Concat(new[] { (ArmoryManager.ItemType.Weapon, 0),
+            (ArmoryManager.ItemType.Weapon, 5), (ArmoryManager.ItemType.SuppotDrone, 1) }).ToArray();
         am.items = new ArmoryItem[items.Length];
         for (int i = 0; i < items.Length; i++)
         {
             string n = items[i].Item1.ToString() + items[i].Item2;
-            Text price = UiKit.Text(UiKit.Node(armory.transform, "Item_" + n, -300 + 120 * i, -200).transform, "Price_" + n, "", false);
-            am.items[i] = new ArmoryItem { itemType = items[i].Item1, itemId = items[i].Item2, priceText = price };
+            Button b = MButton(armory.transform, "Item_" + n, null, null, am, "ClickItem", i);
+            ((RectTransform)b.transform).anchoredPosition = new Vector2(-420 + 120 * (i % 8), -160 - 60 * (i / 8));
+            am.items[i] = new ArmoryItem { itemType = items[i].Item1, itemId = items[i].Item2, priceText = UiKit.Text(b.transform, "Price_" + n, "", false) };
         }
         MButton(armory.transform, "GetCrystalsButton_Armory", "GetCrystalsText", "Get crystals", mm, "ShowGetCrystalsScreen");
         MButton(armory.transform, "GetExpButton_Armory", "GetExpText", "Get experience", mm, "ShowGetExpScreen");

@@ -186,15 +186,25 @@ public class MenuTests
     }
 
     [Fact]
-    public void Job7_ArmoryShowsPrices()
+    public void Job7_ArmoryShowsPricesBuysWithCrystalsAndChoosesTheVehicle()
     {
-        string o = Run("frames 3; click MultiplayerButton; frames 3; click BackButton_Multiplayer; seconds 0.5; click ArmoryButton;" +
-            "seconds 3; texts");
+        string o = Run("frames 3; click GetCrystalsButton; seconds 0.5" + string.Concat(Enumerable.Repeat("; click WatchAdButton; frames 2", 5)) +
+            "; click BackButton_GetCrystals; seconds 0.5; click MultiplayerButton; frames 3; click BackButton_Multiplayer; seconds 0.5;" +
+            "click ArmoryButton; seconds 3; texts");
         Assert.True(PhotonNetwork.offlineMode && PhotonNetwork.inRoom);
         Assert.False(Camera.main.GetComponent<CameraFollow>().enabled);
         Assert.True(Vector3.Distance(Camera.main.transform.position, GameObject.Find("ArmoryCameraPoint").transform.position) < 0.1f);
         Has(o, "Price_PlayerModel6: Owned", "Price_PlayerModel1: 5", "Price_PlayerModel2: 10", "Price_Weapon0: Owned", "Price_Weapon5: 15",
             "Price_SuppotDrone1: 5");
+
+        string[] p = Exec("click Item_PlayerModel1; frames 2; texts; click Item_PlayerModel1; frames 2; chars; click Item_PlayerModel2; frames 2;" +
+            "screens").Split("> click Item_PlayerModel");
+        Assert.Contains("Price_PlayerModel1: Owned", p[1]);
+        Assert.Contains("char PlayerModel1(Clone) team 0", p[2]);
+        Assert.Contains("panel GetCrystalsPanel", p[3]);
+        Assert.Equal(0, Crystals);
+        Assert.Equal(1, PlayerPrefs.GetInt(ArmoryManager.playerKey));
+        Assert.False(PlayerPrefs.HasKey(ArmoryManager.plUnl + 2));
     }
 
     [Fact]
