@@ -18,6 +18,16 @@ public class ButtonsListener : MonoBehaviour
         }
     }
 
+    // Stores the chosen player model and tells PlayerSpawner to spawn it.
+    public static void PlayerModelChange(int modelNum)
+    {
+        PlayerPrefs.SetInt(ArmoryManager.playerKey, modelNum);
+        if (PlayerModelChangeEvent != null)
+        {
+            PlayerModelChangeEvent(modelNum);
+        }
+    }
+
     static PlayerController Player
     {
         get { return PlayerSpawner.myActivePlayer != null ? PlayerSpawner.myActivePlayer.GetComponent<PlayerController>() : null; }
