@@ -9,7 +9,6 @@ public class NetworkMsgVisualizer : MonoBehaviour
     public int maxLines = 5;
     public float lineTime = 5f;
     public string[] chatMessageKeys = { "ChatAttackText", "ChatDefendText", "ChatHelpText", "ChatThanksText" };
-    public string[] chatMessages = { "Attack!", "Defend!", "Help me!", "Thanks!" };
 
     static NetworkMsgVisualizer instance;
     List<KillMessage> lines = new List<KillMessage>();
@@ -47,15 +46,15 @@ public class NetworkMsgVisualizer : MonoBehaviour
 
     public static void ShowKillMessage(int killerId, int victimId, int victimTeamId, KillMessage.KillMessageType messageType)
     {
-        string killed = Translate("KilledText", "killed");
+        string killed = LocalisationManager.Translate("KilledText");
         string line;
         switch (messageType)
         {
             case KillMessage.KillMessageType.MyFrag:
-                line = Translate("YouText", "You") + " " + killed + " " + GetPlayerName(victimId);
+                line = LocalisationManager.Translate("YouText") + " " + killed + " " + GetPlayerName(victimId);
                 break;
             case KillMessage.KillMessageType.MeFragged:
-                line = GetPlayerName(killerId) + " " + killed + " " + Translate("YouText", "You").ToLower();
+                line = GetPlayerName(killerId) + " " + killed + " " + LocalisationManager.Translate("YouText").ToLower();
                 break;
             default:
                 line = GetPlayerName(killerId) + " " + killed + " " + GetPlayerName(victimId);
@@ -67,12 +66,11 @@ public class NetworkMsgVisualizer : MonoBehaviour
     public static void ShowChatMessage(int playerId, int teamId, int messageType)
     {
         NetworkMsgVisualizer v = GetInstance();
-        if (v == null || messageType < 0 || messageType >= v.chatMessages.Length)
+        if (v == null || messageType < 0 || messageType >= v.chatMessageKeys.Length)
         {
             return;
         }
-        string message = messageType < v.chatMessageKeys.Length ? Translate(v.chatMessageKeys[messageType], v.chatMessages[messageType]) : v.chatMessages[messageType];
-        AddLine(GetPlayerName(playerId) + ": " + message);
+        AddLine(GetPlayerName(playerId) + ": " + LocalisationManager.Translate(v.chatMessageKeys[messageType]));
     }
 
     static void AddLine(string line)
@@ -125,12 +123,6 @@ public class NetworkMsgVisualizer : MonoBehaviour
                 return counters[i].playerName;
             }
         }
-        return playerId == 777 ? Translate("EnemyText", "Enemy") : "Player " + playerId;
-    }
-
-    static string Translate(string key, string fallback)
-    {
-        string s = LocalisationManager.Translate(key);
-        return string.IsNullOrEmpty(s) ? fallback : s;
+        return playerId == 777 ? LocalisationManager.Translate("EnemyText") : "Player " + playerId;
     }
 }

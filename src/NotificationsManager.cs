@@ -70,19 +70,13 @@ public class NotificationsManager : MonoBehaviour
         switch (type)
         {
             case NotificationType.Red:
-                return Translate("TeamRedNotificationText", "You joined the red team");
+                return LocalisationManager.Translate("TeamRedNotificationText");
             case NotificationType.Blue:
-                return Translate("TeamBlueNotificationText", "You joined the blue team");
+                return LocalisationManager.Translate("TeamBlueNotificationText");
             case NotificationType.GPError:
-                return Translate("GPErrorNotificationText", "Sign-in failed");
+                return LocalisationManager.Translate("GPErrorNotificationText");
             default:
-                return Translate("DataSavedNotificationText", "Game saved");
+                return LocalisationManager.Translate("DataSavedNotificationText");
         }
-    }
-
-    static string Translate(string key, string fallback)
-    {
-        string s = LocalisationManager.Translate(key);
-        return string.IsNullOrEmpty(s) ? fallback : s;
     }
 }

@@ -10,14 +10,6 @@ public static class ScoreManager
         SceneManager.sceneLoaded += delegate { score = 0; };
     }
 
-    public static int Score
-    {
-        get
-        {
-            return score;
-        }
-    }
-
     public static void ChangeScore(int change)
     {
         score += change;
