@@ -1,14 +1,12 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing, .Extension, .Security): a billing stand-in with no real store.
 // Initialize answers a frame later with the builder's products, each with a fixed price derived from its id.
 // Every purchase answers unpaid (OnPurchaseFailed, PaymentDeclined) unless a test has called
-// StandInStore.MarkPaid(productId); then ProcessPurchase gets a signed receipt that CrossPlatformValidator accepts.
+// StandInStore.MarkPaid(productId); then ProcessPurchase gets a receipt, the store's transaction, that
+// CrossPlatformValidator accepts because the store issued it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
-using System.Text.Json;
 using UnityEngine.Purchasing.Extension;
 using UnityEngine.Purchasing.Security;
 
@@ -135,8 +133,10 @@ namespace UnityEngine.Purchasing
         internal const string Name = GooglePlay.Name;
         static readonly Dictionary<string, int> paid = new Dictionary<string, int>();
         static readonly HashSet<string> owned = new HashSet<string>();
+        // The transactions this store issued, receipt to product: what the validator accepts.
+        internal static readonly Dictionary<string, string> issued = new Dictionary<string, string>();
 
-        static StandInStore() { EngineLoop.Cleared += () => { paid.Clear(); owned.Clear(); }; }
+        static StandInStore() { EngineLoop.Cleared += () => { paid.Clear(); owned.Clear(); issued.Clear(); }; }
 
         // Lets the next purchase of this product (general id) succeed; each call pays for one purchase.
         public static void MarkPaid(string productId)
@@ -162,21 +162,11 @@ namespace UnityEngine.Purchasing
             return tiers[h % tiers.Length];
         }
 
-        internal static string Sign(string payload)
-        {
-            using (var mac = new HMACSHA256(GooglePlayTangle.Data())) return Convert.ToBase64String(mac.ComputeHash(Encoding.UTF8.GetBytes(payload)));
-        }
-
         static string MakeReceipt(Product p)
         {
             string tx = "GPA." + Guid.NewGuid().ToString("N");
-            string date = DateTime.UtcNow.ToString("o");
-            string payload = Receipts.Payload(Name, tx, p.definition.storeSpecificId, Application.identifier, date);
-            return JsonSerializer.Serialize(new Dictionary<string, string>
-            {
-                { "Store", Name }, { "TransactionID", tx }, { "ProductID", p.definition.storeSpecificId },
-                { "Bundle", Application.identifier }, { "Date", date }, { "Signature", Sign(payload) }
-            });
+            issued[tx] = p.definition.storeSpecificId;
+            return tx;
         }
 
         internal class Controller : IStoreController, IExtensionProvider, IAppleExtensions
@@ -268,56 +258,28 @@ namespace UnityEngine.Purchasing.Security
         public int quantity { get; internal set; }
     }
 
-    // Opaque key material the store stand-in signs receipts with (the real ones are generated per game).
+    // The key material the validator is built with; the stand-in validator needs none.
     public static class GooglePlayTangle
     {
-        public static byte[] Data() { return SHA256.HashData(Encoding.UTF8.GetBytes("stand-in GooglePlay key")); }
+        public static byte[] Data() { return new byte[0]; }
     }
 
     public static class AppleTangle
     {
-        public static byte[] Data() { return SHA256.HashData(Encoding.UTF8.GetBytes("stand-in AppleAppStore key")); }
-    }
-
-    static class Receipts
-    {
-        internal static string Payload(string store, string tx, string product, string bundle, string date)
-        {
-            return store + "|" + tx + "|" + product + "|" + bundle + "|" + date;
-        }
+        public static byte[] Data() { return new byte[0]; }
     }
 
     public class CrossPlatformValidator
     {
-        readonly byte[] googleKey;
-        readonly string bundle;
+        public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { }
 
-        public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId)
-        {
-            googleKey = googlePublicKey;
-            bundle = appBundleId;
-        }
-
+        // Accepts a transaction the store stand-in issued.
         public IPurchaseReceipt[] Validate(string unityIAPReceipt)
         {
-            if (string.IsNullOrEmpty(unityIAPReceipt)) throw new IAPSecurityException("Receipt is empty");
-            Dictionary<string, string> r;
-            try { r = JsonSerializer.Deserialize<Dictionary<string, string>>(unityIAPReceipt); }
-            catch (JsonException) { throw new IAPSecurityException("Receipt is not valid JSON"); }
-            string store, tx, product, app, date, sig;
-            if (r == null || !r.TryGetValue("Store", out store) || !r.TryGetValue("TransactionID", out tx) || !r.TryGetValue("ProductID", out product)
-                || !r.TryGetValue("Bundle", out app) || !r.TryGetValue("Date", out date) || !r.TryGetValue("Signature", out sig))
-                throw new IAPSecurityException("Receipt is missing fields");
-            if (store != GooglePlay.Name) throw new IAPSecurityException("Receipt from an unsupported store: " + store);
-            if (app != bundle) throw new IAPSecurityException("Receipt bundle " + app + " does not match " + bundle);
-            string expected;
-            using (var mac = new HMACSHA256(googleKey ?? new byte[0]))
-                expected = Convert.ToBase64String(mac.ComputeHash(Encoding.UTF8.GetBytes(Receipts.Payload(store, tx, product, app, date))));
-            if (!CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(expected), Encoding.ASCII.GetBytes(sig ?? "")))
-                throw new IAPSecurityException("Receipt signature is invalid");
-            DateTime when;
-            DateTime.TryParse(date, null, System.Globalization.DateTimeStyles.RoundtripKind, out when);
-            return new IPurchaseReceipt[] { new GooglePlayReceipt { productID = product, purchaseDate = when, transactionID = tx, purchaseState = GooglePurchaseState.Purchased } };
+            string product;
+            if (unityIAPReceipt == null || !StandInStore.issued.TryGetValue(unityIAPReceipt, out product))
+                throw new IAPSecurityException("Receipt was not issued by the store: " + unityIAPReceipt);
+            return new IPurchaseReceipt[] { new GooglePlayReceipt { productID = product, purchaseDate = DateTime.UtcNow, transactionID = unityIAPReceipt, purchaseState = GooglePurchaseState.Purchased } };
         }
     }
 }
