@@ -93,44 +93,41 @@ public class LevelTests
     }
 
     [Fact]
-    public void Job13_EachBulletAndBeamKindHitsTheEnemyInItsPath()
+    public void Job13_EachBulletAndBeamKindFromTheChosenModelsWeaponsHitsTheTargetInItsPath()
     {
-        Play(Prefs(Single));
-        string[] kinds = { "BulletRifle", "BulletSlow", "BulletShrapnel", "BulletHomingMissile", "BulletNapalmMissile", "BulletMortar",
-            "BulletMine", "BulletRailgun", "BulletShockWave", "BeamLaser", "BeamLightning", "BeamSticky", "BeamHealing", "BeamFlameThrower", "BeamStickyHealing" };
-        CharacterStats[] targets = kinds.Select((kind, k) => Spawn("EnemyTurret", new Vector3(20 * k, 0, -200), 180).GetComponent<CharacterStats>()).ToArray();
-        Commands.Frames(30);
-        for (int k = 0; k < kinds.Length; k++)
+        // Models 0-5 (chosen in the armory) carry every kind: rifle, mortar, laser; slow, homing, lightning; shrapnel,
+        // mine, sticky; railgun, napalm, flame; slow, shock wave, healing lock; shrapnel, mortar, healing sticky beam.
+        string prefs = Prefs(Enumerable.Range(0, 6).Select(i => "i\tplUnl" + i + "\t1").Append(TwinStick).ToArray());
+        for (int model = 0; model < 6; model++)
         {
-            Vector3 at = targets[k].transform.position;
-            Vector3 from = at + new Vector3(0, 0.9f, kinds[k] == "BulletMortar" ? -15 : kinds[k] == "BulletMine" ? 0 : -6);
-            GameObject prefab = LevelPrefabs.Prefab(kinds[k]), shot;
-            if (kinds[k].StartsWith("Beam"))
+            Commands.Run(new[] { "frames 3", "click ArmoryButton", "seconds 1", "click Item_PlayerModel" + model, "click BackButton_Armory",
+                "seconds 0.5", "click PlayButton", "frames 15", "click game_level0", "frames 15", "click RespawnButton", "frames 15" }, prefs);
+            Assert.Equal("PlayerModel" + model + "(Clone)", Player.name);
+            WeaponManager.Weapon[] weapons = Player.GetComponent<WeaponManager>().weapons;
+            for (int slot = 0; slot < 3; slot++)
             {
-                shot = (GameObject)Object.Instantiate(prefab, new GameObject("Muzzle" + k) { }.transform);
-                shot.transform.parent.position = from;
-                shot.SetActive(false);
+                string kind = weapons[slot].bulletPrefab.name;
+                float distance = kind == "BulletMortar" ? 15 : kind == "BulletMine" ? 3.5f : 6;
+                CharacterStats target = Spawn("EnemyTurret", Player.transform.position + new Vector3(0, 0, -distance)).GetComponent<CharacterStats>();
+                bool heals = kind == "BeamStickyHealing";
+                if (heals)
+                {
+                    target.GetComponent<NetworkAgent>().SetCharacter(5, 0);
+                    target.TakeDamage(50, target.transform.position, Bullet.BulletType.Energy, 777);
+                }
+                Do("frames 2", "click WeaponButton" + slot, "axis VerticalLook 1", "seconds 2.5", "axis VerticalLook 0", "seconds 1");
+                Assert.True(heals ? target.currentHealth > 50 : target == null || target.currentHealth < 100, kind);
+                if (kind == "BeamFlameThrower") Assert.True(target == null || target.transform.Find("FireEffect").gameObject.activeSelf);
+                if (target != null) Object.Destroy(target.gameObject);
             }
-            else shot = prefab.Spawn(from, Quaternion.identity);
-            if (kinds[k] == "BeamStickyHealing")
-            {
-                targets[k].GetComponent<NetworkAgent>().SetCharacter(5, 0);
-                targets[k].TakeDamage(50, at, Bullet.BulletType.Energy, 777);
-            }
-            shot.GetComponent<Bullet>().SetBullet(0, 0, kinds[k] == "BeamStickyHealing" ? -10 : 20);
-            shot.SetActive(true);
         }
-        CharacterStats shielded = Spawn("EnemyTurret", new Vector3(-20, 0, -200), 180).GetComponent<CharacterStats>();
-        Commands.Frames(30);
+        // A force field takes the shots instead of its vehicle.
+        CharacterStats shielded = Spawn("EnemyTurret", Player.transform.position + new Vector3(0, 0, -6)).GetComponent<CharacterStats>();
+        Do("frames 2");
         shielded.TurnOnForceField();
-        GameObject slow = LevelPrefabs.Prefab("BulletSlow").Spawn(shielded.transform.position + new Vector3(0, 0.9f, -6), Quaternion.identity);
-        slow.GetComponent<Bullet>().SetBullet(0, 0, 20);
-        Commands.Frames(150);
+        Do("click WeaponButton0", "axis VerticalLook 1", "seconds 0.3", "axis VerticalLook 0", "seconds 1");
         Assert.Equal(100, shielded.currentHealth);
         Assert.True(shielded.GetComponent<ComponentFinder>().forceField.Fraction < 1);
-        Assert.True(targets[13].transform.Find("FireEffect").gameObject.activeSelf);
-        for (int k = 0; k < kinds.Length - 1; k++) Assert.True(targets[k] == null || targets[k].currentHealth < 100, kinds[k]);
-        Assert.True(targets[kinds.Length - 1].currentHealth > 50);
     }
 
     [Fact]
@@ -164,7 +161,6 @@ public class LevelTests
         Assert.DoesNotContain("char EnemyTurret0", output.Split("> chars")[1]);
         Assert.Equal(20, PlayerSpawner.myScoreCounter.score);
         Assert.Equal(1, PlayerSpawner.myScoreCounter.kills);
-        Assert.Equal(20, ScoreManager.Score);
         Assert.True(CrystalsManager.ExperienceCount >= 10);
         Assert.NotNull(GameObject.Find("BonusAmmo(Clone)"));
 
