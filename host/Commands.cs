@@ -109,9 +109,11 @@ public static class Commands
 
     static KeyCode Key(string s) { return (KeyCode)Enum.Parse(typeof(KeyCode), s, true); }
 
+    // An active object by name or the end of its path; a server-list row also by its room's name.
     public static GameObject FindObject(string name)
     {
-        GameObject g = EngineLoop.SceneObjects().FirstOrDefault(o => o.activeInHierarchy && (o.name == name || PathOf(o) == name || PathOf(o).EndsWith("/" + name)));
+        GameObject g = EngineLoop.SceneObjects().FirstOrDefault(o => o.activeInHierarchy && (o.name == name || PathOf(o) == name || PathOf(o).EndsWith("/" + name)))
+            ?? EngineLoop.All<ServerListElementUI>().Where(r => r.RoomName == name).Select(r => r.gameObject).FirstOrDefault();
         if (g == null) throw new ArgumentException("no active object named " + name);
         return g;
     }

@@ -98,7 +98,6 @@ public static partial class Scenes
         GameObject row = UiKit.Node(null, "ServerListElement", 0, 0, 600, 40);
         row.AddComponent<Image>();
         var e = row.AddComponent<ServerListElementUI>();
-        row.AddComponent<RowName>();
         e.serverNameText = UiKit.Text(row.transform, "ServerName", "", false, -200);
         e.playersText = UiKit.Text(row.transform, "Players", "", false, -50);
         e.mapText = UiKit.Text(row.transform, "Map", "", false, 50);
@@ -108,16 +107,6 @@ public static partial class Scenes
         e.wrongVersionIcon = UiKit.Image(row.transform, "WrongVersionIcon", 280, 0, 32, 32).gameObject;
         UiKit.Text(e.wrongVersionIcon.transform, "WrongVersionIconLabel", "other version", false);
         return row;
-    }
-
-    // Host aid, not game code: names each pooled row after its room ("Row_NAME") so a typed "click" can pick it.
-    public class RowName : MonoBehaviour
-    {
-        void LateUpdate()
-        {
-            string room = GetComponent<ServerListElementUI>().RoomName;
-            if (room != null) name = "Row_" + room;
-        }
     }
 
     // The director each hosted room's master put in its level (PlayerSpawner.SpawnDirector's choice by mode). Photon

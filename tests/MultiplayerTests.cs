@@ -64,17 +64,17 @@ public class MultiplayerTests
     [Fact]
     public void Job19_BrowserListsRoomsMarksVersionAndSelects()
     {
-        string o = Run(Open.Concat(Rooms).Concat(new[] { "seconds 3", "click ServerBrowserButton", "frames 5", "texts", "click Row_beta" }).ToArray());
+        string o = Run(Open.Concat(Rooms).Concat(new[] { "seconds 3", "click ServerBrowserButton", "frames 5", "texts", "click beta" }).ToArray());
         Assert.Contains("text ServerName: Beta", o);
         Assert.Contains("text Players: 3/8", o);
         Assert.Contains("text Mode: Deathmatch", o);
-        Assert.True(Icon("Row_beta", "WrongVersionIcon"));
-        Assert.False(Icon("Row_alpha", "WrongVersionIcon"));
-        Assert.True(Icon("Row_gamma", "PasswordIcon"));
-        Assert.False(Icon("Row_alpha", "PasswordIcon"));
+        Assert.True(Icon("beta", "WrongVersionIcon"));
+        Assert.False(Icon("alpha", "WrongVersionIcon"));
+        Assert.True(Icon("gamma", "PasswordIcon"));
+        Assert.False(Icon("alpha", "PasswordIcon"));
         Assert.Equal("beta", Launcher.SelectedRoomName);
-        Assert.Equal(Color.yellow, Find<Image>("Row_beta").color);
-        Assert.Equal(Color.white, Find<Image>("Row_alpha").color);
+        Assert.Equal(Color.yellow, Find<Image>("beta").color);
+        Assert.Equal(Color.white, Find<Image>("alpha").color);
     }
 
     [Fact]
@@ -100,9 +100,9 @@ public class MultiplayerTests
     [Fact]
     public void Job21_JoinsThroughVersionAndPasswordPanelsAndAtRandom()
     {
-        Run(Open.Concat(Rooms).Concat(new[] { "seconds 3", "click ServerBrowserButton", "frames 5", "click Row_beta", "click JoinServerButton", "frames 2" }).ToArray());
+        Run(Open.Concat(Rooms).Concat(new[] { "seconds 3", "click ServerBrowserButton", "frames 5", "click beta", "click JoinServerButton", "frames 2" }).ToArray());
         Assert.True(Launcher.gameIsHackedInfoPanel.ScreenActivated);
-        Exec("click OkButton_GameIsHackedPanel", "click Row_gamma", "click JoinServerButton", "frames 2", "input PasswordInput Secret", "click PasswordOkButton");
+        Exec("click OkButton_GameIsHackedPanel", "click gamma", "click JoinServerButton", "frames 2", "input PasswordInput Secret", "click PasswordOkButton");
         Image field = Find<Image>("PasswordInput");
         Assert.Equal(new Color(1, 0, 0), field.color);
         Exec("seconds 1");
@@ -159,11 +159,11 @@ public class MultiplayerTests
         Run(Open.Concat(Rooms).Concat(new[] { "addroom shut version=0 pass= name=S map=0 mode=0 open=false",
             "addroom hid version=0 pass= name=H map=0 mode=0 visible=false", "addroom bare version=0 pass= name=B map=0",
             "seconds 3", "click ServerBrowserButton", "frames 5" }).ToArray());
-        Assert.Equal("Row_alpha Row_beta Row_gamma", Rows());
+        Assert.Equal("alpha beta gamma", Rows());
         Exec("addroom alpha version=0 pass= name=Alpha map=1 mode=1 open=false", "click RefreshButton", "frames 5");
-        Assert.Equal("Row_alpha Row_beta Row_gamma", Rows());
+        Assert.Equal("alpha beta gamma", Rows());
         Exec("seconds 3", "click RefreshButton", "frames 5");
-        Assert.Equal("Row_beta Row_gamma", Rows());
+        Assert.Equal("beta gamma", Rows());
 
         NetworkLauncher nl = Launcher;
         nl.NetworkVersion = "30";
@@ -192,7 +192,7 @@ public class MultiplayerTests
         Assert.Equal("gamma", PhotonNetwork.room.Name);
     }
 
-    static string Rows() { return string.Join(" ", EngineLoop.All<ServerListElementUI>().Select(r => r.name).OrderBy(n => n)); }
+    static string Rows() { return string.Join(" ", EngineLoop.All<ServerListElementUI>().Select(r => r.RoomName).OrderBy(n => n)); }
 
     [Fact]
     public void Rules_NetworkAgentStreamWrittenByOwnerIsReadByRemoteCopy()
