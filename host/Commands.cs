@@ -133,13 +133,20 @@ public static class Commands
         Button b = g.GetComponent<Button>();
         if (b != null)
         {
-            if (!b.Press()) Print(name + " is not interactable");
+            Handle(() => { if (!b.Press()) Print(name + " is not interactable"); });
             return;
         }
         var data = new PointerEventData(EventSystem.current) { position = ScreenPoint(g) };
         IPointerClickHandler[] h = g.GetComponents<IPointerClickHandler>();
         if (h.Length == 0) Print(name + " is not clickable");
-        foreach (IPointerClickHandler x in h) x.OnPointerClick(data);
+        foreach (IPointerClickHandler x in h) Handle(() => x.OnPointerClick(data));
+    }
+
+    // The event system runs a handler: what it throws is logged, and the frame goes on.
+    static void Handle(Action handler)
+    {
+        try { handler(); }
+        catch (Exception e) { Debug.LogException(e); }
     }
 
     static Vector2 ScreenPoint(GameObject g)
@@ -158,16 +165,16 @@ public static class Commands
             d.pressPosition = d.position;
             pointers[name] = d;
         }
-        if (kind == "down") foreach (IPointerDownHandler h in g.GetComponents<IPointerDownHandler>()) h.OnPointerDown(d);
+        if (kind == "down") foreach (IPointerDownHandler h in g.GetComponents<IPointerDownHandler>()) Handle(() => h.OnPointerDown(d));
         if (kind == "drag")
         {
             d.delta = v.Value;
             d.position += v.Value;
-            foreach (IDragHandler h in g.GetComponents<IDragHandler>()) h.OnDrag(d);
+            foreach (IDragHandler h in g.GetComponents<IDragHandler>()) Handle(() => h.OnDrag(d));
         }
         if (kind == "up")
         {
-            foreach (IPointerUpHandler h in g.GetComponents<IPointerUpHandler>()) h.OnPointerUp(d);
+            foreach (IPointerUpHandler h in g.GetComponents<IPointerUpHandler>()) Handle(() => h.OnPointerUp(d));
             pointers.Remove(name);
         }
     }
