@@ -2,11 +2,9 @@
 // ServerListUI and its row prefab, the create-server form, the password, version info and connecting status panels),
 // and the typed "addroom" command that adds a room to the Photon stand-in as if another player hosted it.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
@@ -109,35 +107,10 @@ public static partial class Scenes
         return row;
     }
 
-    // The director each hosted room's master put in its level (PlayerSpawner.SpawnDirector's choice by mode). Photon
-    // would hand that buffered scene object to a client joining later; the stand-in has no buffered events of its
-    // simulated players, so it arrives here, a remote copy owned by the room (not mine while its master is in it).
-    static readonly Dictionary<Room, string> hosted = new Dictionary<Room, string>();
-
-    static string DirectorFor(PlayerSpawner.GameMode m)
-    {
-        switch (m)
-        {
-            case PlayerSpawner.GameMode.Deathmatch:
-            case PlayerSpawner.GameMode.TeamDeathmatch: return "directorDeathmatch";
-            case PlayerSpawner.GameMode.Defence: return "directorDefence";
-            case PlayerSpawner.GameMode.CoopAssault:
-            case PlayerSpawner.GameMode.TeamAssault: return "directorAssault";
-            case PlayerSpawner.GameMode.Training: return "directorTraining";
-            default: return "directorSurvive";
-        }
-    }
-
-    static void HostedSceneLoaded(Scene s, LoadSceneMode m)
-    {
-        string dir;
-        if (PhotonNetwork.offlineMode || PhotonNetwork.room == null || PhotonNetwork.isMasterClient || !hosted.TryGetValue(PhotonNetwork.room, out dir)) return;
-        if (GameObject.FindGameObjectsWithTag("Director").Length == 0) UnityEngine.Object.Instantiate(Resources.Load<GameObject>(dir));
-    }
-
-    // addroom NAME [key=value...]: max, players, open, visible and scene set the room itself; every other key is a
-    // custom property (version, pass, name, map, mode as NetworkLauncher.CreateRoom writes them). A room with a map
-    // plays that map's level, so joining it loads the level.
+    // addroom NAME [key=value...]: max, players, open, visible and scene set the room itself, objects the prefabs its
+    // master instantiated in it (comma-separated, e.g. the mode's director); every other key is a custom property
+    // (version, pass, name, map, mode as NetworkLauncher.CreateRoom writes them). A room with a map plays that map's
+    // level, so joining it loads the level.
     static partial void AddRoomImpl(string[] args)
     {
         if (args.Length == 0) throw new ArgumentException("usage: addroom NAME [key=value...]");
@@ -145,6 +118,7 @@ public static partial class Scenes
         int max = 4, players = 1;
         bool open = true, visible = true;
         string scene = null;
+        string[] objects = null;
         foreach (string a in args.Skip(1))
         {
             int eq = a.IndexOf('=');
@@ -157,18 +131,15 @@ public static partial class Scenes
                 case "open": open = bool.Parse(v); break;
                 case "visible": visible = bool.Parse(v); break;
                 case "scene": scene = v; break;
+                case "objects": objects = v.Split(','); break;
                 default: props[k] = v; break;
             }
         }
         if (scene == null && props["map"] != null) scene = RoomPropsDecoder.GetSceneName(props["map"].ToString());
-        Room r = PhotonNetwork.StandInAddRoom(args[0], props, new[] { "game", "version", "pass", "name", "map", "mode" }, max, players, scene);
+        Room r = PhotonNetwork.StandInAddRoom(args[0], props, new[] { "game", "version", "pass", "name", "map", "mode" }, max, players, scene, objects);
         r.IsOpen = open;
         r.IsVisible = visible;
-        hosted[r] = DirectorFor(RoomPropsDecoder.GetModeType(Convert.ToString(props["mode"])));
-        SceneManager.sceneLoaded -= HostedSceneLoaded;
-        SceneManager.sceneLoaded += HostedSceneLoaded;
-        EngineLoop.Cleared -= hosted.Clear;
-        EngineLoop.Cleared += hosted.Clear;
-        Debug.Out.WriteLine("added " + r + " " + string.Join(" ", props.Select(kv => kv.Key + "=" + kv.Value)) + (scene != null ? " scene=" + scene : ""));
+        Debug.Out.WriteLine("added " + r + " " + string.Join(" ", props.Select(kv => kv.Key + "=" + kv.Value)) + (scene != null ? " scene=" + scene : "")
+            + (objects != null ? " objects=" + string.Join(",", objects) : ""));
     }
 }

@@ -58,7 +58,7 @@ public class MultiplayerTests
     {
         "addroom alpha version=0 pass= name=Alpha map=1 mode=1",
         "addroom beta version=30 pass= name=Beta map=2 mode=0",
-        "addroom gamma version=0 pass=secret name=Gamma map=3 mode=0 max=8 players=3",
+        "addroom gamma version=0 pass=secret name=Gamma map=3 mode=0 max=8 players=3 objects=directorDeathmatch",
     };
 
     [Fact]

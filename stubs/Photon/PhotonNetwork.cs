@@ -270,16 +270,21 @@ public static class PhotonNetwork
         nextSerialize = 0;
     }
 
+    // What the others instantiated in the room reaches the joiner after the synced scene has loaded.
     static void Joined(Room r)
     {
         EnterRoom(r, false);
         Send("OnJoinedRoom");
         string scene = r.props["curScn"] as string;
         if (automaticallySyncScene && scene != null && scene != SceneManager.GetActiveScene().name) SceneManager.LoadScene(scene);
+        Later(() =>
+        {
+            foreach (Instantiation made in r.instantiated.ToList()) Build(Resources.Load<GameObject>(made.prefab), made);
+        });
     }
 
-    // Leaves the online room: the server drops the player (and an empty room), and the client removes the
-    // networked objects instantiated in it.
+    // Leaves the online room: the server drops the player with what he instantiated (and an empty room), and the
+    // client removes the networked objects instantiated in it.
     static bool LeaveServerRoom()
     {
         if (current == null) return false;
@@ -287,6 +292,7 @@ public static class PhotonNetwork
         current = null;
         r.Remove(local);
         if (r.players.Count == 0) serverRooms.Remove(r);
+        r.instantiated.RemoveAll(x => x.ownerId == local.ID);
         local.ID = -1;
         StandInSentRpcs.Clear();
         foreach (PhotonView v in views.Values.ToList())
@@ -312,8 +318,7 @@ public static class PhotonNetwork
         return Spawn(prefabName, position, rotation, data, true);
     }
 
-    // The prefab's views get their ids and owner for the cloning (so Awake of the clone already sees them),
-    // then get their own values back.
+    // Online the server keeps the instantiation for players who come later.
     static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, object[] data, bool sceneObject)
     {
         if (!connected || current == null) { Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room."); return null; }
@@ -323,20 +328,28 @@ public static class PhotonNetwork
         PhotonView[] pvs = prefab.GetComponentsInChildren<PhotonView>(true);
         if (pvs.Length == 0) { Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Prefab must have a PhotonView component."); return null; }
         int ownerId = sceneObject ? 0 : local.ID;
+        var made = new Instantiation { prefab = prefabName, position = position, rotation = rotation, ownerId = ownerId, data = data,
+            viewIds = pvs.Select(v => AllocateViewId(ownerId)).ToArray() };
+        if (!offline) current.instantiated.Add(made);
+        return Build(prefab, made);
+    }
+
+    // Clones the prefab: its views get the ids and owner for the cloning (so Awake of the clone already sees them),
+    // then get their own values back.
+    static GameObject Build(GameObject prefab, Instantiation made)
+    {
+        PhotonView[] pvs = prefab.GetComponentsInChildren<PhotonView>(true);
         var saved = pvs.Select(v => new object[] { v.viewID, v.ownerId, v.instantiationId, v.instData }).ToArray();
-        int firstId = 0;
         try
         {
-            foreach (PhotonView v in pvs)
+            for (int i = 0; i < pvs.Length; i++)
             {
-                int id = AllocateViewId(ownerId);
-                if (firstId == 0) firstId = id;
-                v.viewID = id;
-                v.ownerId = ownerId;
-                v.instantiationId = firstId;
-                v.instData = data;
+                pvs[i].viewID = made.viewIds[i];
+                pvs[i].ownerId = made.ownerId;
+                pvs[i].instantiationId = made.viewIds[0];
+                pvs[i].instData = made.data;
             }
-            return (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+            return (GameObject)UnityEngine.Object.Instantiate(prefab, made.position, made.rotation);
         }
         finally
         {
@@ -375,6 +388,10 @@ public static class PhotonNetwork
         if (v == null) { Debug.LogError("Failed to 'network-remove' GameObject because has no PhotonView components: " + targetGo); return; }
         if (current != null && !v.isMine) { Debug.LogError("Failed to 'network-remove' GameObject. Client is neither owner nor MasterClient taking over for owner who left: " + v); return; }
         UnityEngine.Object.Destroy(targetGo);
+        if (current == null) return;
+        // The server forgets its instantiation.
+        int[] ids = targetGo.GetComponentsInChildren<PhotonView>(true).Select(x => x.viewID).ToArray();
+        current.instantiated.RemoveAll(x => ids.Contains(x.viewIds[0]));
     }
 
     public static void DestroyAll()
@@ -382,6 +399,7 @@ public static class PhotonNetwork
         if (!isMasterClient) { Debug.LogError("Couldn't call DestroyAll() as only the master client is allowed to call this."); return; }
         foreach (PhotonView v in views.Values.ToList())
             if (v.instantiationId != 0 && v != null) UnityEngine.Object.Destroy(v.gameObject);
+        if (current != null) current.instantiated.Clear();
     }
 
     // RPCs ---------------------------------------------------------------------------------------
@@ -481,8 +499,9 @@ public static class PhotonNetwork
     // Stand-in only --------------------------------------------------------------------------------
 
     // Adds a room to the stand-in server as if another player hosted it; playerCount others are in it
-    // (the first is its master). A scene name is stored as the room's synced scene ("curScn").
-    public static Room StandInAddRoom(string name, Hashtable customProps, string[] lobbyProps, int maxPlayers, int playerCount, string scene = null)
+    // (the first is its master). A scene name is stored as the room's synced scene ("curScn"); objects are the
+    // prefabs its master instantiated (at the origin), which a client joining later gets.
+    public static Room StandInAddRoom(string name, Hashtable customProps, string[] lobbyProps, int maxPlayers, int playerCount, string scene = null, string[] objects = null)
     {
         var r = new Room(name, new RoomOptions { CustomRoomProperties = customProps, CustomRoomPropertiesForLobby = lobbyProps, MaxPlayers = (byte)maxPlayers });
         for (int i = 0; i < playerCount; i++)
@@ -492,6 +511,14 @@ public static class PhotonNetwork
         }
         r.masterId = playerCount > 0 ? 1 : 0;
         if (scene != null) r.props["curScn"] = scene;
+        int sub = 0;
+        foreach (string prefab in objects ?? new string[0])
+        {
+            GameObject p = Resources.Load<GameObject>(prefab);
+            if (p == null) { Debug.LogError("Failed to Instantiate prefab: " + prefab + ". Verify the Prefab is in a Resources folder (and not in a subfolder)"); continue; }
+            r.instantiated.Add(new Instantiation { prefab = prefab, position = Vector3.zero, rotation = Quaternion.identity, ownerId = r.masterId,
+                viewIds = p.GetComponentsInChildren<PhotonView>(true).Select(v => r.masterId * MaxViewIds + ++sub).ToArray() });
+        }
         serverRooms.RemoveAll(x => x.name == name);
         serverRooms.Add(r);
         if (state == Net.Lobby) Later(() => Send("OnReceivedRoomListUpdate"));

@@ -1,6 +1,6 @@
 // Stand-in for the small Photon PUN 1.x types: enums, PunRPC, IPunObservable, PhotonStream, PhotonMessageInfo,
-// PhotonPlayer (with the score extension), RoomInfo/Room, RoomOptions, TypedLobby, Region, NetworkingPeer figures
-// and Photon.MonoBehaviour/PunBehaviour.
+// PhotonPlayer (with the score extension), RoomInfo/Room (with what the server keeps for players who join later),
+// RoomOptions, TypedLobby, Region, NetworkingPeer figures and Photon.MonoBehaviour/PunBehaviour.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -143,10 +143,12 @@ public class RoomInfo
     public override string ToString() { return "Room: '" + name + "' " + (visible ? "visible" : "hidden") + "," + (open ? "open" : "closed") + " " + playerCount + "/" + maxPlayers; }
 }
 
-// A room as the stand-in server keeps it; the client in it sees the same object.
+// A room as the stand-in server keeps it; the client in it sees the same object. The server also keeps what its
+// players instantiated for those who come later.
 public class Room : RoomInfo
 {
     internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
+    internal readonly List<Instantiation> instantiated = new List<Instantiation>();
     internal int masterId, nextActor = 1;
     internal string[] lobbyProps;
 
@@ -185,6 +187,17 @@ public class Room : RoomInfo
         foreach (string k in lobbyProps) if (props.ContainsKey(k)) i.props[k] = props[k];
         return i;
     }
+}
+
+// One PhotonNetwork.Instantiate as the server relays it: the prefab, where, its views' ids, owner and data.
+internal class Instantiation
+{
+    internal string prefab;
+    internal Vector3 position;
+    internal Quaternion rotation;
+    internal int ownerId;
+    internal int[] viewIds;
+    internal object[] data;
 }
 
 public class RoomOptions
