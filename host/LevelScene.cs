@@ -121,6 +121,9 @@ public static class LevelScene
         Place("PlayerSpawnPosAssault2", new Vector3(0, 0, half - 12), 180, world);
         worldEffects(world);
 
+        // SerializeTest on its own networked object, its view observing it.
+        var serializeTest = new GameObject("SerializeTest", typeof(PhotonView));
+        serializeTest.GetComponent<PhotonView>().ObservedComponents.Add(serializeTest.AddComponent<SerializeTest>());
         GameObject spawnerGo = new GameObject("PlayerSpawner", typeof(PhotonView));
         spawnerGo.SetActive(false);
         PlayerSpawner ps = Scenes.AddPlayerSpawner(spawnerGo);
