@@ -18,7 +18,8 @@ public static class Commands
     public const string Help =
         "load SCENE | frames N | seconds S | click NAME | toggle NAME on|off | slider NAME V | dropdown NAME I |\n" +
         "input NAME TEXT | down NAME [X Y] | drag NAME DX DY | up NAME | axis NAME V | button NAME down|up |\n" +
-        "key KEYCODE down|up | press KEYCODE | show | texts | screens | chars | effects | prefs | addroom NAME PROPS... | quit";
+        "key KEYCODE down|up | press KEYCODE | show | texts | screens | chars | effects | prefs | addroom NAME PROPS... |\n" +
+        "join NAME PING | ping MS | drop | remote NAME | quit";
 
     // Starts a fresh engine with the game's scenes and prefabs, loads "menu", runs the commands and returns
     // everything printed (logs included).
@@ -90,6 +91,15 @@ public static class Commands
                     foreach (var kv in PlayerPrefs.All()) Print("pref " + kv.Key + " = " + Convert.ToString(kv.Value, Inv));
                     break;
                 case "addroom": Scenes.AddRoom(a.Skip(1).ToArray()); break;
+                // The other players' side: one joins the room with his ping, this client's ping changes, the server
+                // drops the connection, another player's client holds a copy of a networked object.
+                case "join": PhotonNetwork.StandInPlayerJoin(a[1], new ExitGames.Client.Photon.Hashtable { { "Ping", float.Parse(a[2], Inv) } }); break;
+                case "ping": PhotonNetwork.StandInPing = int.Parse(a[1], Inv); break;
+                case "drop": PhotonNetwork.StandInDropConnection(); break;
+                case "remote":
+                    GameObject copy = PhotonNetwork.StandInRemoteCopy(FindObject(a[1]));
+                    if (copy != null) Print("remote copy of " + copy.GetComponent<PhotonView>());
+                    break;
                 case "help": Print(Help); break;
                 case "quit": Application.Quit(); break;
                 default: Print("unknown command: " + a[0] + "\n" + Help); break;
@@ -182,6 +192,9 @@ public static class Commands
     static void Screens()
     {
         Print("scene " + SceneManager.GetActiveScene().name);
+        if (!PhotonNetwork.offlineMode && PhotonNetwork.inRoom)
+            Print("room " + PhotonNetwork.room.Name + ": " + string.Join(", ", PhotonNetwork.playerList.Select(p => p + (p.IsMasterClient ? " master" : "")
+                + (p == PhotonNetwork.player ? " me" : "") + string.Concat(p.CustomProperties.Select(kv => " " + kv.Key + "=" + Convert.ToString(kv.Value, Inv))))));
         foreach (UIScreen s in EngineLoop.All<UIScreen>()) if (s.ScreenActivated) Print("screen " + s.screenType);
         foreach (UISingleScreenBase s in EngineLoop.All<UISingleScreenBase>()) if (s.ScreenActivated) Print("panel " + s.name);
     }
@@ -207,6 +220,11 @@ public static class Commands
             NetworkAgent n = c.GetComponent<NetworkAgent>();
             Print(string.Format(Inv, "char {0} team {1} health {2:F0}/{3:F0} at {4}", c.name,
                 n != null ? n.TeamId.ToString(Inv) : "?", c.currentHealth, c.maxHealth, c.transform.position));
+            // Another client's character: what its owner sent (the weapon angles, the active weapon, shooting) and its shield.
+            if (n != null && !n.LocalControl)
+                Print(string.Format(Inv, "  received from {0}: angles {1:F0}/{2:F0}/{3:F0} weapon {4} shooting {5} shield {6:F2}", n.photonView.owner,
+                    n.WpRotAngle, n.BattlePlatformRotationAngle, n.WeaponPlatformRotationAngle, n.ActiveVeaponNum, n.Shooting,
+                    ForceField.Find(c) != null ? ForceField.Find(c).Fraction : 0));
         }
     }
 }

@@ -123,34 +123,69 @@ public class MultiplayerTests
         "dropdown ServerModeDropdown 0", "dropdown ServerMapDropdown 1", "click CreateButton", "frames 10" }).ToArray();
 
     [Fact]
-    public void Job22_OnlineLevelTeamsSyncPingMasterSwitchAndChecksDisconnectToMenu()
+    public void Job22_OnlineLevelTeamsSyncRemoteCopiesMasterSwitchToBestPingAndDisconnectToMenu()
     {
-        Run(CreateTeamDeathmatch);
+        Run(CreateTeamDeathmatch.Concat(new[] { "join Bob 10", "frames 2", "click RespawnButton",
+            "remote PlayerModel6(Clone)", "remote ScoreCounter(Clone)", "remote SerializeTest", "seconds 3" }).ToArray());
         Assert.Equal("game_level1", SceneManager.GetActiveScene().name);
         Assert.Equal(PlayerSpawner.GameMode.TeamDeathmatch, PlayerSpawner.MyGameMode);
         Assert.True(PlayerSpawner.TeamBasedGameMode);
         Assert.Equal(1, PlayerSpawner.TeamId);
         Assert.Contains(PhotonNetwork.StandInSentRpcs, r => (string)r[1] == "LoadMyScene" && "game_level1".Equals(((object[])r[3])[0]));
-        Assert.Equal(1, PlayerSpawner.myScoreCounter.photonView.StandInLastStream.ToArray()[0]);
 
-        Exec("seconds 11");
+        // Bob's copies read what ours write: the score counter's team, SerializeTest's float, the vehicle's buffered
+        // ids and its state.
+        Assert.Equal(new[] { 1, 1 }, NetworkScoreCounter.NetworkScoreCounters.Select(c => c.teamId));
+        SerializeTest[] tests = Object.FindObjectsOfType<SerializeTest>();
+        Assert.True(tests[0].testFloat > 0);
+        Assert.Equal(tests[0].testFloat, tests[1].testFloat);
+        NetworkAgent a = PlayerSpawner.myActivePlayer.GetComponent<NetworkAgent>();
+        NetworkAgent b = Object.FindObjectsOfType<NetworkAgent>().Single(x => x != a);
+        Assert.False(b.LocalControl);
+        Assert.Equal(1, b.TeamId);
+        a.GetComponent<CharacterStats>().TakeDamage(30, Vector3.zero, Bullet.BulletType.Ballistic, 777);
+        for (int i = 0; i < 10 && !b.Shooting; i++)
+        {
+            a.WpRotAngle = 15;
+            a.BattlePlatformRotationAngle = 30;
+            a.WeaponPlatformRotationAngle = 45;
+            a.ActiveVeaponNum = 1;
+            a.Shooting = true;
+            Commands.Frames(1);
+        }
+        Assert.Equal(a.MaxHealth - 30, b.CurrentHealth);
+        Assert.Equal(a.MaxHealth, b.GetComponent<CharacterStats>().maxHealth);
+        Assert.Equal(15, b.WpRotAngle);
+        Assert.Equal(30, b.BattlePlatformRotationAngle);
+        Assert.Equal(45, b.WeaponPlatformRotationAngle);
+        Assert.Equal(1, b.ActiveVeaponNum);
+        Assert.True(b.Shooting);
+        // An RPC to the others (the shield ability) runs on the copy at once.
+        Exec("click SpecialButton1");
+        Assert.True(b.GetComponent<ComponentFinder>().forceField.gameObject.activeSelf);
+
+        Exec("seconds 25");
         Assert.Equal(30f, PhotonNetwork.player.CustomProperties["Ping"]);
-        PhotonPlayer bob = PhotonNetwork.StandInPlayerJoin("Bob");
-        bob.CustomProperties["Ping"] = 10f;
-        Exec("seconds 16");
-        Assert.True(bob.IsMasterClient);
+        Assert.True(PhotonNetwork.otherPlayers[0].IsMasterClient);
         Assert.False(PhotonNetwork.isMasterClient);
 
-        Time.timeScale = 2;
-        string o = Exec("seconds 8", "screens");
+        string o = Exec("drop", "frames 5", "screens");
         Assert.Contains("scene menu", o);
         Assert.Contains("panel DisconnectedPanel", o);
         Assert.True(PhotonNetwork.offlineMode);
+    }
 
+    [Fact]
+    public void Rules_TimeAndPingChecksDisconnectWithTheirMessages()
+    {
         Run(CreateTeamDeathmatch);
-        PlayerPrefs.SetString("PUNCloudManualRegion", "eu");
-        PhotonNetwork.StandInPing = 300;
-        Assert.Contains("panel PingDisconnectedPanel", Exec("seconds 11", "screens"));
+        Time.timeScale = 2;
+        Assert.Contains("panel DisconnectedPanel", Exec("seconds 8", "screens"));
+
+        // A manual region (chosen after the first connection) and a ping over the limit.
+        Run(Open.Concat(new[] { "click BackButton_Multiplayer", "seconds 0.5", "click SettingsButton", "seconds 0.5", "dropdown RegionDropdown 1",
+            "click BackButton_Settings", "seconds 0.5" }).Concat(CreateTeamDeathmatch.Skip(1)).Concat(new[] { "ping 300", "seconds 11" }).ToArray());
+        Assert.Contains("panel PingDisconnectedPanel", Exec("screens"));
     }
 
     [Fact]
@@ -193,48 +228,4 @@ public class MultiplayerTests
     }
 
     static string Rows() { return string.Join(" ", EngineLoop.All<ServerListElementUI>().Select(r => r.RoomName).OrderBy(n => n)); }
-
-    [Fact]
-    public void Rules_NetworkAgentStreamWrittenByOwnerIsReadByRemoteCopy()
-    {
-        Run(CreateTeamDeathmatch.Concat(new[] { "click RespawnButton", "frames 5" }).ToArray());
-        PhotonPlayer bob = PhotonNetwork.StandInPlayerJoin("Bob");
-        Exec("frames 2");
-        GameObject prefab = Resources.Load<GameObject>(PlayerSpawner.myActivePlayer.name.Replace("(Clone)", ""));
-        PhotonView pv = prefab.GetComponent<PhotonView>();
-        pv.ownerId = bob.ID;
-        GameObject remote = Object.Instantiate(prefab);
-        pv.ownerId = 0;
-
-        NetworkAgent a = PlayerSpawner.myActivePlayer.GetComponent<NetworkAgent>(), b = remote.GetComponent<NetworkAgent>();
-        PhotonView view = a.photonView;
-        PhotonStream last = view.StandInLastStream;
-        while (view.StandInLastStream == last)
-        {
-            a.CurrentHealth = 77;
-            a.WpRotAngle = 15;
-            a.BattlePlatformRotationAngle = 30;
-            a.WeaponPlatformRotationAngle = 45;
-            a.ActiveVeaponNum = 1;
-            a.Shooting = true;
-            Commands.Frames(1);
-        }
-        Assert.False(b.LocalControl);
-        remote.GetComponent<PhotonView>().StandInDeliver(view.StandInLastStream);
-        Assert.Equal(77, b.CurrentHealth);
-        Assert.Equal(a.MaxHealth, b.MaxHealth);
-        Assert.Equal(15, b.WpRotAngle);
-        Assert.Equal(30, b.BattlePlatformRotationAngle);
-        Assert.Equal(45, b.WeaponPlatformRotationAngle);
-        Assert.Equal(1, b.ActiveVeaponNum);
-        Assert.True(b.Shooting);
-
-        var st = new GameObject("SerializeTest", typeof(PhotonView)).AddComponent<SerializeTest>();
-        st.testFloat = 5;
-        Exec("frames 5");
-        var copy = new GameObject("SerializeTestCopy", typeof(PhotonView)).AddComponent<SerializeTest>();
-        copy.photonView.ownerId = bob.ID;
-        copy.photonView.StandInDeliver(st.photonView.StandInLastStream);
-        Assert.Equal(5, copy.testFloat);
-    }
 }

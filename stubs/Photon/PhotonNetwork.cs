@@ -1,6 +1,7 @@
 // Stand-in for PhotonNetwork (Photon PUN 1.x). Offline mode is the library's client-side logic, written for real.
 // Online, an in-process stand-in of the Photon cloud keeps the rooms; callbacks reach every active
-// MonoBehaviour that declares them, a frame after the call (dispatched at EngineLoop.FrameStart).
+// MonoBehaviour that declares them, a frame after the call (dispatched at EngineLoop.FrameStart). The other
+// players are the stand-in's: they join, hold copies of this client's objects and read what it sends them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +25,7 @@ public static class PhotonNetwork
     static PhotonPlayer local = new PhotonPlayer(true, -1, string.Empty);
     static readonly List<Action> pending = new List<Action>();
     static readonly List<Room> serverRooms = new List<Room>();
+    static readonly List<PhotonView> copies = new List<PhotonView>();
     static readonly Dictionary<int, int> lastSubId = new Dictionary<int, int>();
     static readonly Dictionary<string, MethodInfo[]> rpcMethods = new Dictionary<string, MethodInfo[]>();
     static readonly NetworkingPeer peer = new NetworkingPeer();
@@ -133,6 +135,13 @@ public static class PhotonNetwork
             return;
         }
         if (state == Net.Disconnected) { Debug.LogWarning("Can't execute Disconnect() while not connected. Nothing changed."); return; }
+        Disconnected(false);
+    }
+
+    // Online: out of the room and disconnected; a frame later OnLeftRoom, OnConnectionFail when the server dropped
+    // the connection, and OnDisconnectedFromPhoton.
+    static void Disconnected(bool dropped)
+    {
         bool wasInRoom = LeaveServerRoom();
         state = Net.Disconnected;
         region = CloudRegionCode.none;
@@ -140,6 +149,7 @@ public static class PhotonNetwork
         Later(() =>
         {
             if (wasInRoom) Send("OnLeftRoom");
+            if (dropped) Send("OnConnectionFail");
             Send("OnDisconnectedFromPhoton");
         });
     }
@@ -279,12 +289,12 @@ public static class PhotonNetwork
         if (automaticallySyncScene && scene != null && scene != SceneManager.GetActiveScene().name) SceneManager.LoadScene(scene);
         Later(() =>
         {
-            foreach (Instantiation made in r.instantiated.ToList()) Build(Resources.Load<GameObject>(made.prefab), made);
+            foreach (Instantiation made in r.instantiated.ToList()) Build(Resources.Load<GameObject>(made.prefab), made, null);
         });
     }
 
-    // Leaves the online room: the server drops the player with what he instantiated (and an empty room), and the
-    // client removes the networked objects instantiated in it.
+    // Leaves the online room: the server drops the player with what he instantiated and buffered (and an empty room),
+    // and the client removes the networked objects instantiated in it and the others' copies of its objects.
     static bool LeaveServerRoom()
     {
         if (current == null) return false;
@@ -293,10 +303,12 @@ public static class PhotonNetwork
         r.Remove(local);
         if (r.players.Count == 0) serverRooms.Remove(r);
         r.instantiated.RemoveAll(x => x.ownerId == local.ID);
+        r.bufferedRpcs.RemoveAll(x => (int)x[0] / MaxViewIds == local.ID);
         local.ID = -1;
         StandInSentRpcs.Clear();
-        foreach (PhotonView v in views.Values.ToList())
-            if (v.instantiationId != 0 && v != null) UnityEngine.Object.Destroy(v.gameObject);
+        foreach (PhotonView v in views.Values.Concat(copies).ToList())
+            if (v != null && (v.instantiationId != 0 || v.heldBy != null)) UnityEngine.Object.Destroy(v.gameObject);
+        copies.Clear();
         return true;
     }
 
@@ -331,25 +343,26 @@ public static class PhotonNetwork
         var made = new Instantiation { prefab = prefabName, position = position, rotation = rotation, ownerId = ownerId, data = data,
             viewIds = pvs.Select(v => AllocateViewId(ownerId)).ToArray() };
         if (!offline) current.instantiated.Add(made);
-        return Build(prefab, made);
+        return Build(prefab, made, null);
     }
 
-    // Clones the prefab: its views get the ids and owner for the cloning (so Awake of the clone already sees them),
-    // then get their own values back.
-    static GameObject Build(GameObject prefab, Instantiation made)
+    // Clones the source (a prefab, or a scene object for another client's copy of it): its views get the ids, owner
+    // and holder for the cloning (so Awake of the clone already sees them), then get their own values back.
+    static GameObject Build(GameObject source, Instantiation made, PhotonPlayer heldBy)
     {
-        PhotonView[] pvs = prefab.GetComponentsInChildren<PhotonView>(true);
-        var saved = pvs.Select(v => new object[] { v.viewID, v.ownerId, v.instantiationId, v.instData }).ToArray();
+        PhotonView[] pvs = source.GetComponentsInChildren<PhotonView>(true);
+        var saved = pvs.Select(v => new object[] { v.viewID, v.ownerId, v.instantiationId, v.instData, v.heldBy }).ToArray();
         try
         {
             for (int i = 0; i < pvs.Length; i++)
             {
                 pvs[i].viewID = made.viewIds[i];
                 pvs[i].ownerId = made.ownerId;
-                pvs[i].instantiationId = made.viewIds[0];
+                pvs[i].instantiationId = made.prefab != null ? made.viewIds[0] : pvs[i].instantiationId;
                 pvs[i].instData = made.data;
+                pvs[i].heldBy = heldBy;
             }
-            return (GameObject)UnityEngine.Object.Instantiate(prefab, made.position, made.rotation);
+            return (GameObject)UnityEngine.Object.Instantiate(source, made.position, made.rotation);
         }
         finally
         {
@@ -359,6 +372,7 @@ public static class PhotonNetwork
                 pvs[i].ownerId = (int)saved[i][1];
                 pvs[i].instantiationId = (int)saved[i][2];
                 pvs[i].instData = (object[])saved[i][3];
+                pvs[i].heldBy = (PhotonPlayer)saved[i][4];
             }
         }
     }
@@ -389,17 +403,21 @@ public static class PhotonNetwork
         if (current != null && !v.isMine) { Debug.LogError("Failed to 'network-remove' GameObject. Client is neither owner nor MasterClient taking over for owner who left: " + v); return; }
         UnityEngine.Object.Destroy(targetGo);
         if (current == null) return;
-        // The server forgets its instantiation.
+        // The server forgets its instantiation and buffered RPCs; the other clients remove their copies.
         int[] ids = targetGo.GetComponentsInChildren<PhotonView>(true).Select(x => x.viewID).ToArray();
         current.instantiated.RemoveAll(x => ids.Contains(x.viewIds[0]));
+        current.bufferedRpcs.RemoveAll(x => ids.Contains((int)x[0]));
+        foreach (PhotonView c in copies.Where(c => c != null && ids.Contains(c.viewID)).ToList()) UnityEngine.Object.Destroy(c.gameObject);
     }
 
     public static void DestroyAll()
     {
         if (!isMasterClient) { Debug.LogError("Couldn't call DestroyAll() as only the master client is allowed to call this."); return; }
-        foreach (PhotonView v in views.Values.ToList())
-            if (v.instantiationId != 0 && v != null) UnityEngine.Object.Destroy(v.gameObject);
-        if (current != null) current.instantiated.Clear();
+        foreach (PhotonView v in views.Values.Concat(copies).ToList())
+            if (v != null && (v.instantiationId != 0 || v.heldBy != null)) UnityEngine.Object.Destroy(v.gameObject);
+        if (current == null) return;
+        current.instantiated.Clear();
+        current.bufferedRpcs.Clear();
     }
 
     // RPCs ---------------------------------------------------------------------------------------
@@ -413,7 +431,14 @@ public static class PhotonNetwork
         bool viaServer = target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer;
         bool toMe = viaServer || target == PhotonTargets.All || target == PhotonTargets.AllBuffered || (target == PhotonTargets.MasterClient && isMasterClient);
         bool toOthers = !offline && (target != PhotonTargets.MasterClient || !isMasterClient);
-        if (toOthers) StandInSentRpcs.Add(new object[] { view.viewID, method, target, args });
+        if (toOthers)
+        {
+            StandInSentRpcs.Add(new object[] { view.viewID, method, target, args });
+            if (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered || target == PhotonTargets.AllBufferedViaServer)
+                current.bufferedRpcs.Add(new object[] { view.viewID, method, args });
+            foreach (PhotonView copy in CopiesOf(view.viewID))
+                if (target != PhotonTargets.MasterClient || copy.heldBy.IsMasterClient) ExecuteRpc(copy, method, args, new PhotonMessageInfo(local, time, copy));
+        }
         if (!toMe) return;
         var info = new PhotonMessageInfo(local, time, view);
         if (viaServer && !offline) Later(() => { if (view != null) ExecuteRpc(view, method, args, info); });
@@ -525,18 +550,58 @@ public static class PhotonNetwork
         return r;
     }
 
-    // Another player enters the room this client is in (online); everyone hears of it a frame later.
-    public static PhotonPlayer StandInPlayerJoin(string nickName)
+    // Another player enters the room this client is in (online) with his player properties; everyone hears of it
+    // a frame later.
+    public static PhotonPlayer StandInPlayerJoin(string nickName, Hashtable props)
     {
         if (offline || current == null) { Debug.LogError("StandInPlayerJoin: the client is not in an online room."); return null; }
         Room r = current;
         var p = new PhotonPlayer(false, r.nextActor++, nickName);
+        foreach (KeyValuePair<object, object> kv in props) p.CustomProperties[kv.Key] = kv.Value;
         Later(() =>
         {
             r.Add(p);
             Send("OnPhotonPlayerConnected", p);
         });
         return p;
+    }
+
+    // The server drops this client's connection (a timeout).
+    public static void StandInDropConnection()
+    {
+        if (offline || state == Net.Disconnected) { Debug.LogError("StandInDropConnection: the client is not connected online."); return; }
+        Disconnected(true);
+    }
+
+    // The first other player in the room makes (or keeps) his client's copy of one of this client's networked
+    // objects: built from the room's instantiation of it (a scene object from his own scene's), with the buffered
+    // RPCs. From then on it reads every update the original writes and runs every RPC sent to others.
+    public static GameObject StandInRemoteCopy(GameObject original)
+    {
+        PhotonView v = original.GetComponent<PhotonView>();
+        PhotonPlayer other = otherPlayers.FirstOrDefault();
+        if (v == null || v.heldBy != null || offline || current == null || other == null)
+        {
+            Debug.LogError("StandInRemoteCopy: " + original.name + " is no networked object of this client in an online room with another player.");
+            return null;
+        }
+        PhotonView kept = CopiesOf(v.viewID).FirstOrDefault();
+        if (kept != null) return kept.gameObject;
+        Instantiation made = current.instantiated.FirstOrDefault(x => x.viewIds[0] == v.instantiationId);
+        GameObject source = made != null ? Resources.Load<GameObject>(made.prefab) : original;
+        made = made ?? new Instantiation { position = original.transform.position, rotation = original.transform.rotation, ownerId = v.ownerId,
+            data = v.instData, viewIds = original.GetComponentsInChildren<PhotonView>(true).Select(x => x.viewID).ToArray() };
+        GameObject copy = Build(source, made, other);
+        PhotonView[] cvs = copy.GetComponentsInChildren<PhotonView>(true);
+        copies.AddRange(cvs);
+        foreach (object[] rpc in current.bufferedRpcs.ToList())
+            foreach (PhotonView c in cvs.Where(c => c.viewID == (int)rpc[0])) ExecuteRpc(c, (string)rpc[1], (object[])rpc[2], new PhotonMessageInfo(c.owner, time, c));
+        return copy;
+    }
+
+    internal static List<PhotonView> CopiesOf(int viewId)
+    {
+        return copies.Where(c => c != null && c.viewID == viewId).ToList();
     }
 
     // Back to a fresh client and an empty server (also run by EngineLoop.Reset).
@@ -549,6 +614,7 @@ public static class PhotonNetwork
         pending.Clear();
         serverRooms.Clear();
         views.Clear();
+        copies.Clear();
         lastSubId.Clear();
         StandInSentRpcs.Clear();
         region = CloudRegionCode.none;

@@ -144,11 +144,12 @@ public class RoomInfo
 }
 
 // A room as the stand-in server keeps it; the client in it sees the same object. The server also keeps what its
-// players instantiated for those who come later.
+// players instantiated and their buffered RPCs ({ viewID, method name, object[] args }) for those who come later.
 public class Room : RoomInfo
 {
     internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
     internal readonly List<Instantiation> instantiated = new List<Instantiation>();
+    internal readonly List<object[]> bufferedRpcs = new List<object[]>();
     internal int masterId, nextActor = 1;
     internal string[] lobbyProps;
 

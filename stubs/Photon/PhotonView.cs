@@ -1,5 +1,6 @@
 // Stand-in for PhotonView (Photon PUN 1.x): view id, owner, isMine, RPC, instantiation data and the
-// OnPhotonSerializeView calls on its observed components.
+// OnPhotonSerializeView calls on its observed components. A view can also be another player's client's copy of one
+// of ours (PhotonNetwork.StandInRemoteCopy): it reads what ours writes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,10 +15,10 @@ public class PhotonView : Photon.MonoBehaviour
     public ViewSynchronization synchronization = ViewSynchronization.UnreliableOnChange;
     public List<Component> ObservedComponents = new List<Component>();
     internal object[] instData;
+    // The other player whose client holds this view as its copy of ours; null for this client's own views.
+    internal PhotonPlayer heldBy;
     [NonSerialized] bool registered;
-
-    // The last stream this view wrote while serializing in an online room (read it back with StandInDeliver).
-    [NonSerialized] public PhotonStream StandInLastStream;
+    [NonSerialized] object[] lastRead;
 
     public int viewID
     {
@@ -33,8 +34,16 @@ public class PhotonView : Photon.MonoBehaviour
     public bool isSceneView { get { return id / PhotonNetwork.MaxViewIds == 0; } }
     public PhotonPlayer owner { get { return PhotonPlayer.Find(ownerId); } }
 
-    // Mine when I own it, or when its owner is not in the room (scene objects) and I am the master client.
-    public bool isMine { get { return ownerId == PhotonNetwork.player.ID || (owner == null && PhotonNetwork.isMasterClient); } }
+    // Mine when I (or the client holding this copy) own it, or when its owner is not in the room (scene objects)
+    // and I am the master client.
+    public bool isMine
+    {
+        get
+        {
+            PhotonPlayer me = heldBy ?? PhotonNetwork.player;
+            return ownerId == me.ID || (owner == null && me.IsMasterClient);
+        }
+    }
 
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
@@ -43,7 +52,7 @@ public class PhotonView : Photon.MonoBehaviour
 
     protected internal override void OnEngineEnable()
     {
-        if (registered) return;
+        if (registered || heldBy != null) return;
         registered = true;
         if (id == 0) id = PhotonNetwork.AllocateViewId(0);
         PhotonNetwork.views[id] = this;
@@ -60,13 +69,15 @@ public class PhotonView : Photon.MonoBehaviour
         var s = new PhotonStream(true, null);
         var info = new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, this);
         foreach (Component c in Observed()) Observe(c, s, info);
-        StandInLastStream = s;
+        foreach (PhotonView copy in PhotonNetwork.CopiesOf(id)) copy.Read(s.ToArray());
     }
 
-    // Reads a stream written by the owner's copy into this (remote) copy, as an incoming update would.
-    public void StandInDeliver(PhotonStream written)
+    // A copy reads an update its original wrote; "on change" views get none that repeats the last.
+    void Read(object[] data)
     {
-        var s = new PhotonStream(false, written.ToArray());
+        if (synchronization == ViewSynchronization.UnreliableOnChange && lastRead != null && lastRead.SequenceEqual(data)) return;
+        lastRead = data;
+        var s = new PhotonStream(false, data);
         var info = new PhotonMessageInfo(owner, PhotonNetwork.time, this);
         foreach (Component c in Observed()) Observe(c, s, info);
     }
