@@ -58,23 +58,23 @@ public class MultiplayerTests
     {
         "addroom alpha version=0 pass= name=Alpha map=1 mode=1",
         "addroom beta version=30 pass= name=Beta map=2 mode=0",
-        "addroom gamma version=0 pass=secret name=Gamma map=3 mode=0 max=8 players=3",
+        "addroom gamma version=0 pass=secret name=Gamma map=3 mode=0 max=8 players=3 objects=directorDeathmatch",
     };
 
     [Fact]
     public void Job19_BrowserListsRoomsMarksVersionAndSelects()
     {
-        string o = Run(Open.Concat(Rooms).Concat(new[] { "seconds 3", "click ServerBrowserButton", "frames 5", "texts", "click Row_beta" }).ToArray());
+        string o = Run(Open.Concat(Rooms).Concat(new[] { "seconds 3", "click ServerBrowserButton", "frames 5", "texts", "click beta" }).ToArray());
         Assert.Contains("text ServerName: Beta", o);
         Assert.Contains("text Players: 3/8", o);
         Assert.Contains("text Mode: Deathmatch", o);
-        Assert.True(Icon("Row_beta", "WrongVersionIcon"));
-        Assert.False(Icon("Row_alpha", "WrongVersionIcon"));
-        Assert.True(Icon("Row_gamma", "PasswordIcon"));
-        Assert.False(Icon("Row_alpha", "PasswordIcon"));
+        Assert.True(Icon("beta", "WrongVersionIcon"));
+        Assert.False(Icon("alpha", "WrongVersionIcon"));
+        Assert.True(Icon("gamma", "PasswordIcon"));
+        Assert.False(Icon("alpha", "PasswordIcon"));
         Assert.Equal("beta", Launcher.SelectedRoomName);
-        Assert.Equal(Color.yellow, Find<Image>("Row_beta").color);
-        Assert.Equal(Color.white, Find<Image>("Row_alpha").color);
+        Assert.Equal(Color.yellow, Find<Image>("beta").color);
+        Assert.Equal(Color.white, Find<Image>("alpha").color);
     }
 
     [Fact]
@@ -100,9 +100,9 @@ public class MultiplayerTests
     [Fact]
     public void Job21_JoinsThroughVersionAndPasswordPanelsAndAtRandom()
     {
-        Run(Open.Concat(Rooms).Concat(new[] { "seconds 3", "click ServerBrowserButton", "frames 5", "click Row_beta", "click JoinServerButton", "frames 2" }).ToArray());
+        Run(Open.Concat(Rooms).Concat(new[] { "seconds 3", "click ServerBrowserButton", "frames 5", "click beta", "click JoinServerButton", "frames 2" }).ToArray());
         Assert.True(Launcher.gameIsHackedInfoPanel.ScreenActivated);
-        Exec("click OkButton_GameIsHackedPanel", "click Row_gamma", "click JoinServerButton", "frames 2", "input PasswordInput Secret", "click PasswordOkButton");
+        Exec("click OkButton_GameIsHackedPanel", "click gamma", "click JoinServerButton", "frames 2", "input PasswordInput Secret", "click PasswordOkButton");
         Image field = Find<Image>("PasswordInput");
         Assert.Equal(new Color(1, 0, 0), field.color);
         Exec("seconds 1");
@@ -123,34 +123,69 @@ public class MultiplayerTests
         "dropdown ServerModeDropdown 0", "dropdown ServerMapDropdown 1", "click CreateButton", "frames 10" }).ToArray();
 
     [Fact]
-    public void Job22_OnlineLevelTeamsSyncPingMasterSwitchAndChecksDisconnectToMenu()
+    public void Job22_OnlineLevelTeamsSyncRemoteCopiesMasterSwitchToBestPingAndDisconnectToMenu()
     {
-        Run(CreateTeamDeathmatch);
+        Run(CreateTeamDeathmatch.Concat(new[] { "join Bob 10", "frames 2", "click RespawnButton",
+            "remote PlayerModel6(Clone)", "remote ScoreCounter(Clone)", "remote SerializeTest", "seconds 3" }).ToArray());
         Assert.Equal("game_level1", SceneManager.GetActiveScene().name);
         Assert.Equal(PlayerSpawner.GameMode.TeamDeathmatch, PlayerSpawner.MyGameMode);
         Assert.True(PlayerSpawner.TeamBasedGameMode);
         Assert.Equal(1, PlayerSpawner.TeamId);
         Assert.Contains(PhotonNetwork.StandInSentRpcs, r => (string)r[1] == "LoadMyScene" && "game_level1".Equals(((object[])r[3])[0]));
-        Assert.Equal(1, PlayerSpawner.myScoreCounter.photonView.StandInLastStream.ToArray()[0]);
 
-        Exec("seconds 11");
+        // Bob's copies read what ours write: the score counter's team, SerializeTest's float, the vehicle's buffered
+        // ids and its state.
+        Assert.Equal(new[] { 1, 1 }, NetworkScoreCounter.NetworkScoreCounters.Select(c => c.teamId));
+        SerializeTest[] tests = Object.FindObjectsOfType<SerializeTest>();
+        Assert.True(tests[0].testFloat > 0);
+        Assert.Equal(tests[0].testFloat, tests[1].testFloat);
+        NetworkAgent a = PlayerSpawner.myActivePlayer.GetComponent<NetworkAgent>();
+        NetworkAgent b = Object.FindObjectsOfType<NetworkAgent>().Single(x => x != a);
+        Assert.False(b.LocalControl);
+        Assert.Equal(1, b.TeamId);
+        a.GetComponent<CharacterStats>().TakeDamage(30, Vector3.zero, Bullet.BulletType.Ballistic, 777);
+        for (int i = 0; i < 10 && !b.Shooting; i++)
+        {
+            a.WpRotAngle = 15;
+            a.BattlePlatformRotationAngle = 30;
+            a.WeaponPlatformRotationAngle = 45;
+            a.ActiveVeaponNum = 1;
+            a.Shooting = true;
+            Commands.Frames(1);
+        }
+        Assert.Equal(a.MaxHealth - 30, b.CurrentHealth);
+        Assert.Equal(a.MaxHealth, b.GetComponent<CharacterStats>().maxHealth);
+        Assert.Equal(15, b.WpRotAngle);
+        Assert.Equal(30, b.BattlePlatformRotationAngle);
+        Assert.Equal(45, b.WeaponPlatformRotationAngle);
+        Assert.Equal(1, b.ActiveVeaponNum);
+        Assert.True(b.Shooting);
+        // An RPC to the others (the shield ability) runs on the copy at once.
+        Exec("click SpecialButton1");
+        Assert.True(b.GetComponent<ComponentFinder>().forceField.gameObject.activeSelf);
+
+        Exec("seconds 25");
         Assert.Equal(30f, PhotonNetwork.player.CustomProperties["Ping"]);
-        PhotonPlayer bob = PhotonNetwork.StandInPlayerJoin("Bob");
-        bob.CustomProperties["Ping"] = 10f;
-        Exec("seconds 16");
-        Assert.True(bob.IsMasterClient);
+        Assert.True(PhotonNetwork.otherPlayers[0].IsMasterClient);
         Assert.False(PhotonNetwork.isMasterClient);
 
-        Time.timeScale = 2;
-        string o = Exec("seconds 8", "screens");
+        string o = Exec("drop", "frames 5", "screens");
         Assert.Contains("scene menu", o);
         Assert.Contains("panel DisconnectedPanel", o);
         Assert.True(PhotonNetwork.offlineMode);
+    }
 
+    [Fact]
+    public void Rules_TimeAndPingChecksDisconnectWithTheirMessages()
+    {
         Run(CreateTeamDeathmatch);
-        PlayerPrefs.SetString("PUNCloudManualRegion", "eu");
-        PhotonNetwork.StandInPing = 300;
-        Assert.Contains("panel PingDisconnectedPanel", Exec("seconds 11", "screens"));
+        Time.timeScale = 2;
+        Assert.Contains("panel DisconnectedPanel", Exec("seconds 8", "screens"));
+
+        // A manual region (chosen after the first connection) and a ping over the limit.
+        Run(Open.Concat(new[] { "click BackButton_Multiplayer", "seconds 0.5", "click SettingsButton", "seconds 0.5", "dropdown RegionDropdown 1",
+            "click BackButton_Settings", "seconds 0.5" }).Concat(CreateTeamDeathmatch.Skip(1)).Concat(new[] { "ping 300", "seconds 11" }).ToArray());
+        Assert.Contains("panel PingDisconnectedPanel", Exec("screens"));
     }
 
     [Fact]
@@ -159,11 +194,11 @@ public class MultiplayerTests
         Run(Open.Concat(Rooms).Concat(new[] { "addroom shut version=0 pass= name=S map=0 mode=0 open=false",
             "addroom hid version=0 pass= name=H map=0 mode=0 visible=false", "addroom bare version=0 pass= name=B map=0",
             "seconds 3", "click ServerBrowserButton", "frames 5" }).ToArray());
-        Assert.Equal("Row_alpha Row_beta Row_gamma", Rows());
+        Assert.Equal("alpha beta gamma", Rows());
         Exec("addroom alpha version=0 pass= name=Alpha map=1 mode=1 open=false", "click RefreshButton", "frames 5");
-        Assert.Equal("Row_alpha Row_beta Row_gamma", Rows());
+        Assert.Equal("alpha beta gamma", Rows());
         Exec("seconds 3", "click RefreshButton", "frames 5");
-        Assert.Equal("Row_beta Row_gamma", Rows());
+        Assert.Equal("beta gamma", Rows());
 
         NetworkLauncher nl = Launcher;
         nl.NetworkVersion = "30";
@@ -192,49 +227,5 @@ public class MultiplayerTests
         Assert.Equal("gamma", PhotonNetwork.room.Name);
     }
 
-    static string Rows() { return string.Join(" ", EngineLoop.All<ServerListElementUI>().Select(r => r.name).OrderBy(n => n)); }
-
-    [Fact]
-    public void Rules_NetworkAgentStreamWrittenByOwnerIsReadByRemoteCopy()
-    {
-        Run(CreateTeamDeathmatch.Concat(new[] { "click RespawnButton", "frames 5" }).ToArray());
-        PhotonPlayer bob = PhotonNetwork.StandInPlayerJoin("Bob");
-        Exec("frames 2");
-        GameObject prefab = Resources.Load<GameObject>(PlayerSpawner.myActivePlayer.name.Replace("(Clone)", ""));
-        PhotonView pv = prefab.GetComponent<PhotonView>();
-        pv.ownerId = bob.ID;
-        GameObject remote = Object.Instantiate(prefab);
-        pv.ownerId = 0;
-
-        NetworkAgent a = PlayerSpawner.myActivePlayer.GetComponent<NetworkAgent>(), b = remote.GetComponent<NetworkAgent>();
-        PhotonView view = a.photonView;
-        PhotonStream last = view.StandInLastStream;
-        while (view.StandInLastStream == last)
-        {
-            a.CurrentHealth = 77;
-            a.WpRotAngle = 15;
-            a.BattlePlatformRotationAngle = 30;
-            a.WeaponPlatformRotationAngle = 45;
-            a.ActiveVeaponNum = 1;
-            a.Shooting = true;
-            Commands.Frames(1);
-        }
-        Assert.False(b.LocalControl);
-        remote.GetComponent<PhotonView>().StandInDeliver(view.StandInLastStream);
-        Assert.Equal(77, b.CurrentHealth);
-        Assert.Equal(a.MaxHealth, b.MaxHealth);
-        Assert.Equal(15, b.WpRotAngle);
-        Assert.Equal(30, b.BattlePlatformRotationAngle);
-        Assert.Equal(45, b.WeaponPlatformRotationAngle);
-        Assert.Equal(1, b.ActiveVeaponNum);
-        Assert.True(b.Shooting);
-
-        var st = new GameObject("SerializeTest", typeof(PhotonView)).AddComponent<SerializeTest>();
-        st.testFloat = 5;
-        Exec("frames 5");
-        var copy = new GameObject("SerializeTestCopy", typeof(PhotonView)).AddComponent<SerializeTest>();
-        copy.photonView.ownerId = bob.ID;
-        copy.photonView.StandInDeliver(st.photonView.StandInLastStream);
-        Assert.Equal(5, copy.testFloat);
-    }
+    static string Rows() { return string.Join(" ", EngineLoop.All<ServerListElementUI>().Select(r => r.RoomName).OrderBy(n => n)); }
 }
