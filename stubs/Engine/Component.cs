@@ -99,10 +99,6 @@ namespace UnityEngine
         }
 
         public void Invoke(string method, float time) { invokes.Add(new EngineLoop.Invocation { method = method, at = Time.time + time }); }
-        public void CancelInvoke() { invokes.Clear(); }
-        public void CancelInvoke(string method) { invokes.RemoveAll(i => i.method == method); }
-        public bool IsInvoking(string method) { return invokes.Any(i => i.method == method); }
-        public bool IsInvoking() { return invokes.Count > 0; }
     }
 
     public class YieldInstruction { }

@@ -13,7 +13,6 @@ namespace UnityEngine
         public string[] layerNames = { "Base Layer" };
         [NonSerialized] readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         [NonSerialized] readonly Dictionary<int, int> ints = new Dictionary<int, int>();
-        [NonSerialized] readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
         [NonSerialized] readonly HashSet<int> triggers = new HashSet<int>();
         [NonSerialized] readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
         [NonSerialized] readonly Dictionary<AvatarIKGoal, Vector3> ikPos = new Dictionary<AvatarIKGoal, Vector3>();
@@ -45,14 +44,8 @@ namespace UnityEngine
         public void SetInteger(string name, int v) { SetInteger(StringToHash(name), v); }
         public int GetInteger(int id) { return Get(ints, id, 0); }
         public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public void SetBool(int id, bool v) { bools[id] = v; }
-        public void SetBool(string name, bool v) { SetBool(StringToHash(name), v); }
-        public bool GetBool(int id) { return Get(bools, id, false); }
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
         public void SetTrigger(int id) { triggers.Add(id); }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void ResetTrigger(int id) { triggers.Remove(id); }
-        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { currentStateHash = stateNameHash; }
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { Play(StringToHash(stateName), layer, normalizedTime); }

@@ -88,7 +88,6 @@ namespace UnityEngine.Events
         public void RemoveAllListeners() { Calls.Clear(); }
 
         protected void AddCall(Delegate d) { if (d != null) Calls.Add(d); }
-        protected void RemoveCall(Delegate d) { Calls.Remove(d); }
         protected Delegate[] Prepare(object[] args)
         {
             foreach (PersistentCall c in m_PersistentCalls.ToArray()) c.Invoke(args);
@@ -100,7 +99,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddCall(call); }
-        public void RemoveListener(UnityAction call) { RemoveCall(call); }
         public void Invoke()
         {
             foreach (Delegate d in Prepare(new object[0])) ((UnityAction)d)();
@@ -111,7 +109,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in Prepare(new object[] { arg0 })) ((UnityAction<T0>)d)(arg0);
