@@ -1,7 +1,8 @@
 using UnityEngine;
 
 // Measures, on the controlling client, how fast the vehicle moves and how its weapon turns, and
-// hands that to NetworkAgent (WpRotAngle, WpRotSpeed) and NetworkTransformAgent to send.
+// hands that to NetworkAgent (WpRotAngle, WpRotSpeed) and NetworkTransformAgent to send. The
+// vehicle's tracks take the speed NetworkTransformAgent holds: measured here or, on a remote copy, received.
 public class MovingMetricsHelper : MonoBehaviour
 {
     public bool calculateWpRotAngle;
@@ -9,6 +10,7 @@ public class MovingMetricsHelper : MonoBehaviour
 
     private NetworkAgent networkAgent;
     private NetworkTransformAgent networkTransformAgent;
+    private TankTrackControl tankTracks;
     private Transform weaponPlatform;
     private Vector3 lastPosition;
     private float lastAngle;
@@ -18,6 +20,7 @@ public class MovingMetricsHelper : MonoBehaviour
     {
         networkAgent = GetComponent<NetworkAgent>();
         networkTransformAgent = GetComponent<NetworkTransformAgent>();
+        tankTracks = GetComponentInChildren<TankTrackControl>();
         ComponentFinder componentFinder = GetComponent<ComponentFinder>();
         weaponPlatform = componentFinder != null ? componentFinder.WeaponPlatform() : null;
         if (weaponPlatform == null)
@@ -40,6 +43,10 @@ public class MovingMetricsHelper : MonoBehaviour
 
     void Update()
     {
+        if (tankTracks != null && networkTransformAgent != null)
+        {
+            tankTracks.Speed = networkTransformAgent.LinearMovingSpeed;
+        }
         if (!localControl || Time.deltaTime <= 0f)
         {
             return;

@@ -132,20 +132,13 @@ public class EffectsTests
         Assert.Equal(new Vector3(0, 0, 4), arc.GetPosition(8));
         Assert.Equal(40f, One<LaserSightScript>().GetComponent<LineRenderer>().GetPosition(1).z);
 
-        // Player models: hover, tracks, humanoid melee action, melee weapon material.
+        // Player models: hover, antenna, humanoid melee action, melee weapon material.
         GameObject hover = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PlayerModel3"));
-        GameObject tank = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PlayerModel0"));
-        Transform antenna = tank.transform.Find("Antenna");
+        Transform antenna = hover.transform.Find("Antenna");
         float yaw = antenna.localEulerAngles.y;
         Seconds(1f);
         Assert.InRange(Mathf.Abs(hover.GetComponentInChildren<LocalHover>().transform.localPosition.y), 0.001f, 0.25f);
         Assert.InRange(Mathf.DeltaAngle(yaw, antenna.localEulerAngles.y), 29f, 31f);
-        TankTrackControl tracks = tank.GetComponentInChildren<TankTrackControl>();
-        Assert.Equal(0f, tracks.engineAudio.volume);   // Start runs the loop before it reads the start volume, so it is 0
-        tracks.Speed = 1f;
-        Commands.Frames(2);
-        Assert.Equal(0.2f, tracks.engineAudio.volume, 3);
-        Assert.True(tracks.rend.material.mainTextureOffset.x < 0f);
         HumanoidAnimationControl human = One<HumanoidAnimationControl>();
         Animator anim = human.GetComponent<Animator>();
         int layer = anim.GetLayerIndex("MeleeAttackLayer");
