@@ -238,6 +238,8 @@ public static partial class Scenes
         foreach (LayerLevels x in EngineLoop.All<LayerLevels>()) Mixer(x.layersMixer, "l1Vol", "l2Vol", "l3Vol");
         foreach (DeadBodyLifetime d in EngineLoop.All<DeadBodyLifetime>())
             P("dead body {0}: colliders {1}", Id(d), d.GetComponentsInChildren<Collider>().Any(c => c.enabled) ? "on" : "off");
+        GameObject[] shells = EngineLoop.SceneObjects().Where(g => g.GetComponent<ShellLifetime>() != null).ToArray();
+        P("shells: {0} ejected, {1} in the pool", shells.Count(g => g.activeInHierarchy), shells.Count(g => g.transform.parent != null && g.transform.parent.name == "ObjectPool"));
     }
 
     static void Mixer(AudioMixer mx, params string[] names)

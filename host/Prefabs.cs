@@ -337,6 +337,7 @@ public static class LevelPrefabs
             {
                 weaponId = k, weaponType = (W)k, weaponObject = gun, bulletPrefab = prefabs[guns[k]],
                 muzzle = Child(gun.transform, "Muzzle", 0, 0, size.z / 2 + 0.5f).transform, beam = guns[k].StartsWith("Beam"),
+                shellPrefab = k == 0 ? prefabs["Shell"] : null, shellEjectPoint = k == 0 ? Child(gun.transform, "ShellEject", 0.4f, 0.2f).transform : null,
                 shootByNetwork = stats[0] < 0.3f, fireRate = stats[0] * slowdown, damage = stats[1] * power,
                 maxAmmo = k == 0 ? 100 : k == 1 ? 10 : 20
             });

@@ -4,7 +4,8 @@ using UnityEngine;
 // the pool at its muzzle every fireRate seconds (a beam is a child of the muzzle, restarted per
 // shot) with the owner's ids. Weapons whose shots the network repeats from NetworkAgent.Shooting
 // (shootByNetwork) also fire on the other clients; the others send each shot by ShootRPC. The local
-// player's weapons have limited ammo and drive the HUD's WeaponButtonHelper buttons.
+// player's weapons have limited ammo and drive the HUD's WeaponButtonHelper buttons. A weapon given a
+// shell prefab ejects a pooled shell at its eject point with every shot.
 public class WeaponManager : MonoBehaviour
 {
     public enum WeaponType { Primary, Explosive, Energy }
@@ -17,6 +18,8 @@ public class WeaponManager : MonoBehaviour
         public GameObject weaponObject;
         public GameObject bulletPrefab;
         public Transform muzzle;
+        public GameObject shellPrefab;
+        public Transform shellEjectPoint;
         public bool beam;
         public bool shootByNetwork;
         public float fireRate = 0.2f;
@@ -82,6 +85,10 @@ public class WeaponManager : MonoBehaviour
                 {
                     w.bulletPrefab.CreatePool(w.poolSize);
                 }
+            }
+            if (w.shellPrefab != null)
+            {
+                w.shellPrefab.CreatePool(w.poolSize);
             }
         }
         if (weapons.Length == 0)
@@ -251,6 +258,10 @@ public class WeaponManager : MonoBehaviour
             bullet.SetBullet(networkAgent != null ? networkAgent.PlayerIdAi : 777, networkAgent != null ? networkAgent.TeamIdAi : 777, w.damage);
         }
         shot.SetActive(true);
+        if (w.shellPrefab != null)
+        {
+            w.shellPrefab.Spawn(w.shellEjectPoint.position, w.shellEjectPoint.rotation);
+        }
     }
 
     private void Select(int index)

@@ -26,9 +26,11 @@ public class EffectsTests
     }
 
     [Fact]
-    public void WeatherCycleDimsTheLightAndShowsThenHidesTheRain()
+    public void WeatherCycleShowsTheRainTracksFollowTheDrivenSpeedShellsReturnToThePool()
     {
-        Run("load game_level0", "frames 2");
+        string prefs = Scratch.File();
+        File.WriteAllLines(prefs, new[] { "i\tplayerKey\t0", "i\tenableThirdPerson\t0" });
+        Commands.Run(new[] { "load game_level0", "frames 2" }, prefs);
         WeatherManager w = One<WeatherManager>();
         Light sun = w.mainGameLight;
         Assert.Equal("Sun", sun.name);
@@ -40,6 +42,17 @@ public class EffectsTests
         Seconds(25f, () => !w.weatherEffect.activeSelf);
         Assert.False(w.weatherEffect.activeSelf);
         Assert.Equal(w.effectOffLightPower, sun.intensity, 2);
+
+        // Model 0 runs on tracks and its rifle ejects shells.
+        foreach (string c in new[] { "click RespawnButton", "frames 15", "axis Vertical 1", "seconds 1" }) Commands.Execute(c);
+        TankTrackControl tracks = PlayerSpawner.myActivePlayer.GetComponentInChildren<TankTrackControl>();
+        Assert.True(tracks.Speed > 2f && tracks.rend.material.mainTextureOffset.x < -1f);
+        Assert.Equal(tracks.Speed / 5f, tracks.engineAudio.volume, 3);
+        foreach (string c in new[] { "axis Vertical 0", "seconds 1", "axis HorizontalLook 1", "frames 3", "axis HorizontalLook 0" }) Commands.Execute(c);
+        Assert.True(tracks.Speed < 0.1f);
+        ShellLifetime shell = One<ShellLifetime>();
+        Seconds(1.5f, () => !shell.gameObject.activeSelf);
+        Assert.Equal("ObjectPool", shell.transform.parent.name);
     }
 
     [Fact]
