@@ -24,14 +24,15 @@ public static class ExperienceVisualizer
         return level;
     }
 
-    // Experience needed to reach maxLevel.
+    // Experience needed to reach maxLevel, or the highest level an int experience count can reach
+    // when the remote constants make maxLevel need more.
     public static int GetMaxExpCount()
     {
         float levelExp = GetStartLevelExp();
         float riseSpeed = GetLevelRiseSpeed();
         float total = 0;
 
-        for (int i = 1; i < maxLevel; i++)
+        for (int i = 1; i < maxLevel && total + levelExp < int.MaxValue; i++)
         {
             total += levelExp;
             levelExp *= riseSpeed;

@@ -99,8 +99,11 @@ public class EffectsTests
         string file = Scratch.File();
         File.WriteAllLines(file, new[] { "SHLimit=25", "AppVersionAndroid=60", "StartLevelExpAndroid=6000", "LevelRiseSpeedAndroid=2.5" });
         Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", file);
-        try { Run("frames 3"); }
+        string shown;
+        try { shown = Run("frames 3", "click GetExpButton", "click ExpShopButton", "frames 1", "texts"); }
         finally { Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", null); }
+        // Level 50 would need more experience than an int holds: the maximum is what level 46 needs.
+        Assert.Contains("text ExperienceValue: 0/1960130816", shown);
         Assert.Equal(10f, RemoteSettingsManager.SHLimit);
         Assert.Equal(60, RemoteSettingsManager.appVersion);
         Assert.Equal(1, PlayerPrefs.GetInt(RemoteSettingsManager.levSettingsUpdatedK));
