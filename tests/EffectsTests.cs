@@ -26,9 +26,11 @@ public class EffectsTests
     }
 
     [Fact]
-    public void WeatherCycleDimsTheLightAndShowsThenHidesTheRain()
+    public void WeatherCycleShowsTheRainTracksFollowTheDrivenSpeedShellsReturnToThePool()
     {
-        Run("load game_level0", "frames 2");
+        string prefs = Scratch.File();
+        File.WriteAllLines(prefs, new[] { "i\tplayerKey\t0", "i\tenableThirdPerson\t0" });
+        Commands.Run(new[] { "load game_level0", "frames 2" }, prefs);
         WeatherManager w = One<WeatherManager>();
         Light sun = w.mainGameLight;
         Assert.Equal("Sun", sun.name);
@@ -40,6 +42,17 @@ public class EffectsTests
         Seconds(25f, () => !w.weatherEffect.activeSelf);
         Assert.False(w.weatherEffect.activeSelf);
         Assert.Equal(w.effectOffLightPower, sun.intensity, 2);
+
+        // Model 0 runs on tracks and its rifle ejects shells.
+        foreach (string c in new[] { "click RespawnButton", "frames 15", "axis Vertical 1", "seconds 1" }) Commands.Execute(c);
+        TankTrackControl tracks = PlayerSpawner.myActivePlayer.GetComponentInChildren<TankTrackControl>();
+        Assert.True(tracks.Speed > 2f && tracks.rend.material.mainTextureOffset.x < -1f);
+        Assert.Equal(tracks.Speed / 5f, tracks.engineAudio.volume, 3);
+        foreach (string c in new[] { "axis Vertical 0", "seconds 1", "axis HorizontalLook 1", "frames 3", "axis HorizontalLook 0" }) Commands.Execute(c);
+        Assert.True(tracks.Speed < 0.1f);
+        ShellLifetime shell = One<ShellLifetime>();
+        Seconds(1.5f, () => !shell.gameObject.activeSelf);
+        Assert.Equal("ObjectPool", shell.transform.parent.name);
     }
 
     [Fact]
@@ -86,8 +99,11 @@ public class EffectsTests
         string file = Scratch.File();
         File.WriteAllLines(file, new[] { "SHLimit=25", "AppVersionAndroid=60", "StartLevelExpAndroid=6000", "LevelRiseSpeedAndroid=2.5" });
         Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", file);
-        try { Run("frames 3"); }
+        string shown;
+        try { shown = Run("frames 3", "click GetExpButton", "click ExpShopButton", "frames 1", "texts"); }
         finally { Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", null); }
+        // Level 50 would need more experience than an int holds: the maximum is what level 46 needs.
+        Assert.Contains("text ExperienceValue: 0/1960130816", shown);
         Assert.Equal(10f, RemoteSettingsManager.SHLimit);
         Assert.Equal(60, RemoteSettingsManager.appVersion);
         Assert.Equal(1, PlayerPrefs.GetInt(RemoteSettingsManager.levSettingsUpdatedK));
@@ -132,20 +148,13 @@ public class EffectsTests
         Assert.Equal(new Vector3(0, 0, 4), arc.GetPosition(8));
         Assert.Equal(40f, One<LaserSightScript>().GetComponent<LineRenderer>().GetPosition(1).z);
 
-        // Player models: hover, tracks, humanoid melee action, melee weapon material.
+        // Player models: hover, antenna, humanoid melee action, melee weapon material.
         GameObject hover = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PlayerModel3"));
-        GameObject tank = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PlayerModel0"));
-        Transform antenna = tank.transform.Find("Antenna");
+        Transform antenna = hover.transform.Find("Antenna");
         float yaw = antenna.localEulerAngles.y;
         Seconds(1f);
         Assert.InRange(Mathf.Abs(hover.GetComponentInChildren<LocalHover>().transform.localPosition.y), 0.001f, 0.25f);
         Assert.InRange(Mathf.DeltaAngle(yaw, antenna.localEulerAngles.y), 29f, 31f);
-        TankTrackControl tracks = tank.GetComponentInChildren<TankTrackControl>();
-        Assert.Equal(0f, tracks.engineAudio.volume);   // Start runs the loop before it reads the start volume, so it is 0
-        tracks.Speed = 1f;
-        Commands.Frames(2);
-        Assert.Equal(0.2f, tracks.engineAudio.volume, 3);
-        Assert.True(tracks.rend.material.mainTextureOffset.x < 0f);
         HumanoidAnimationControl human = One<HumanoidAnimationControl>();
         Animator anim = human.GetComponent<Animator>();
         int layer = anim.GetLayerIndex("MeleeAttackLayer");
