@@ -1,13 +1,17 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Assets.Scripts.Common;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Job 26: B64X and the XML stats containers read through Resources.
+// Job 26: B64X, the XML stats containers read through the program's Resources, and the scene's character helpers.
 public class DataTests
 {
     [Fact]
-    public void B64XRoundTripsWithAKeyAndContainersReadTheirXml()
+    public void Job26_B64XTheContainersXmlAndTheCharacterHelpers()
     {
         string enc = B64X.Encrypt("12345", "key");
         Assert.NotEqual("12345", enc);
@@ -23,6 +27,14 @@ public class DataTests
         Assert.Equal(2, level.Lindex);
         Assert.Equal(9, level.MaxWaveNum);
         Assert.Equal(3, level.BossWaveEvery);
+
+        Commands.Run(new[] { "load game_level0", "frames 2" }, Scratch.File());
+        ActiveCharactersHelper helper = EngineLoop.All<ActiveCharactersHelper>().Single();
+        Transform turret = GameObject.Find("EnemyTurret0").transform;
+        ActiveCharactersHelper.AddToActiveCharacters("Enemy", turret);
+        var kept = (Dictionary<string, List<Transform>>)typeof(ActiveCharactersHelper).GetField("activeCharacters", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(helper);
+        Assert.Equal(new[] { turret }, kept["Enemy"]);
+        Assert.Same(CharacterStats.searhableCharacters, EngineLoop.All<SCchecker>().Single().searhcbleCharacrers);
     }
 }
 

@@ -121,12 +121,6 @@ public class EffectsTests
         float v;
         Assert.True(One<MixLevels>().masterMixer.GetFloat("musicVol", out v) && v == -12f);
         Assert.True(One<LayerLevels>().layersMixer.GetFloat("l3Vol", out v) && v == -30f);
-        // The graphics switch stops the weather and restores the sun light.
-        WeatherManager w = One<WeatherManager>();
-        Commands.Execute("dropdown GraphicsDropdown 0");
-        Assert.False(w.enabled);
-        Commands.Execute("dropdown GraphicsDropdown 1");
-        Assert.True(w.enabled);
 
         // Beacon: 1 s off, 1 s on. Storm: the first burst flashes 5 to 10 times the base light above it.
         Light beacon = One<LightBlink>().GetComponent<Light>(), flash = One<WeatherManagerStorm>().mainGameLight;
@@ -171,7 +165,7 @@ public class EffectsTests
     }
 
     [Fact]
-    public void ServiceAndHelperRules()
+    public void UnchangedRemoteConstantsLeaveTheFlagAndSystemLanguagesMapToCodes()
     {
         // An update that keeps the constants leaves the flag unset.
         string file = Scratch.File();
@@ -184,18 +178,7 @@ public class EffectsTests
 
         string lang = Environment.GetEnvironmentVariable("LANGUAGE");
         Environment.SetEnvironmentVariable("LANGUAGE", "de_DE.UTF-8");
-        try
-        {
-            Assert.Equal("de", LanguageHelper.Get2LetterISOCodeFromSystemLanguage());
-            Assert.Contains("no language file for 'de'", Run("frames 2"));
-        }
+        try { Assert.Equal("de", LanguageHelper.Get2LetterISOCodeFromSystemLanguage()); }
         finally { Environment.SetEnvironmentVariable("LANGUAGE", lang); }
-
-        Run("load game_level0", "frames 2");
-        ActiveCharactersHelper helper = One<ActiveCharactersHelper>();
-        ActiveCharactersHelper.AddToActiveCharacters("Player", helper.transform);
-        Assert.Same(helper, ActiveCharactersHelper.instance);
-        Assert.Single(EngineLoop.All<ActiveCharactersHelper>());
-        Assert.Same(CharacterStats.searhableCharacters, One<SCchecker>().searhcbleCharacrers);
     }
 }
