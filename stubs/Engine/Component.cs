@@ -32,11 +32,11 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>() { return go.GetComponentsInParent<T>(); }
-        public void SendMessage(string method) { go.SendMessage(method); }
-        public void SendMessage(string method, object value) { go.SendMessage(method, value); }
-        public void SendMessage(string method, object value, SendMessageOptions o) { go.SendMessage(method, value, o); }
-        public void BroadcastMessage(string method, object value = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(method, value, o); }
+        internal T[] GetComponentsInParent<T>() { return go.GetComponentsInParent<T>(); }
+        internal void SendMessage(string method) { go.SendMessage(method); }
+        internal void SendMessage(string method, object value) { go.SendMessage(method, value); }
+        internal void SendMessage(string method, object value, SendMessageOptions o) { go.SendMessage(method, value, o); }
+        internal void BroadcastMessage(string method, object value = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(method, value, o); }
     }
 
     public class Behaviour : Component
@@ -98,7 +98,7 @@ namespace UnityEngine
             coroutines.Clear();
         }
 
-        public void Invoke(string method, float time) { invokes.Add(new EngineLoop.Invocation { method = method, at = Time.time + time }); }
+        internal void Invoke(string method, float time) { invokes.Add(new EngineLoop.Invocation { method = method, at = Time.time + time }); }
     }
 
     public class YieldInstruction { }
@@ -161,8 +161,6 @@ namespace UnityEngine
         internal readonly float seconds;
         public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {

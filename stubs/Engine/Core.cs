@@ -12,11 +12,11 @@ namespace UnityEngine
     {
         public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
+        internal static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
+        internal static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static int frameCount { get; private set; }
+        internal static int frameCount { get; private set; }
         internal static void Advance(float step)
         {
             frameCount++;
@@ -158,5 +158,4 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 a);
     public delegate void UnityAction<T0, T1>(T0 a, T1 b);
-    public delegate void UnityAction<T0, T1, T2>(T0 a, T1 b, T2 c);
 }

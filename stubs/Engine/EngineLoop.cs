@@ -19,13 +19,13 @@ namespace UnityEngine
         internal static int assetDepth, loadDepth;
         static readonly List<GameObject> deferred = new List<GameObject>();
         internal static string pendingScene;
-        public static bool InFrame { get; private set; }
+        internal static bool InFrame { get; private set; }
         public static bool QuitRequested { get; internal set; }
         public static float FrameStep = 0.02f;
 
-        public static event Action FrameStart;
-        public static event Action PhysicsStep;
-        public static event Action Cleared;
+        internal static event Action FrameStart;
+        internal static event Action PhysicsStep;
+        internal static event Action Cleared;
 
         internal static void Register(GameObject go) { objects.Add(go); if (loadDepth > 0) deferred.Add(go); }
         public static IEnumerable<GameObject> SceneObjects() { return objects.Where(o => !o.destroyed).ToList(); }
@@ -38,7 +38,7 @@ namespace UnityEngine
                         if (c is T && !c.destroyed) yield return (T)(object)c;
         }
 
-        public static MethodInfo FindMethod(Type t, string name)
+        internal static MethodInfo FindMethod(Type t, string name)
         {
             string key = t.FullName + ":" + name;
             MethodInfo m;
@@ -73,7 +73,7 @@ namespace UnityEngine
             return true;
         }
 
-        public static void Broadcast(string method, params object[] args)
+        internal static void Broadcast(string method, params object[] args)
         {
             foreach (MonoBehaviour b in behaviours.ToArray())
                 if (b.running && !b.destroyed && FindMethod(b.GetType(), method) != null) Call(b, method, args);

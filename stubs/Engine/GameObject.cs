@@ -130,17 +130,17 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public T[] GetComponentsInParent<T>()
+        internal T[] GetComponentsInParent<T>()
         {
             var res = new List<T>();
             for (Transform p = m_transform; p != null; p = p.parent) res.AddRange(p.gameObject.GetComponents<T>());
             return res.ToArray();
         }
 
-        public void SendMessage(string method) { SendMessage(method, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string method, object value) { SendMessage(method, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string method, SendMessageOptions options) { SendMessage(method, null, options); }
-        public void SendMessage(string method, object value, SendMessageOptions options)
+        internal void SendMessage(string method) { SendMessage(method, null, SendMessageOptions.RequireReceiver); }
+        internal void SendMessage(string method, object value) { SendMessage(method, value, SendMessageOptions.RequireReceiver); }
+        internal void SendMessage(string method, SendMessageOptions options) { SendMessage(method, null, options); }
+        internal void SendMessage(string method, object value, SendMessageOptions options)
         {
             if (!activeInHierarchy) return;
             bool found = false;
@@ -149,7 +149,7 @@ namespace UnityEngine
             if (!found && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + method + " has no receiver!");
         }
-        public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        internal void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
             foreach (Transform ch in m_transform.children.ToArray()) ch.gameObject.BroadcastMessage(method, value, options);

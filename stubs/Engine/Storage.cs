@@ -64,7 +64,7 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<string, Object> prefabs = new Dictionary<string, Object>();
-        public static string Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+        private static string Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         sealed class Scope : IDisposable { public void Dispose() { EngineLoop.assetDepth--; } }
         public static IDisposable PrefabScope() { EngineLoop.assetDepth++; return new Scope(); }

@@ -93,23 +93,23 @@ namespace UnityEngine
             set { localRotationRaw = (parentRaw == null ? value : Quaternion.Inverse(parentRaw.rotation) * value).normalized; }
         }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 lossyScale { get { return parentRaw == null ? localScaleRaw : Vector3.Scale(parentRaw.lossyScale, localScaleRaw); } }
+        internal Vector3 lossyScale { get { return parentRaw == null ? localScaleRaw : Vector3.Scale(parentRaw.lossyScale, localScaleRaw); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
         public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
         public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
 
-        public Vector3 TransformPoint(Vector3 p)
+        internal Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = localPositionRaw + localRotationRaw * Vector3.Scale(localScaleRaw, p);
             return parentRaw == null ? local : parentRaw.TransformPoint(local);
         }
-        public Vector3 InverseTransformPoint(Vector3 p)
+        internal Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 inParent = parentRaw == null ? p : parentRaw.InverseTransformPoint(p);
             Vector3 v = Quaternion.Inverse(localRotationRaw) * (inParent - localPositionRaw);
             return new Vector3(Div(v.x, localScaleRaw.x), Div(v.y, localScaleRaw.y), Div(v.z, localScaleRaw.z));
         }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        internal Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
         public void Translate(Vector3 d) { Translate(d, Space.Self); }
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }

@@ -35,7 +35,7 @@ public static class PhotonNetwork
     public static PhotonLogLevel logLevel = PhotonLogLevel.ErrorsOnly;
     public static bool automaticallySyncScene;
     public static bool isMessageQueueRunning = true;
-    public static bool autoJoinLobby = true;
+    private static bool autoJoinLobby = true;
     public static int sendRate = 20;
     public static int sendRateOnSerialize = 10;
 
@@ -605,7 +605,7 @@ public static class PhotonNetwork
     }
 
     // Back to a fresh client and an empty server (also run by EngineLoop.Reset).
-    public static void StandInReset()
+    private static void StandInReset()
     {
         state = Net.Disconnected;
         offline = false;

@@ -106,7 +106,7 @@ public class PhotonPlayer
 
 public static class ScoreExtensions
 {
-    public const string PlayerScoreProp = "score";
+    private const string PlayerScoreProp = "score";
 
     public static void SetScore(this PhotonPlayer player, int newScore)
     {
@@ -118,7 +118,7 @@ public static class ScoreExtensions
         player.SetScore(player.GetScore() + scoreToAddToCurrent);
     }
 
-    public static int GetScore(this PhotonPlayer player)
+    private static int GetScore(this PhotonPlayer player)
     {
         object s = player.CustomProperties[PlayerScoreProp];
         return s is int ? (int)s : 0;

@@ -20,7 +20,7 @@ public class PhotonView : Photon.MonoBehaviour
     [NonSerialized] bool registered;
     [NonSerialized] object[] lastRead;
 
-    public int viewID
+    internal int viewID
     {
         get { return id; }
         set

@@ -37,16 +37,16 @@ namespace UnityEngine.AI
     {
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;
-        public float stoppingDistance { get; set; }
+        private float stoppingDistance { get; set; }
         public float baseOffset { get; set; }
-        public bool updatePosition { get; set; } = true;
-        public bool updateRotation { get; set; } = true;
+        private bool updatePosition { get; set; } = true;
+        private bool updateRotation { get; set; } = true;
         [field: NonSerialized] public bool isStopped { get; set; }
         [field: NonSerialized] public bool hasPath { get; private set; }
         [field: NonSerialized] public Vector3 velocity { get; set; }
         [NonSerialized] Vector3 m_Destination;
 
-        public bool isOnNavMesh { get { return isActiveAndEnabled; } }
+        private bool isOnNavMesh { get { return isActiveAndEnabled; } }
 
         public bool SetDestination(Vector3 target)
         {
@@ -55,7 +55,7 @@ namespace UnityEngine.AI
             hasPath = true;
             return true;
         }
-        public void ResetPath() { hasPath = false; velocity = Vector3.zero; }
+        private void ResetPath() { hasPath = false; velocity = Vector3.zero; }
 
         static Vector3 Flat(Vector3 v) { return new Vector3(v.x, 0f, v.z); }
 

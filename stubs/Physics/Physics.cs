@@ -35,10 +35,10 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers = true;
+        private const int DefaultRaycastLayers = ~(1 << 2);
+        private const int AllLayers = -1;
+        internal static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+        private static bool queriesHitTriggers = true;
 
         static IEnumerable<Collider> Candidates(int mask, QueryTriggerInteraction q)
         {

@@ -18,9 +18,9 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
+        internal int samples { get; private set; }
+        internal int channels { get; private set; }
+        internal int frequency { get; private set; }
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -54,7 +54,6 @@ namespace UnityEngine
             playing = true;
             startedAt = Time.realtimeSinceStartup;
         }
-        public void Stop() { playing = false; }
 
         protected internal override void OnEngineEnable() { if (playOnAwake) Play(); }
         protected internal override void OnEngineDisable() { playing = false; }

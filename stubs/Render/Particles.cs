@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         float duration = 5f;
         bool loop = true, playOnAwake = true;
-        float startLifetime = 5f, startSpeed = 5f, startSize = 1f;
+        float startLifetime = 5f, startSize = 1f;
         Color startColor = Color.white;
         bool emissionEnabled = true;
         float rateOverTime = 10f;
@@ -21,8 +21,7 @@ namespace UnityEngine
 
         public void Play() { Play(true); }
         public void Play(bool withChildren) { Each(withChildren, p => { p.playing = true; p.paused = false; }); }
-        public void Stop() { Stop(true); }
-        public void Stop(bool withChildren) { Each(withChildren, p => { p.playing = false; p.paused = false; }); }
+        void Stop(bool withChildren) { Each(withChildren, p => { p.playing = false; p.paused = false; }); }
         public void Pause() { Pause(true); }
         public void Pause(bool withChildren) { Each(withChildren, p => p.paused = p.playing); }
 
@@ -57,7 +56,6 @@ namespace UnityEngine
             public bool loop { get { return ps.loop; } set { ps.loop = value; } }
             public bool playOnAwake { get { return ps.playOnAwake; } set { ps.playOnAwake = value; } }
             public MinMaxCurve startLifetime { get { return ps.startLifetime; } set { ps.startLifetime = value.constant; } }
-            public MinMaxCurve startSpeed { get { return ps.startSpeed; } set { ps.startSpeed = value.constant; } }
             public MinMaxCurve startSize { get { return ps.startSize; } set { ps.startSize = value.constant; } }
             public MinMaxGradient startColor { get { return ps.startColor; } set { ps.startColor = value.color; } }
         }

@@ -119,12 +119,11 @@ namespace UnityEngine
         GradientColorKey[] cKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] aKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientColorKey[] colorKeys { get { return (GradientColorKey[])cKeys.Clone(); } set { cKeys = (GradientColorKey[])value.Clone(); } }
         public GradientAlphaKey[] alphaKeys { get { return (GradientAlphaKey[])aKeys.Clone(); } set { aKeys = (GradientAlphaKey[])value.Clone(); } }
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { cKeys = (GradientColorKey[])colorKeys.Clone(); this.alphaKeys = alphaKeys; }
         internal Gradient Copy() { return new Gradient { cKeys = cKeys, aKeys = aKeys }; }
 
-        public Color Evaluate(float t)
+        internal Color Evaluate(float t)
         {
             Color c = Color.white;
             float a = 1f;

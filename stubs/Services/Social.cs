@@ -74,7 +74,7 @@ namespace GooglePlayGames
     {
         static readonly PlayGamesPlatform instance = new PlayGamesPlatform();
         public static PlayGamesPlatform Instance { get { return instance; } }
-        public static PlayGamesPlatform Activate() { Social.Active = instance; return instance; }
+        internal static PlayGamesPlatform Activate() { Social.Active = instance; return instance; }
         public bool IsAuthenticated() { return authenticated; }
     }
 }

@@ -10,7 +10,7 @@ namespace UnityEngine.UI
     {
         public bool interactable = true;
 
-        public virtual bool IsInteractable()
+        internal virtual bool IsInteractable()
         {
             if (!interactable) return false;
             for (Transform t = transform; t != null; t = t.parent)
@@ -127,7 +127,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public void RefreshShownValue()
+        private void RefreshShownValue()
         {
             if (captionText != null)
                 captionText.text = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text : "";

@@ -99,7 +99,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddCall(call); }
-        public void Invoke()
+        internal void Invoke()
         {
             foreach (Delegate d in Prepare(new object[0])) ((UnityAction)d)();
         }
@@ -109,7 +109,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
-        public void Invoke(T0 arg0)
+        internal void Invoke(T0 arg0)
         {
             foreach (Delegate d in Prepare(new object[] { arg0 })) ((UnityAction<T0>)d)(arg0);
         }
