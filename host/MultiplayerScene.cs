@@ -54,6 +54,8 @@ public static partial class Scenes
 
         GameObject create = UiKit.Group(screen, "ServerCreatePanel");
         var sc = create.AddComponent<MultiplayerUIServerCreate>();
+        foreach (string field in new[] { "serverName", "serverPassword" }) // a saved scene holds "" for them
+            typeof(MultiplayerUIServerCreate).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(sc, "");
         Transform c = create.transform;
         sc.serverNameInputField = UiKit.Input(c, "ServerNameInput", "ServerNameText", "Server name");
         sc.serverPasswordInputField = UiKit.Input(c, "ServerPasswordInput", "PasswordText", "Password");

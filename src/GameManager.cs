@@ -103,7 +103,7 @@ public class GameManager : UIManager
             {
                 ChangeMode(UIScreen.UIScreenType.GameMainUI);
             }
-            else
+            else if (ObjectFinder.GetDirector() != null) // gone with the room on a disconnect
             {
                 ObjectFinder.GetDirector().PlayerDied();
                 if (!gameIsOver)

@@ -131,6 +131,7 @@ public class MultiplayerTests
         Assert.Equal(PlayerSpawner.GameMode.TeamDeathmatch, PlayerSpawner.MyGameMode);
         Assert.True(PlayerSpawner.TeamBasedGameMode);
         Assert.Equal(1, PlayerSpawner.TeamId);
+        Assert.Equal("", PhotonNetwork.room.CustomProperties["pass"]); // nothing typed: listed and randomly joinable
         Assert.Contains(PhotonNetwork.StandInSentRpcs, r => (string)r[1] == "LoadMyScene" && "game_level1".Equals(((object[])r[3])[0]));
 
         // Bob's copies read what ours write: the score counter's team, SerializeTest's float, the vehicle's buffered
@@ -183,8 +184,8 @@ public class MultiplayerTests
         Assert.Contains("panel DisconnectedPanel", Exec("seconds 8", "screens"));
 
         // A manual region (chosen after the first connection) and a ping over the limit.
-        Run(Open.Concat(new[] { "click BackButton_Multiplayer", "seconds 0.5", "click SettingsButton", "seconds 0.5", "dropdown RegionDropdown 1",
-            "click BackButton_Settings", "seconds 0.5" }).Concat(CreateTeamDeathmatch.Skip(1)).Concat(new[] { "ping 300", "seconds 11" }).ToArray());
+        Assert.DoesNotContain("[exception]", Run(Open.Concat(new[] { "click BackButton_Multiplayer", "seconds 0.5", "click SettingsButton", "seconds 0.5", "dropdown RegionDropdown 1",
+            "click BackButton_Settings", "seconds 0.5" }).Concat(CreateTeamDeathmatch.Skip(1)).Concat(new[] { "click RespawnButton", "ping 300", "seconds 11" }).ToArray()));
         Assert.Contains("panel PingDisconnectedPanel", Exec("screens"));
     }
 
