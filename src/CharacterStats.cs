@@ -60,6 +60,7 @@ public class CharacterStats : MonoBehaviour
         {
             searhableCharacters.Add(searchable);
         }
+        PlayerSpawner.OnPlayerTeamChange -= TeamChange; // SetSearhableCharacter runs this again: subscribe once
         PlayerSpawner.OnPlayerTeamChange += TeamChange;
     }
 
