@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.WWW: a real asynchronous HTTP GET; a coroutine that yields it waits until it is done.
+// Stand-in for UnityEngine.WWW: a real asynchronous HTTP GET; a coroutine that yields it resumes on a frame after
+// the answer: the frame loop waits for it, so no result hangs on the machine's speed.
 using System;
 using System.Net.Http;
 using System.Threading;
@@ -13,10 +14,11 @@ namespace UnityEngine
         volatile bool done;
         byte[] data;
         string failure;
+        readonly Task fetch;
 
         public WWW(string url)
         {
-            Task.Run(() => Get(url));
+            fetch = Task.Run(() => Get(url));
         }
 
         async Task Get(string address)
@@ -36,7 +38,7 @@ namespace UnityEngine
         public string error { get { return done ? failure : null; } }
         public byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
         public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
-        public override bool keepWaiting { get { return !done; } }
+        public override bool keepWaiting { get { fetch.Wait(); return false; } }
 
         public void Dispose() { if (!done) cancel.Cancel(); }
     }
