@@ -428,19 +428,24 @@ public static class PhotonNetwork
         if (!connected) { Debug.LogError("Cannot send messages when not connected. Either connect to Photon OR use offline mode!"); return; }
         if (current == null) { Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + method + "\" gets executed locally only, if at all."); return; }
         if (view.viewID == 0) { Debug.LogError("Illegal view ID:0 method: " + method + " GO:" + view.gameObject.name); return; }
+        // A copy held by another player sends as that player: its others are the original and the other copies.
+        PhotonPlayer sender = view.heldBy ?? local;
         bool viaServer = target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer;
-        bool toMe = viaServer || target == PhotonTargets.All || target == PhotonTargets.AllBuffered || (target == PhotonTargets.MasterClient && isMasterClient);
-        bool toOthers = !offline && (target != PhotonTargets.MasterClient || !isMasterClient);
+        bool toMe = viaServer || target == PhotonTargets.All || target == PhotonTargets.AllBuffered || (target == PhotonTargets.MasterClient && sender.IsMasterClient);
+        bool toOthers = !offline && (target != PhotonTargets.MasterClient || !sender.IsMasterClient);
         if (toOthers)
         {
-            StandInSentRpcs.Add(new object[] { view.viewID, method, target, args });
+            if (view.heldBy == null) StandInSentRpcs.Add(new object[] { view.viewID, method, target, args });
             if (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered || target == PhotonTargets.AllBufferedViaServer)
                 current.bufferedRpcs.Add(new object[] { view.viewID, method, args });
-            foreach (PhotonView copy in CopiesOf(view.viewID))
-                if (target != PhotonTargets.MasterClient || copy.heldBy.IsMasterClient) ExecuteRpc(copy, method, args, new PhotonMessageInfo(local, time, copy));
+            List<PhotonView> others = CopiesOf(view.viewID).Where(c => c.heldBy != sender).ToList();
+            PhotonView original;
+            if (view.heldBy != null && views.TryGetValue(view.viewID, out original)) others.Add(original);
+            foreach (PhotonView other in others)
+                if (target != PhotonTargets.MasterClient || (other.heldBy ?? local).IsMasterClient) ExecuteRpc(other, method, args, new PhotonMessageInfo(sender, time, other));
         }
         if (!toMe) return;
-        var info = new PhotonMessageInfo(local, time, view);
+        var info = new PhotonMessageInfo(sender, time, view);
         if (viaServer && !offline) Later(() => { if (view != null) ExecuteRpc(view, method, args, info); });
         else ExecuteRpc(view, method, args, info);
     }
@@ -551,7 +556,7 @@ public static class PhotonNetwork
     }
 
     // Another player enters the room this client is in (online) with his player properties; everyone hears of it
-    // a frame later.
+    // a frame later. A full or closed room refuses him, as JoinRoom does.
     public static PhotonPlayer StandInPlayerJoin(string nickName, Hashtable props)
     {
         if (offline || current == null) { Debug.LogError("StandInPlayerJoin: the client is not in an online room."); return null; }
@@ -560,6 +565,7 @@ public static class PhotonNetwork
         foreach (KeyValuePair<object, object> kv in props) p.CustomProperties[kv.Key] = kv.Value;
         Later(() =>
         {
+            if (!r.open || r.IsFull) { Debug.LogError("StandInPlayerJoin: " + nickName + " can't join: " + (r.open ? "Game full" : "Game closed")); return; }
             r.Add(p);
             Send("OnPhotonPlayerConnected", p);
         });
