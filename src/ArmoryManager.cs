@@ -93,14 +93,14 @@ public class ArmoryManager : MonoBehaviour
             {
                 ButtonsListener.PlayerModelChange(item.itemId);
             }
-            else if (item.itemType <= ItemType.Energy)
+            else if (item.itemType == ItemType.Weapon || item.itemType == ItemType.Explosive || item.itemType == ItemType.Energy)
             {
                 SelectWeapon(item.itemId);
             }
             return;
         }
 
-        int price = PriceChecker.CheckPrice(item.itemType, item.itemId, int.Parse(item.priceText.text));
+        int price = PriceChecker.CheckPrice(item.itemType, item.itemId, 0);
         if (CrystalsManager.CrystalsCount < price)
         {
             ObjectFinder.GetMenuManager().ShowGetCrystalsScreen();
