@@ -381,6 +381,8 @@ public static class LevelPrefabs
         GameObject g = Character("PlayerModel" + i, 150 + 10 * i, new Vector3(2, 1.5f, 3), 5 + i % 4, 0, LayerFieldAlly, loadouts[i], 1, 1);
         Transform t = g.transform;
         ComponentFinder cf = g.GetComponent<ComponentFinder>();
+        // The humanoid walkers (6-8) also measure their weapon's turn speed, which their animation reads.
+        g.GetComponent<MovingMetricsHelper>().calculateWpRotSpeed = i >= 6 && i < 9;
         g.AddComponent<PlayerController>();
         Brain(g, 40, 25, false).autoWeaponChange = true;
         if (i % 2 == 0) g.AddComponent<ForceFieldNetworked>();

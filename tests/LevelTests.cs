@@ -66,7 +66,9 @@ public class LevelTests
     [Fact]
     public void Job12_AxesMoveAndAimTheLookStickFiresButtonsSwitchWeaponsUseAbilitiesAndTheTouchPadFires()
     {
-        Play(Prefs(Single, TwinStick), "axis Horizontal 1", "seconds 1", "axis Horizontal 0");
+        // The humanoid start model turning on the spot steps sideways.
+        Assert.Contains("DirectionX_f 0.20", Play(Prefs(Single, TwinStick), "axis HorizontalLook -1", "frames 3", "axis HorizontalLook 0", "effects",
+            "axis Horizontal 1", "seconds 1", "axis Horizontal 0"));
         Assert.True(Player.transform.position.x > 3f && Mathf.Abs(Player.transform.position.z + 20f) < 0.1f);
         Transform platform = Player.GetComponent<ComponentFinder>().WeaponPlatform();
         Do("axis HorizontalLook 1", "seconds 1", "axis HorizontalLook 0", "frames 1");
