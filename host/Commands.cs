@@ -222,9 +222,11 @@ public static class Commands
         {
             NetworkAgent n = c.GetComponent<NetworkAgent>();
             ComponentFinder parts = c.GetComponent<ComponentFinder>();
-            Print(string.Format(Inv, "char {0} team {1} health {2:F0}/{3:F0} at {4} aiming {5:F0} bar {6}", c.name,
+            WeaponManager wm = c.GetComponent<WeaponManager>();
+            Print(string.Format(Inv, "char {0} team {1} health {2:F0}/{3:F0} at {4} aiming {5:F0} bar {6}{7}", c.name,
                 n != null ? n.TeamId.ToString(Inv) : "?", c.currentHealth, c.maxHealth, c.transform.position,
-                parts != null ? parts.WeaponPlatform().eulerAngles.y : c.transform.eulerAngles.y, c.healthFill != null ? c.healthFill.color.ToString() : "none"));
+                parts != null ? parts.WeaponPlatform().eulerAngles.y : c.transform.eulerAngles.y, c.healthFill != null ? c.healthFill.color.ToString() : "none",
+                wm != null && wm.weapons.Length > 0 ? " weapon " + wm.ActiveWeaponNum.ToString(Inv) : ""));
             // Another client's character: what its owner sent (the weapon angles, the active weapon, shooting) and its shield.
             if (n != null && !n.LocalControl)
                 Print(string.Format(Inv, "  received from {0}: angles {1:F0}/{2:F0}/{3:F0} weapon {4} shooting {5} shield {6:F2}", n.photonView.owner,

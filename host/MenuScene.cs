@@ -124,10 +124,11 @@ public static partial class Scenes
         BuildLevelSelect(r);
         var armory = UiKit.Screen<UIScreenArmory>(r, "ArmoryScreen", S.MenuArmoryUI);
         var am = UiKit.Group(armory.transform, "ArmoryManager").AddComponent<ArmoryManager>();
-        for (int i = 0; i < 3; i++) MButton(armory.transform, "SelectWeaponButton" + i, null, null, am, "SelectWeapon", i);
-        // An item button for each player model, then some weapons and a drone; each click calls ClickItem(its index).
+        // An item button for each player model, then weapons the models hold (by armory number: the start model's three
+        // and the slow gun) and a drone; each click calls ClickItem(its index).
         var items = Enumerable.Range(0, 12).Select(m => (ArmoryManager.ItemType.PlayerModel, m)).Concat(new[] { (ArmoryManager.ItemType.Weapon, 0),
-            (ArmoryManager.ItemType.Weapon, 5), (ArmoryManager.ItemType.SuppotDrone, 1) }).ToArray();
+            (ArmoryManager.ItemType.Weapon, 1), (ArmoryManager.ItemType.Explosive, 20), (ArmoryManager.ItemType.Energy, 30),
+            (ArmoryManager.ItemType.SuppotDrone, 1) }).ToArray();
         am.items = new ArmoryItem[items.Length];
         for (int i = 0; i < items.Length; i++)
         {

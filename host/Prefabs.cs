@@ -30,6 +30,15 @@ public static class LevelPrefabs
         new[] { "BulletShrapnel", "BulletHomingMissile", "BeamHealing" }, new[] { "BulletRailgun", "BulletMortar", "BeamLaser" },
     };
 
+    // Each weapon kind's armory number (PriceChecker's weapon list: primary from 0, explosive from 20, energy from 30),
+    // which MenuManager unlocks for the start model 6 (0, 20, 30) and the armory's weapon items select.
+    static readonly Dictionary<string, int> armoryNumbers = new Dictionary<string, int>
+    {
+        { "BulletRifle", 0 }, { "BulletSlow", 1 }, { "BulletShrapnel", 2 }, { "BulletRailgun", 3 },
+        { "BulletHomingMissile", 20 }, { "BulletMortar", 21 }, { "BulletMine", 22 }, { "BulletNapalmMissile", 23 }, { "BulletShockWave", 24 },
+        { "BeamLaser", 30 }, { "BeamLightning", 31 }, { "BeamSticky", 32 }, { "BeamFlameThrower", 33 }, { "BeamHealing", 34 }, { "BeamStickyHealing", 35 },
+    };
+
     public static GameObject Prefab(string name) { return prefabs[name]; }
 
     static GameObject Reg(GameObject g)
@@ -336,7 +345,7 @@ public static class LevelPrefabs
             float[] stats = gunStats[guns[k]];
             weapons.Add(new WeaponManager.Weapon
             {
-                weaponId = k, weaponType = (W)k, weaponObject = gun, bulletPrefab = prefabs[guns[k]],
+                weaponId = armoryNumbers[guns[k]], weaponType = (W)k, weaponObject = gun, bulletPrefab = prefabs[guns[k]],
                 muzzle = Child(gun.transform, "Muzzle", 0, 0, size.z / 2 + 0.5f).transform, beam = guns[k].StartsWith("Beam"),
                 shellPrefab = k == 0 ? prefabs["Shell"] : null, shellEjectPoint = k == 0 ? Child(gun.transform, "ShellEject", 0.4f, 0.2f).transform : null,
                 shootByNetwork = stats[0] < 0.3f, fireRate = stats[0] * slowdown, damage = stats[1] * power,

@@ -77,7 +77,7 @@ public class LevelTests
         Assert.True(Char("EnemyTurret0") == null || Char("EnemyTurret0").currentHealth < 100);
 
         Do("click WeaponButton2", "frames 1");
-        Assert.Equal(2, Player.GetComponent<WeaponManager>().ActiveWeaponNum);
+        Assert.Equal(30, Player.GetComponent<WeaponManager>().ActiveWeaponNum);
         Assert.True(Find<Image>("WeaponButton2/ActiveImage").enabled && !Find<Image>("WeaponButton0/ActiveImage").enabled);
         Do("click SpecialButton1", "frames 1");
         Assert.True(Player.GetComponent<ComponentFinder>().forceField.gameObject.activeSelf);

@@ -189,14 +189,17 @@ public class MenuTests
     [Fact]
     public void Job7_ArmoryShowsPricesBuysWithCrystalsAndChoosesTheVehicle()
     {
-        string o = Run("frames 3; click GetCrystalsButton; seconds 0.5" + string.Concat(Enumerable.Repeat("; click WatchAdButton; frames 2", 5)) +
+        // Eight ad rewards; a weapon bought in the frame the armory opens (3 crystals), before its price shows.
+        string o = Run("frames 3; click GetCrystalsButton; seconds 0.5" + string.Concat(Enumerable.Repeat("; click WatchAdButton; frames 2", 8)) +
             "; click BackButton_GetCrystals; seconds 0.5; click MultiplayerButton; frames 3; click BackButton_Multiplayer; seconds 0.5;" +
-            "click ArmoryButton; seconds 3; texts");
+            "click ArmoryButton; click Item_Weapon1; seconds 3; texts");
         Assert.True(PhotonNetwork.offlineMode && PhotonNetwork.inRoom);
         Assert.False(Camera.main.GetComponent<CameraFollow>().enabled);
         Assert.True(Vector3.Distance(Camera.main.transform.position, GameObject.Find("ArmoryCameraPoint").transform.position) < 0.1f);
-        Has(o, "Price_PlayerModel6: Owned", "Price_PlayerModel1: 5", "Price_PlayerModel2: 10", "Price_Weapon0: Owned", "Price_Weapon5: 15",
+        Has(o, "Price_PlayerModel6: Owned", "Price_PlayerModel1: 5", "Price_PlayerModel2: 10", "Price_Weapon0: Owned", "Price_Weapon1: Owned",
             "Price_SuppotDrone1: 5");
+        // An owned weapon of the demo's start model (armory number 20) becomes its active weapon.
+        Assert.Contains("weapon 20", Exec("click Item_Explosive20; frames 2; chars"));
 
         string[] p = Exec("click Item_PlayerModel1; frames 2; texts; click Item_PlayerModel1; frames 2; chars; click Item_PlayerModel2; frames 2;" +
             "screens").Split("> click Item_PlayerModel");
