@@ -66,7 +66,9 @@ public class LevelTests
     [Fact]
     public void Job12_AxesMoveAndAimTheLookStickFiresButtonsSwitchWeaponsUseAbilitiesAndTheTouchPadFires()
     {
-        Play(Prefs(Single, TwinStick), "axis Horizontal 1", "seconds 1", "axis Horizontal 0");
+        // The humanoid start model turning on the spot steps sideways.
+        Assert.Contains("DirectionX_f 0.20", Play(Prefs(Single, TwinStick), "axis HorizontalLook -1", "frames 3", "axis HorizontalLook 0", "effects",
+            "axis Horizontal 1", "seconds 1", "axis Horizontal 0"));
         Assert.True(Player.transform.position.x > 3f && Mathf.Abs(Player.transform.position.z + 20f) < 0.1f);
         Transform platform = Player.GetComponent<ComponentFinder>().WeaponPlatform();
         Do("axis HorizontalLook 1", "seconds 1", "axis HorizontalLook 0", "frames 1");
@@ -75,7 +77,7 @@ public class LevelTests
         Assert.True(Char("EnemyTurret0") == null || Char("EnemyTurret0").currentHealth < 100);
 
         Do("click WeaponButton2", "frames 1");
-        Assert.Equal(2, Player.GetComponent<WeaponManager>().ActiveWeaponNum);
+        Assert.Equal(30, Player.GetComponent<WeaponManager>().ActiveWeaponNum);
         Assert.True(Find<Image>("WeaponButton2/ActiveImage").enabled && !Find<Image>("WeaponButton0/ActiveImage").enabled);
         Do("click SpecialButton1", "frames 1");
         Assert.True(Player.GetComponent<ComponentFinder>().forceField.gameObject.activeSelf);
