@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.AndroidJavaObject / AndroidJavaClass: this is no Android device, so creating one
-// throws, as it would without an Android runtime; the game's signature checks catch it and stay in force.
+// Stand-in for UnityEngine.AndroidJavaObject / AndroidJavaClass: this is no Android device, so creating a
+// class throws, as it would without an Android runtime; the game's signature checks catch it and stay in force.
 using System;
 
 namespace UnityEngine
@@ -7,9 +7,6 @@ namespace UnityEngine
     public class AndroidJavaObject : IDisposable
     {
         protected static Exception NoRuntime() { return new Exception("AndroidJavaObject: no Android runtime"); }
-
-        public AndroidJavaObject(string className, params object[] args) { throw NoRuntime(); }
-        protected AndroidJavaObject() { }
 
         public T Call<T>(string methodName, params object[] args) { throw NoRuntime(); }
         public T Get<T>(string fieldName) { throw NoRuntime(); }

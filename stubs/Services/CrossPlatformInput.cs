@@ -1,5 +1,5 @@
 // Stand-in for Standard Assets' CrossPlatformInputManager: a registry of named virtual axes that on-screen
-// controls feed; GetAxis/GetAxisRaw read the registered axis, or the engine's Input axis when none is registered.
+// controls feed; GetAxisRaw reads the registered axis, or the engine's Input axis when none is registered.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -18,7 +18,6 @@ namespace UnityStandardAssets.CrossPlatformInput
             public VirtualAxis(string name) { this.name = name; }
             public void Update(float v) { value = v; }
             public float GetValue { get { return value; } }
-            public void Remove() { UnRegisterVirtualAxis(name); }
         }
 
         public static bool AxisExists(string name) { return axes.ContainsKey(name); }
@@ -35,7 +34,6 @@ namespace UnityStandardAssets.CrossPlatformInput
             axes.Remove(name);
         }
 
-        public static float GetAxis(string name) { VirtualAxis a; return axes.TryGetValue(name, out a) ? a.GetValue : Input.GetAxis(name); }
         public static float GetAxisRaw(string name) { VirtualAxis a; return axes.TryGetValue(name, out a) ? a.GetValue : Input.GetAxisRaw(name); }
     }
 }

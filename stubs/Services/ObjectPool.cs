@@ -1,5 +1,5 @@
 // Stand-in for the pooling helper's extension methods (CreatePool/Spawn/Recycle on GameObject): inactive copies
-// of each prefab wait under one inactive "ObjectPool" object of the scene; Spawn activates one (placed and
+// of each prefab wait under one inactive "ObjectPool" object of the scene; Spawn activates one (placed or
 // parented) or makes one more, Recycle deactivates it and returns it; an object no pool made is destroyed.
 using System.Collections.Generic;
 using UnityEngine;
@@ -55,7 +55,6 @@ public static class ObjectPoolExtensions
 
     public static GameObject Spawn(this GameObject prefab, Transform parent) { return Take(prefab, parent, false, Vector3.zero, Quaternion.identity); }
     public static GameObject Spawn(this GameObject prefab, Vector3 position, Quaternion rotation) { return Take(prefab, null, true, position, rotation); }
-    public static GameObject Spawn(this GameObject prefab, Transform parent, Vector3 position, Quaternion rotation) { return Take(prefab, parent, true, position, rotation); }
 
     static GameObject Take(GameObject prefab, Transform parent, bool place, Vector3 position, Quaternion rotation)
     {

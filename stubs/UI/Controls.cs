@@ -61,13 +61,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-
-        public bool Press()
-        {
-            if (!CanClick()) return false;
-            isOn = !isOn;
-            return true;
-        }
     }
 
     public class Slider : Selectable
@@ -101,7 +94,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
@@ -136,12 +128,6 @@ namespace UnityEngine.UI
         public void AddOptions(List<string> texts)
         {
             foreach (string s in texts) m_Options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> data)
-        {
-            m_Options.AddRange(data);
             RefreshShownValue();
         }
     }

@@ -98,11 +98,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call) { AddCall(call); }
-        internal void Invoke()
-        {
-            foreach (Delegate d in Prepare(new object[0])) ((UnityAction)d)();
-        }
+        internal void Invoke() { Prepare(new object[0]); }
     }
 
     [Serializable]
