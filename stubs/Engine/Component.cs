@@ -1,9 +1,8 @@
 // Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: the lifecycle (Awake, OnEnable, Start,
-// Update, LateUpdate, OnDisable, OnDestroy) is run by EngineLoop; coroutines and Invoke live here.
+// Update, LateUpdate, OnDisable, OnDestroy) is run by EngineLoop; coroutines live here.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -24,19 +23,12 @@ namespace UnityEngine
         protected internal virtual void OnEngineDestroy() { }
 
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public Component GetComponent(Type t) { return go.GetComponent(t); }
-        public Component GetComponent(string t) { return go.GetComponent(t); }
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-        internal T[] GetComponentsInParent<T>() { return go.GetComponentsInParent<T>(); }
-        internal void SendMessage(string method) { go.SendMessage(method); }
-        internal void SendMessage(string method, object value) { go.SendMessage(method, value); }
-        internal void SendMessage(string method, object value, SendMessageOptions o) { go.SendMessage(method, value, o); }
-        internal void BroadcastMessage(string method, object value = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(method, value, o); }
     }
 
     public class Behaviour : Component
@@ -61,7 +53,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         [NonSerialized] internal List<Coroutine> coroutines = new List<Coroutine>();
-        [NonSerialized] internal List<EngineLoop.Invocation> invokes = new List<EngineLoop.Invocation>();
 
         public static void print(object message) { Debug.Log(message); }
 
@@ -78,27 +69,12 @@ namespace UnityEngine
             c.Advance();
             return c;
         }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = EngineLoop.FindMethod(GetType(), methodName);
-            return m == null ? null : StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(Coroutine c) { if (c != null) { c.done = true; coroutines.Remove(c); } }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.Where(c => c.root == routine).ToList()) StopCoroutine(c);
-        }
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine c in coroutines.Where(c => c.root.GetType().Name.Contains("<" + methodName + ">")).ToList()) StopCoroutine(c);
-        }
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in coroutines) c.done = true;
             coroutines.Clear();
         }
-
-        internal void Invoke(string method, float time) { invokes.Add(new EngineLoop.Invocation { method = method, at = Time.time + time }); }
     }
 
     public class YieldInstruction { }
@@ -106,7 +82,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator root;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         object wait;
@@ -115,7 +90,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            root = routine;
             stack.Push(routine);
         }
 
@@ -123,7 +97,6 @@ namespace UnityEngine
         {
             if (wait == null) return true;
             if (wait is WaitForSeconds) return Time.time >= waitUntil;
-            if (wait is WaitForSecondsRealtime) return Time.realtimeSinceStartup >= waitUntil;
             if (wait is Coroutine) return ((Coroutine)wait).done;
             if (wait is CustomYieldInstruction) return !((CustomYieldInstruction)wait).keepWaiting;
             return true;
@@ -143,7 +116,6 @@ namespace UnityEngine
                 if (y is IEnumerator && !(y is CustomYieldInstruction)) { stack.Push((IEnumerator)y); continue; }
                 wait = y;
                 if (y is WaitForSeconds) waitUntil = Time.time + ((WaitForSeconds)y).seconds;
-                if (y is WaitForSecondsRealtime) waitUntil = Time.realtimeSinceStartup + ((WaitForSecondsRealtime)y).seconds;
                 return;
             }
             done = true;
@@ -156,11 +128,6 @@ namespace UnityEngine
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
-    }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -168,17 +135,5 @@ namespace UnityEngine
         public object Current { get { return null; } }
         public bool MoveNext() { return keepWaiting; }
         public virtual void Reset() { }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
     }
 }

@@ -34,7 +34,6 @@ namespace UnityEngine
         public static TextWriter Out = Console.Out;
         static void Write(string kind, object m) { Out.WriteLine(kind + (m == null ? "Null" : m.ToString())); }
         public static void Log(object m) { Write("[log] ", m); }
-        public static void Log(object m, Object context) { Write("[log] ", m); }
         public static void LogWarning(object m) { Write("[warning] ", m); }
         public static void LogWarning(object m, Object context) { Write("[warning] ", m); }
         public static void LogError(object m) { Write("[error] ", m); }
@@ -56,7 +55,6 @@ namespace UnityEngine
     {
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static string identifier { get { return "com.vehicleshooter.game"; } }
-        public static string version { get { return "1.0"; } }
         public static int targetFrameRate = -1;
 
         public static SystemLanguage systemLanguage
@@ -129,21 +127,15 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type t) { m_Type0 = t; }
-        public RequireComponent(Type t, Type t1) { m_Type0 = t; m_Type1 = t1; }
-        public RequireComponent(Type t, Type t1, Type t2) { m_Type0 = t; m_Type1 = t1; m_Type2 = t2; }
     }
 }
 
@@ -155,7 +147,6 @@ namespace UnityEngine.Serialization
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 a);
     public delegate void UnityAction<T0, T1>(T0 a, T1 b);
 }

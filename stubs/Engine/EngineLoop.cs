@@ -1,5 +1,5 @@
 // Stand-in for the engine's player loop: the host calls Step() once a frame on a simulated clock. It runs
-// Start, FixedUpdate, the physics hook, Update, invokes and coroutines, LateUpdate, then destroys what was
+// Start, FixedUpdate, the physics hook, Update, coroutines, LateUpdate, then destroys what was
 // queued and loads a requested scene. Message methods are found by name, public or not.
 using System;
 using System.Collections.Generic;
@@ -10,8 +10,6 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        internal class Invocation { public string method; public float at; }
-
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
@@ -154,7 +152,6 @@ namespace UnityEngine
             if (b != null)
             {
                 b.StopAllCoroutines();
-                b.invokes.Clear();
                 if (comp.awoken) Call(b, "OnDestroy");
                 behaviours.Remove(b);
             }
@@ -193,7 +190,6 @@ namespace UnityEngine
                 ForEachRunning("FixedUpdate");
                 PhysicsStep?.Invoke();
                 ForEachRunning("Update");
-                RunInvokes();
                 RunCoroutines();
                 ForEachRunning("LateUpdate");
                 var due = destroyQueue.Where(d => d.Value <= Time.time).ToList();
@@ -226,20 +222,6 @@ namespace UnityEngine
                 if (!b.running || b.destroyed) continue;
                 if (!b.started) continue;
                 if (FindMethod(b.GetType(), method) != null) Call(b, method);
-            }
-        }
-
-        static void RunInvokes()
-        {
-            foreach (MonoBehaviour b in behaviours.ToArray())
-            {
-                if (b.destroyed || b.invokes.Count == 0 || !b.go.activeInHierarchy) continue;
-                foreach (Invocation i in b.invokes.ToArray())
-                {
-                    if (i.at > Time.time || !b.invokes.Contains(i)) continue;
-                    b.invokes.Remove(i);
-                    Call(b, i.method);
-                }
             }
         }
 

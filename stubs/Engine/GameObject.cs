@@ -19,7 +19,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, typeof(Transform), false) { }
         public GameObject(string name, params Type[] types) : this(name, typeof(Transform), false)
         {
@@ -47,7 +46,6 @@ namespace UnityEngine
         {
             get { return !isAsset && !destroyed && activeSelfRaw && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); }
         }
-        public bool isStatic { get; set; }
 
         public void SetActive(bool value)
         {
@@ -70,8 +68,7 @@ namespace UnityEngine
         public Component AddComponent(Type t)
         {
             foreach (RequireComponent rc in t.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type r in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (r != null && GetComponent(r) == null) AddComponent(r);
+                if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             if (typeof(Transform).IsAssignableFrom(t))
             {
                 if (t.IsInstanceOfType(m_transform)) return m_transform;
@@ -94,16 +91,9 @@ namespace UnityEngine
             foreach (Component c in components) if (t.IsInstanceOfType(c) && !c.destroyed) return c;
             return null;
         }
-        public Component GetComponent(string typeName)
-        {
-            foreach (Component c in components) if (c.GetType().Name == typeName && !c.destroyed) return c;
-            return null;
-        }
         public T[] GetComponents<T>() { return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
-        public Component[] GetComponents(Type t) { return components.Where(c => t.IsInstanceOfType(c) && !c.destroyed).ToArray(); }
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
-        public Component GetComponentInChildren(Type t) { return GetComponentsInChildren(t, false).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -130,16 +120,7 @@ namespace UnityEngine
             }
             return default(T);
         }
-        internal T[] GetComponentsInParent<T>()
-        {
-            var res = new List<T>();
-            for (Transform p = m_transform; p != null; p = p.parent) res.AddRange(p.gameObject.GetComponents<T>());
-            return res.ToArray();
-        }
 
-        internal void SendMessage(string method) { SendMessage(method, null, SendMessageOptions.RequireReceiver); }
-        internal void SendMessage(string method, object value) { SendMessage(method, value, SendMessageOptions.RequireReceiver); }
-        internal void SendMessage(string method, SendMessageOptions options) { SendMessage(method, null, options); }
         internal void SendMessage(string method, object value, SendMessageOptions options)
         {
             if (!activeInHierarchy) return;
@@ -148,11 +129,6 @@ namespace UnityEngine
                 if (c is MonoBehaviour && !c.destroyed) found |= EngineLoop.Call((MonoBehaviour)c, method, value == null ? null : new[] { value });
             if (!found && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + method + " has no receiver!");
-        }
-        internal void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
-            foreach (Transform ch in m_transform.children.ToArray()) ch.gameObject.BroadcastMessage(method, value, options);
         }
 
         public static GameObject Find(string name)

@@ -58,16 +58,11 @@ namespace UnityEngine
             return res.ToArray();
         }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null, null, false); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, position, rotation, null, false); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, position, rotation, parent, false); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, null, null, parent, false); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, null, null, parent, worldPositionStays); }
-        public static Object Instantiate(Object original) { return Clone(original, null, null, null, false); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, position, rotation, null, false); }
-        public static Object Instantiate(Object original, Transform parent) { return Clone(original, null, null, parent, false); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null, null); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, position, rotation, null); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, null, null, parent); }
 
-        static Object Clone(Object original, Vector3? pos, Quaternion? rot, Transform parent, bool worldStays)
+        static Object Clone(Object original, Vector3? pos, Quaternion? rot, Transform parent)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -82,14 +77,7 @@ namespace UnityEngine
             Cloner.CopyFields(map);
             clone.name = srcGo.name + "(Clone)";
             Transform t = clone.transform;
-            if (parent != null)
-            {
-                if (pos.HasValue || worldStays) t.SetParent(parent, true);
-                else
-                {
-                    t.SetParent(parent, false);
-                }
-            }
+            if (parent != null) t.SetParent(parent, false);
             if (pos.HasValue) { t.position = pos.Value; t.rotation = rot.Value; }
             else if (parent == null) { t.localPosition = srcGo.transform.localPosition; t.localRotation = srcGo.transform.localRotation; }
             EngineLoop.Activate(clone);
