@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics, Ray, RaycastHit, LayerMask and the per-frame physics step: raycasts and
+// Stand-in for UnityEngine.Physics, RaycastHit, LayerMask and the per-frame physics step: raycasts and
 // overlap queries over live colliders filtered by layer mask, rigidbody motion and OnTriggerEnter/Stay/Exit.
 using System;
 using System.Collections.Generic;
@@ -7,14 +7,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-
-    public struct Ray
-    {
-        Vector3 m_Direction;
-        public Vector3 origin;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; m_Direction = direction.normalized; }
-        public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-    }
 
     public struct RaycastHit
     {
@@ -69,16 +61,6 @@ namespace UnityEngine
             List<RaycastHit> hits = Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
             hitInfo = hits.Count > 0 ? hits[0] : new RaycastHit();
             return hits.Count > 0;
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction).Count > 0;
-        }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,

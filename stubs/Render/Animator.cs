@@ -9,7 +9,6 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        public float speed = 1f;
         public string[] layerNames = { "Base Layer" };
         [NonSerialized] readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         [NonSerialized] readonly Dictionary<int, int> ints = new Dictionary<int, int>();
@@ -37,18 +36,14 @@ namespace UnityEngine
 
         static T Get<K, T>(Dictionary<K, T> d, K k, T def) { T v; return d.TryGetValue(k, out v) ? v : def; }
         public void SetFloat(int id, float v) { floats[id] = v; }
-        public void SetFloat(string name, float v) { SetFloat(StringToHash(name), v); }
         public float GetFloat(int id) { return Get(floats, id, 0f); }
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public void SetInteger(int id, int v) { ints[id] = v; }
-        public void SetInteger(string name, int v) { SetInteger(StringToHash(name), v); }
         public int GetInteger(int id) { return Get(ints, id, 0); }
         public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
         public void SetTrigger(int id) { triggers.Add(id); }
-        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { currentStateHash = stateNameHash; }
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { Play(StringToHash(stateName), layer, normalizedTime); }
 
         public int GetLayerIndex(string layerName) { return Array.IndexOf(layerNames, layerName); }
         public void SetLayerWeight(int index, float w)

@@ -59,9 +59,5 @@ namespace UnityEngine
         protected internal override void OnEngineDisable() { playing = false; }
     }
 
-    public class AudioListener : Behaviour
-    {
-        public static float volume = 1f;
-        public static bool pause;
-    }
+    public class AudioListener : Behaviour { }
 }

@@ -85,15 +85,10 @@ namespace UnityEngine
 
         T Get<T>(int id, T def) { object v; return props.TryGetValue(id, out v) && v is T ? (T)v : def; }
         public bool HasProperty(int id) { return props.ContainsKey(id); }
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
         public void SetColor(int id, Color c) { props[id] = c; }
         public void SetColor(string name, Color c) { SetColor(Shader.PropertyToID(name), c); }
         public Color GetColor(int id) { return Get(id, default(Color)); }
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
-        public void SetFloat(int id, float v) { props[id] = v; }
-        public void SetFloat(string name, float v) { SetFloat(Shader.PropertyToID(name), v); }
-        public float GetFloat(int id) { return Get(id, 0f); }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
     }
 
@@ -173,32 +168,10 @@ namespace UnityEngine
         }
     }
 
-    // Records the world positions it passes through each frame while enabled; points older than time fall off.
+    // Draws nothing: it keeps its time, and Clear has no points to drop.
     public class TrailRenderer : Renderer
     {
         public float time = 5f;
-        public float startWidth = 1f, endWidth = 1f;
-        [NonSerialized] readonly List<KeyValuePair<Vector3, float>> points = new List<KeyValuePair<Vector3, float>>();
-        [NonSerialized] Action tick;
-
-        public int positionCount { get { return points.Count; } }
-        public Vector3 GetPosition(int index) { return points[index].Key; }
-        public void Clear() { points.Clear(); }
-
-        protected internal override void OnEngineEnable()
-        {
-            if (tick == null) tick = Tick;
-            EngineLoop.FrameStart -= tick;
-            EngineLoop.FrameStart += tick;
-        }
-        protected internal override void OnEngineDisable() { EngineLoop.FrameStart -= tick; points.Clear(); }
-        protected internal override void OnEngineDestroy() { EngineLoop.FrameStart -= tick; }
-
-        void Tick()
-        {
-            if (destroyed || gameObject == null) { EngineLoop.FrameStart -= tick; return; }
-            points.RemoveAll(p => Time.time - p.Value > time);
-            if (enabled) points.Add(new KeyValuePair<Vector3, float>(transform.position, Time.time));
-        }
+        public void Clear() { }
     }
 }
