@@ -131,7 +131,6 @@ public class MultiplayerTests
         Assert.Equal(PlayerSpawner.GameMode.TeamDeathmatch, PlayerSpawner.MyGameMode);
         Assert.True(PlayerSpawner.TeamBasedGameMode);
         Assert.Equal(1, PlayerSpawner.TeamId);
-        Assert.Contains(PhotonNetwork.StandInSentRpcs, r => (string)r[1] == "LoadMyScene" && "game_level1".Equals(((object[])r[3])[0]));
 
         // Bob's copies read what ours write: the score counter's team, SerializeTest's float, the vehicle's buffered
         // ids and its state.

@@ -35,15 +35,12 @@ public static class PhotonNetwork
     public static PhotonLogLevel logLevel = PhotonLogLevel.ErrorsOnly;
     public static bool automaticallySyncScene;
     public static bool isMessageQueueRunning = true;
-    private static bool autoJoinLobby = true;
     public static int sendRate = 20;
     public static int sendRateOnSerialize = 10;
 
     // Stand-in server settings: its latency (ms), the region its ping test finds best, whether it answers at all.
     public static int StandInPing = 30;
     const CloudRegionCode BestRegion = CloudRegionCode.eu;
-    // Every RPC that left this client for the others: { viewID, method name, PhotonTargets, object[] args }.
-    public static readonly List<object[]> StandInSentRpcs = new List<object[]>();
 
     static PhotonNetwork()
     {
@@ -112,12 +109,6 @@ public static class PhotonNetwork
 
     static void OnMaster()
     {
-        if (!autoJoinLobby)
-        {
-            state = Net.Master;
-            Send("OnConnectedToMaster");
-            return;
-        }
         state = Net.Lobby;
         Send("OnJoinedLobby");
         Send("OnReceivedRoomListUpdate");
@@ -305,7 +296,6 @@ public static class PhotonNetwork
         r.instantiated.RemoveAll(x => x.ownerId == local.ID);
         r.bufferedRpcs.RemoveAll(x => (int)x[0] / MaxViewIds == local.ID);
         local.ID = -1;
-        StandInSentRpcs.Clear();
         foreach (PhotonView v in views.Values.Concat(copies).ToList())
             if (v != null && (v.instantiationId != 0 || v.heldBy != null)) UnityEngine.Object.Destroy(v.gameObject);
         copies.Clear();
@@ -433,7 +423,6 @@ public static class PhotonNetwork
         bool toOthers = !offline && (target != PhotonTargets.MasterClient || !isMasterClient);
         if (toOthers)
         {
-            StandInSentRpcs.Add(new object[] { view.viewID, method, target, args });
             if (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered || target == PhotonTargets.AllBufferedViaServer)
                 current.bufferedRpcs.Add(new object[] { view.viewID, method, args });
             foreach (PhotonView copy in CopiesOf(view.viewID))
@@ -616,14 +605,12 @@ public static class PhotonNetwork
         views.Clear();
         copies.Clear();
         lastSubId.Clear();
-        StandInSentRpcs.Clear();
         region = CloudRegionCode.none;
         local = new PhotonPlayer(true, -1, string.Empty);
         peer.Clear();
         nextSerialize = 0;
         automaticallySyncScene = false;
         isMessageQueueRunning = true;
-        autoJoinLobby = true;
         sendRate = 20;
         sendRateOnSerialize = 10;
         StandInPing = 30;

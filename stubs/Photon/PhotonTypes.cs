@@ -34,7 +34,6 @@ public class PhotonStream
 
     public bool isWriting { get { return write; } }
     public bool isReading { get { return !write; } }
-    public int Count { get { return data.Count; } }
     public object[] ToArray() { return data.ToArray(); }
 
     public void SendNext(object obj)
@@ -137,7 +136,6 @@ public class RoomInfo
     public string Name { get { return name; } }
     public Hashtable CustomProperties { get { return props; } }
     public bool IsOpen { get { return open; } }
-    public bool IsVisible { get { return visible; } }
     public byte MaxPlayers { get { return (byte)maxPlayers; } }
     public int PlayerCount { get { return playerCount; } }
     public override string ToString() { return "Room: '" + name + "' " + (visible ? "visible" : "hidden") + "," + (open ? "open" : "closed") + " " + playerCount + "/" + maxPlayers; }
@@ -212,7 +210,6 @@ public class RoomOptions
 
 public class TypedLobby
 {
-    public string Name;
 }
 
 public class Region
