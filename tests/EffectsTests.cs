@@ -81,16 +81,20 @@ public class EffectsTests
     [Fact]
     public void TimeServersAnswerBecomesTheStoredLaunchDay()
     {
-        Run("frames 1");
+        string prefs = Scratch.File();
+        Commands.Run(new[] { "frames 1" }, prefs);
         for (int i = 0; i < 500 && !PlayerPrefs.HasKey(DailyBonusManager.thisLaunchedDayKey); i++)
         {
             Thread.Sleep(10);
             Commands.Frames(1);
         }
-        string day = B64X.Decrypt(PlayerPrefs.GetString(DailyBonusManager.thisLaunchedDayKey), DailyBonusManager.dateFormat);
+        string saved = PlayerPrefs.GetString(DailyBonusManager.thisLaunchedDayKey);
+        string day = B64X.Decrypt(saved, DailyBonusManager.dateFormat);
         float today = Mathf.Floor((float)DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400);
         Assert.InRange(float.Parse(day), today - 1, today);
-        Assert.Contains(DailyBonusManager.thisLaunchedDayKey, File.ReadAllText(PlayerPrefs.FilePath));
+        // The saved prefs, reloaded, hold the same day.
+        PlayerPrefs.Open(prefs);
+        Assert.Equal(saved, PlayerPrefs.GetString(DailyBonusManager.thisLaunchedDayKey));
     }
 
     [Fact]

@@ -15,7 +15,6 @@ namespace UnityEngine
         static Dictionary<string, object> values;
         static string path;
 
-        public static string FilePath { get { Load(); return path; } }
         public static void Open(string file)
         {
             path = file;
@@ -58,7 +57,6 @@ namespace UnityEngine
         readonly byte[] data;
         public TextAsset(byte[] data) { this.data = data; }
         public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
-        public byte[] bytes { get { return data; } }
     }
 
     public static class Resources
@@ -71,7 +69,6 @@ namespace UnityEngine
         public static void RegisterPrefab(string path, Object prefab) { prefabs[path] = prefab; }
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type type)
         {
             Object o;
@@ -109,7 +106,6 @@ namespace UnityEngine.SceneManagement
         }
         public static Scene GetActiveScene() { return active; }
 
-        public static void LoadScene(int index) { LoadScene(builders[index].Key); }
         public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
         public static void LoadScene(string name, LoadSceneMode mode)
         {
