@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine.Social / UnityEngine.SocialPlatforms, Google Play Games' PlayGamesPlatform and the
-// game's GooglePGSHelper sign-in helper: there is no sign-in service here, so nobody is signed in,
-// Authenticate answers false (the helper shows the UI's "loginFailed" notification), score and achievement
+// Stand-in for UnityEngine.Social / UnityEngine.SocialPlatforms and Google Play Games' PlayGamesPlatform:
+// there is no sign-in service here, so nobody is signed in, Authenticate answers false, score and achievement
 // reports answer false, and the UI calls only log.
 using System;
 using UnityEngine;
@@ -74,40 +73,7 @@ namespace GooglePlayGames
     {
         static readonly PlayGamesPlatform instance = new PlayGamesPlatform();
         public static PlayGamesPlatform Instance { get { return instance; } }
-        internal static PlayGamesPlatform Activate() { Social.Active = instance; return instance; }
+        public static PlayGamesPlatform Activate() { Social.Active = instance; return instance; }
         public bool IsAuthenticated() { return authenticated; }
-    }
-}
-
-// The helper is also a scene component, so that the login screen's sign-in button can call SignIn.
-public class GooglePGSHelper : MonoBehaviour
-{
-    public static bool ShowLeaderboardAfterLogin;
-    public static bool SaveAfterLogin;
-
-    static GooglePGSHelper() { EngineLoop.Cleared += () => ShowLeaderboardAfterLogin = SaveAfterLogin = false; }
-
-    public static void Initialise()
-    {
-        GooglePlayGames.PlayGamesPlatform.Activate();
-        Social.localUser.Authenticate(OnAuthenticated);
-    }
-
-    public void SignIn() { Initialise(); }
-
-    // Nobody can sign in here: a failed sign-in is shown through the game's UI manager, ShowNotification("loginFailed").
-    static void OnAuthenticated(bool success)
-    {
-        if (success) return;
-        foreach (MonoBehaviour ui in EngineLoop.All<MonoBehaviour>())
-        {
-            System.Reflection.MethodInfo show = ui.GetType().GetMethod("ShowNotification", new[] { typeof(string) });
-            if (show != null) show.Invoke(ui, new object[] { "loginFailed" });
-        }
-    }
-
-    public static void CloudSynchronise(bool load)
-    {
-        if (!Social.localUser.authenticated) Debug.Log("GooglePGSHelper: cloud synchronisation skipped, nobody is signed in");
     }
 }
