@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 // The slots around a player that its protector drones keep. Each drone keeps the slot it got; the
@@ -14,7 +13,18 @@ public class DroneFormationHelper : MonoBehaviour
     // Healers take a healer slot first, else a formation slot. Returns null when every slot is taken.
     public Transform getFormationPosition(Transform drone, bool healer)
     {
-        IEnumerable<Transform> slots = healer ? healerPositions.Concat(formationPositions) : formationPositions;
+        List<Transform> slots = new List<Transform>();
+        if (healer)
+        {
+            foreach (Transform slot in healerPositions)
+            {
+                slots.Add(slot);
+            }
+        }
+        foreach (Transform slot in formationPositions)
+        {
+            slots.Add(slot);
+        }
         Transform free = null;
         Transform owner;
         foreach (Transform slot in slots)
