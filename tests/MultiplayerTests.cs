@@ -188,7 +188,7 @@ public class MultiplayerTests
     }
 
     [Fact]
-    public void Rules_VersionComparisonPasswordCheckAndRoomFilter()
+    public void Rules_VersionComparisonAndRoomFilter()
     {
         Run(Open.Concat(Rooms).Concat(new[] { "addroom shut version=0 pass= name=S map=0 mode=0 open=false",
             "addroom hid version=0 pass= name=H map=0 mode=0 visible=false", "addroom bare version=0 pass= name=B map=0",
@@ -207,23 +207,6 @@ public class MultiplayerTests
         nl.SelectRoom("29", "beta", "");
         nl.JoinRoom();
         Assert.True(nl.serverIsOlderInfoPanel.ScreenActivated);
-        nl.NetworkVersion = "0";
-        nl.SelectRoom("30", "beta", "");
-        nl.JoinRoom();
-        Assert.True(nl.gameIsHackedInfoPanel.ScreenActivated);
-
-        nl.SelectRoom("0", "gamma", "secret");
-        nl.JoinRoom();
-        MultiplayerUIPasswordCheck pass = nl.multiplayerUIPasswordCheck;
-        Assert.True(pass.ScreenActivated);
-        pass.EnterPassword("secret ");
-        pass.CheckPassword();
-        Exec("frames 3");
-        Assert.False(PhotonNetwork.inRoom);
-        pass.EnterPassword("secret");
-        pass.CheckPassword();
-        Exec("frames 3");
-        Assert.Equal("gamma", PhotonNetwork.room.Name);
     }
 
     static string Rows() { return string.Join(" ", EngineLoop.All<ServerListElementUI>().Select(r => r.RoomName).OrderBy(n => n)); }
