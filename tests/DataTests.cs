@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -7,7 +8,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Job 26: B64X, the XML stats containers read through the program's Resources, and the scene's character helpers.
+// Job 26: B64X, the XML stats containers read through the program's Resources, the system language's code and
+// the scene's character helpers.
 public class DataTests
 {
     [Fact]
@@ -27,6 +29,11 @@ public class DataTests
         Assert.Equal(2, level.Lindex);
         Assert.Equal(9, level.MaxWaveNum);
         Assert.Equal(3, level.BossWaveEvery);
+
+        string lang = Environment.GetEnvironmentVariable("LANGUAGE");
+        Environment.SetEnvironmentVariable("LANGUAGE", "de_DE.UTF-8");
+        try { Assert.Equal("de", LanguageHelper.Get2LetterISOCodeFromSystemLanguage()); }
+        finally { Environment.SetEnvironmentVariable("LANGUAGE", lang); }
 
         Commands.Run(new[] { "load game_level0", "frames 2" }, Scratch.File());
         ActiveCharactersHelper helper = EngineLoop.All<ActiveCharactersHelper>().Single();

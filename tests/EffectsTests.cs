@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityStandardAssets.Effects;
 using Xunit;
 
-// Jobs 23-26 through the host: world effects, server time, remote settings, helpers.
+// Jobs 23-25 through the host: world effects, server time, remote settings.
 public class EffectsTests
 {
     static string Run(params string[] lines)
@@ -26,7 +26,7 @@ public class EffectsTests
     }
 
     [Fact]
-    public void WeatherCycleShowsTheRainTracksFollowTheDrivenSpeedShellsReturnToThePool()
+    public void Job23_WeatherCycleShowsTheRainTracksFollowTheDrivenSpeedShellsReturnToThePoolAndADeadBodyStopsCollidingAfterItsPhysicsTimeAndReturnsToThePool()
     {
         string prefs = Scratch.File();
         File.WriteAllLines(prefs, new[] { "i\tplayerKey\t0", "i\tenableThirdPerson\t0" });
@@ -53,12 +53,8 @@ public class EffectsTests
         ShellLifetime shell = One<ShellLifetime>();
         Seconds(1.5f, () => !shell.gameObject.activeSelf);
         Assert.Equal("ObjectPool", shell.transform.parent.name);
-    }
 
-    [Fact]
-    public void DeadBodyStopsCollidingAfterItsPhysicsTimeAndReturnsToThePool()
-    {
-        Run("load game_level0", "frames 2");
+        // An enemy's dead body collides for its physics time, then waits in the pool.
         CharacterStats enemy = EngineLoop.All<CharacterStats>().First(c => c.deadBodyPrefab != null && !c.GetComponent<NetworkAgent>().IsPlayer);
         enemy.TakeDamage(1e6f, enemy.transform.position, Bullet.BulletType.Ballistic, 0);
         Commands.Frames(1);
@@ -79,47 +75,7 @@ public class EffectsTests
     }
 
     [Fact]
-    public void TimeServersAnswerBecomesTheStoredLaunchDay()
-    {
-        string prefs = Scratch.File();
-        Commands.Run(new[] { "frames 1" }, prefs);
-        for (int i = 0; i < 500 && !PlayerPrefs.HasKey(DailyBonusManager.thisLaunchedDayKey); i++)
-        {
-            Thread.Sleep(10);
-            Commands.Frames(1);
-        }
-        string saved = PlayerPrefs.GetString(DailyBonusManager.thisLaunchedDayKey);
-        string day = B64X.Decrypt(saved, DailyBonusManager.dateFormat);
-        float today = Mathf.Floor((float)DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400);
-        Assert.InRange(float.Parse(day), today - 1, today);
-        // The saved prefs, reloaded, hold the same day.
-        PlayerPrefs.Open(prefs);
-        Assert.Equal(saved, PlayerPrefs.GetString(DailyBonusManager.thisLaunchedDayKey));
-    }
-
-    [Fact]
-    public void RemoteUpdateWithAChangedConstantSetsTheFlagAndClampsSHLimit()
-    {
-        string file = Scratch.File();
-        File.WriteAllLines(file, new[] { "SHLimit=25", "AppVersionAndroid=60", "StartLevelExpAndroid=6000", "LevelRiseSpeedAndroid=2.5" });
-        Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", file);
-        string shown;
-        try { shown = Run("frames 3", "click GetExpButton", "click ExpShopButton", "frames 1", "texts"); }
-        finally { Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", null); }
-        // Level 50 would need more experience than an int holds: the maximum is what level 46 needs.
-        Assert.Contains("text ExperienceValue: 0/1960130816", shown);
-        Assert.Equal(10f, RemoteSettingsManager.SHLimit);
-        Assert.Equal(60, RemoteSettingsManager.appVersion);
-        Assert.Equal(1, PlayerPrefs.GetInt(RemoteSettingsManager.levSettingsUpdatedK));
-        Func<string, string> dec = k => B64X.Decrypt(PlayerPrefs.GetString(k), CrystalsManager.ep);
-        Assert.Equal("6000", dec(RemoteSettingsManager.progrConstCountK));
-        Assert.Equal("1.29", dec(RemoteSettingsManager.progrConstSpeedK));
-        Assert.Equal("5000", dec(RemoteSettingsManager.prevProgrConstCountK));
-        Assert.Equal("1.08", dec(RemoteSettingsManager.prevProgrConstSpeedK));
-    }
-
-    [Fact]
-    public void EffectRules()
+    public void Job23_EffectRules()
     {
         Run("frames 2", "click SettingsButton", "slider MusicLevelSlider -12", "slider MusicLayer3Slider -30");
         float v;
@@ -169,20 +125,50 @@ public class EffectsTests
     }
 
     [Fact]
-    public void UnchangedRemoteConstantsLeaveTheFlagAndSystemLanguagesMapToCodes()
+    public void Job24_TimeServersAnswerBecomesTheStoredLaunchDay()
     {
-        // An update that keeps the constants leaves the flag unset.
+        string prefs = Scratch.File();
+        Commands.Run(new[] { "frames 1" }, prefs);
+        for (int i = 0; i < 500 && !PlayerPrefs.HasKey(DailyBonusManager.thisLaunchedDayKey); i++)
+        {
+            Thread.Sleep(10);
+            Commands.Frames(1);
+        }
+        string saved = PlayerPrefs.GetString(DailyBonusManager.thisLaunchedDayKey);
+        string day = B64X.Decrypt(saved, DailyBonusManager.dateFormat);
+        float today = Mathf.Floor((float)DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400);
+        Assert.InRange(float.Parse(day), today - 1, today);
+        // The saved prefs, reloaded, hold the same day.
+        PlayerPrefs.Open(prefs);
+        Assert.Equal(saved, PlayerPrefs.GetString(DailyBonusManager.thisLaunchedDayKey));
+    }
+
+    [Fact]
+    public void Job25_RemoteUpdateWithAChangedConstantSetsTheFlagAndClampsSHLimitAndUnchangedRemoteConstantsLeaveTheFlag()
+    {
         string file = Scratch.File();
+        File.WriteAllLines(file, new[] { "SHLimit=25", "AppVersionAndroid=60", "StartLevelExpAndroid=6000", "LevelRiseSpeedAndroid=2.5" });
+        Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", file);
+        string shown;
+        try { shown = Run("frames 3", "click GetExpButton", "click ExpShopButton", "frames 1", "texts"); }
+        finally { Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", null); }
+        // Level 50 would need more experience than an int holds: the maximum is what level 46 needs.
+        Assert.Contains("text ExperienceValue: 0/1960130816", shown);
+        Assert.Equal(10f, RemoteSettingsManager.SHLimit);
+        Assert.Equal(60, RemoteSettingsManager.appVersion);
+        Assert.Equal(1, PlayerPrefs.GetInt(RemoteSettingsManager.levSettingsUpdatedK));
+        Func<string, string> dec = k => B64X.Decrypt(PlayerPrefs.GetString(k), CrystalsManager.ep);
+        Assert.Equal("6000", dec(RemoteSettingsManager.progrConstCountK));
+        Assert.Equal("1.29", dec(RemoteSettingsManager.progrConstSpeedK));
+        Assert.Equal("5000", dec(RemoteSettingsManager.prevProgrConstCountK));
+        Assert.Equal("1.08", dec(RemoteSettingsManager.prevProgrConstSpeedK));
+
+        // An update that keeps the constants leaves the flag unset.
         File.WriteAllLines(file, new[] { "SHLimit=1", "StartLevelExpAndroid=5000" });
         Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", file);
         try { Run("frames 3"); }
         finally { Environment.SetEnvironmentVariable("REMOTE_SETTINGS_FILE", null); }
         Assert.Equal(1.05f, RemoteSettingsManager.SHLimit);
         Assert.False(PlayerPrefs.HasKey(RemoteSettingsManager.levSettingsUpdatedK));
-
-        string lang = Environment.GetEnvironmentVariable("LANGUAGE");
-        Environment.SetEnvironmentVariable("LANGUAGE", "de_DE.UTF-8");
-        try { Assert.Equal("de", LanguageHelper.Get2LetterISOCodeFromSystemLanguage()); }
-        finally { Environment.SetEnvironmentVariable("LANGUAGE", lang); }
     }
 }
