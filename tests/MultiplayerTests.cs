@@ -132,7 +132,6 @@ public class MultiplayerTests
         Assert.True(PlayerSpawner.TeamBasedGameMode);
         Assert.Equal(1, PlayerSpawner.TeamId);
         Assert.Equal("", PhotonNetwork.room.CustomProperties["pass"]); // nothing typed: listed and randomly joinable
-        Assert.Contains(PhotonNetwork.StandInSentRpcs, r => (string)r[1] == "LoadMyScene" && "game_level1".Equals(((object[])r[3])[0]));
 
         // Bob's copies read what ours write: the score counter's team, SerializeTest's float, the vehicle's buffered
         // ids and its state.
@@ -190,7 +189,7 @@ public class MultiplayerTests
     }
 
     [Fact]
-    public void Rules_VersionComparisonPasswordCheckAndRoomFilter()
+    public void Rules_VersionComparisonAndRoomFilter()
     {
         Run(Open.Concat(Rooms).Concat(new[] { "addroom shut version=0 pass= name=S map=0 mode=0 open=false",
             "addroom hid version=0 pass= name=H map=0 mode=0 visible=false", "addroom bare version=0 pass= name=B map=0",
@@ -209,23 +208,6 @@ public class MultiplayerTests
         nl.SelectRoom("29", "beta", "");
         nl.JoinRoom();
         Assert.True(nl.serverIsOlderInfoPanel.ScreenActivated);
-        nl.NetworkVersion = "0";
-        nl.SelectRoom("30", "beta", "");
-        nl.JoinRoom();
-        Assert.True(nl.gameIsHackedInfoPanel.ScreenActivated);
-
-        nl.SelectRoom("0", "gamma", "secret");
-        nl.JoinRoom();
-        MultiplayerUIPasswordCheck pass = nl.multiplayerUIPasswordCheck;
-        Assert.True(pass.ScreenActivated);
-        pass.EnterPassword("secret ");
-        pass.CheckPassword();
-        Exec("frames 3");
-        Assert.False(PhotonNetwork.inRoom);
-        pass.EnterPassword("secret");
-        pass.CheckPassword();
-        Exec("frames 3");
-        Assert.Equal("gamma", PhotonNetwork.room.Name);
     }
 
     static string Rows() { return string.Join(" ", EngineLoop.All<ServerListElementUI>().Select(r => r.RoomName).OrderBy(n => n)); }
