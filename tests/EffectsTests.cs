@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Assets.Scripts.Common;
 using UnityEngine;
 using UnityStandardAssets.Effects;
@@ -128,12 +127,7 @@ public class EffectsTests
     public void Job24_TimeServersAnswerBecomesTheStoredLaunchDay()
     {
         string prefs = Scratch.File();
-        Commands.Run(new[] { "frames 1" }, prefs);
-        for (int i = 0; i < 500 && !PlayerPrefs.HasKey(DailyBonusManager.thisLaunchedDayKey); i++)
-        {
-            Thread.Sleep(10);
-            Commands.Frames(1);
-        }
+        Commands.Run(new[] { "frames 2" }, prefs);
         string saved = PlayerPrefs.GetString(DailyBonusManager.thisLaunchedDayKey);
         string day = B64X.Decrypt(saved, DailyBonusManager.dateFormat);
         float today = Mathf.Floor((float)DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400);
