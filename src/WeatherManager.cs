@@ -52,9 +52,9 @@ public class WeatherManager : MonoBehaviour
             }
         }
         weatherEffect.SetActive(false);
+        changeLight = mainGameLight != null;
         StartCoroutine(WeatherChangeCor());
         
-        changeLight = mainGameLight != null;
     }
 
     IEnumerator WeatherChangeCor()

@@ -30,6 +30,7 @@ public class WeatherManagerStorm : MonoBehaviour
     private void OnDisable()
     {
         StopAllCoroutines();
+        mainGameLight.intensity = effectOffLightPower;
     }
 
     private float GetNextRainTime()

@@ -88,14 +88,23 @@ public class EffectsTests
         float a = beacon.intensity;
         Seconds(1f, () => (peak = Mathf.Max(peak, flash.intensity)) < 0);
         Assert.True(beacon.intensity == 1f - a && peak > 1f);
+        // Disabled mid-cycle, the beacon blinks again once enabled; a storm disabled mid-flash leaves its base light.
+        LightBlink blink = One<LightBlink>();
+        blink.enabled = false;
+        blink.enabled = true;
+        a = beacon.intensity;
+        Seconds(2.1f, () => beacon.intensity != a);
+        Assert.NotEqual(a, beacon.intensity);
+        Seconds(20f, () => flash.intensity > 1f);
+        One<WeatherManagerStorm>().enabled = false;
+        Assert.Equal(0.2f, flash.intensity);
         FireLight fire = One<FireLight>();
         Assert.InRange(fire.GetComponent<Light>().intensity, 0f, 2f);
         fire.Extinguish();
         Assert.False(fire.GetComponent<Light>().enabled);
         ExtinguishableParticleSystem eps = One<ExtinguishableParticleSystem>();
-        foreach (ParticleSystem p in eps.GetComponentsInChildren<ParticleSystem>()) { var e = p.emission; e.enabled = false; }
         eps.Extinguish();
-        Assert.All(eps.GetComponentsInChildren<ParticleSystem>(), p => Assert.True(p.emission.enabled));
+        Assert.All(eps.GetComponentsInChildren<ParticleSystem>(), p => Assert.False(p.emission.enabled));
         LineRenderer arc = One<LightningEffect>().GetComponent<LineRenderer>();
         Assert.Equal(9, arc.positionCount);
         Assert.Equal(new Vector3(0, 0, 4), arc.GetPosition(8));

@@ -16,12 +16,12 @@ namespace UnityStandardAssets.Effects
 
         public void Extinguish()
         {
-            // Turns emission on for each system gathered at Start, which only includes active
+            // Turns emission off for each system gathered at Start, which only includes active
             // children.
             foreach (ParticleSystem system in m_Systems)
             {
 				var mod = system.emission;
-                mod.enabled =true;
+                mod.enabled =false;
             }
         }
     }
