@@ -41,6 +41,7 @@ public class WeatherManager : MonoBehaviour
         // is brighter than the sun light.
         difLightPower = effectOffLightPower - effectOnLightPower;
         
+        if (particleEmitters.Count == 0)
         foreach (var ps in weatherEffect.GetComponentsInChildren<ParticleSystem>(true))
         {
             particleEmitters.Add(new MyParticleSystem(ps));

@@ -41,6 +41,11 @@ public class EffectsTests
         Seconds(25f, () => !w.weatherEffect.activeSelf);
         Assert.False(w.weatherEffect.activeSelf);
         Assert.Equal(w.effectOffLightPower, sun.intensity, 2);
+        // Switched off and on after a rain, the next rain falls at its own rate.
+        w.EnableWeatherManager(false);
+        w.EnableWeatherManager(true);
+        Seconds(25f, () => w.weatherEffect.activeSelf);
+        Assert.All(w.weatherEffect.GetComponentsInChildren<ParticleSystem>(), p => Assert.True(p.emission.rateOverTime.constant > 0));
 
         // Model 0 runs on tracks and its rifle ejects shells.
         foreach (string c in new[] { "click RespawnButton", "frames 15", "axis Vertical 1", "seconds 1" }) Commands.Execute(c);
