@@ -84,23 +84,22 @@ public class BulletMortar : Bullet {
         colliders = null;
 		colliders = Physics.OverlapSphere(explosionPos, explosionRadius, hittableLayerMask);
 		hits = 0;
-        // A direct hit takes full damage alone, and the splash loop is skipped.
+        // A direct hit takes full damage, and the splash loop skips that collider.
         if (directHitCollider != null) {
             SetDamage(directHitCollider, explosionPos, 1f, false, false);
-        } else {
-            foreach (var col in colliders) {
-                if (col == directHitCollider) {
-                    break;
-                }
-                // Linear falloff: a collider at half the radius gets factor 0.5.
-                damageReduceDist = 1f - Vector3.Distance(col.transform.position, explosionPos) / explosionRadius;
-                damageReduceDist = Mathf.Max(0f, damageReduceDist);
-                SetDamage(col, explosionPos, damageReduceDist, false, false, false);
+        }
+        foreach (var col in colliders) {
+            if (col == directHitCollider) {
+                continue;
+            }
+            // Linear falloff: a collider at half the radius gets factor 0.5.
+            damageReduceDist = 1f - Vector3.Distance(col.transform.position, explosionPos) / explosionRadius;
+            damageReduceDist = Mathf.Max(0f, damageReduceDist);
+            SetDamage(col, explosionPos, damageReduceDist, false, false, false);
 
-                hits++;
-                if (hits > maxHits) {
-                    break;
-                }
+            hits++;
+            if (hits > maxHits) {
+                break;
             }
         }
     }

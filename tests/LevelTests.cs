@@ -130,6 +130,12 @@ public class LevelTests
         Do("click WeaponButton0", "axis VerticalLook 1", "seconds 0.3", "axis VerticalLook 0", "seconds 1");
         Assert.Equal(100, shielded.currentHealth);
         Assert.True(shielded.GetComponent<ComponentFinder>().forceField.Fraction < 1);
+        // A mortar shell landing on one vehicle also hurts the one beside it.
+        Object.Destroy(shielded.gameObject);
+        CharacterStats under = Spawn("EnemyTurret", Player.transform.position + new Vector3(0, 0, -17)).GetComponent<CharacterStats>();
+        CharacterStats beside = Spawn("EnemyTurret", Player.transform.position + new Vector3(3, 0, -17)).GetComponent<CharacterStats>();
+        Do("frames 2", "click WeaponButton1", "axis VerticalLook 1", "seconds 0.3", "axis VerticalLook 0", "seconds 2");
+        Assert.True(under.currentHealth < 100 && beside.currentHealth < 100);
     }
 
     [Fact]
