@@ -66,6 +66,7 @@ public class BulletMortar : Bullet {
             directHitCollider = rcHit.collider;
             explosionPos = rcHit.point;
         } else {
+            directHitCollider = null;
             // With no ray hit, the point snaps to a NavMesh position within 1 unit if there is
             // one.
             if (NavMesh.SamplePosition(explosionPos, out nmHit, 1f, NavMesh.AllAreas)) {
