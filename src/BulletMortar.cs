@@ -77,8 +77,8 @@ public class BulletMortar : Bullet {
         if (fakeBullet != null) {
             // The falling visual starts 100 units above the impact and is told to travel those 100
             // units.
-            fakeBullet.Spawn(explosionPos + new Vector3(0, 100, 0), Quaternion.Euler(90, 0, 0));
-            fakeBullet.GetComponent<FakeFastBullet>().SetDistance(100);
+            fakeBullet.Spawn(explosionPos + new Vector3(0, 100, 0), Quaternion.Euler(90, 0, 0))
+                .GetComponent<FakeFastBullet>().SetDistance(100);
         }
 
         hitEffectPrefab.Spawn(explosionPos, Quaternion.identity);
