@@ -86,6 +86,8 @@ public class BulletRailgun : Bullet {
 		// The ray length is a fixed 50 units, while the drawn line and the damage falloff use
 		// shootDistance.
 		hits = Physics.RaycastAll (myTransform.position, myTransform.forward, 50f, layerMask);
+		// RaycastAll returns hits in no set order, so the nearest is put first.
+		System.Array.Sort (hits, (a, b) => a.distance.CompareTo (b.distance));
 		rcHit = new RaycastHit();
 
 		int i = 0;
