@@ -97,6 +97,12 @@ public class BulletRailgun : Bullet {
 			rcHit = hits [hits.Length - 1];
 		}
 		lineRenderer.SetPosition (lineRendererPosCount - 1, new Vector3(0f, 0f, shootDistance));
+		if (lineRendererPosCount > 2) {
+		    // The inner points a cut shot moved go back to 1 unit in from each end.
+		    minDist = Mathf.Min (shootDistance / 2f, 1f);
+		    lineRenderer.SetPosition (1, new Vector3 (0f, 0f, minDist));
+		    lineRenderer.SetPosition (lineRendererPosCount - 2, new Vector3 (0f, 0f, shootDistance - minDist));
+		}
 		while (i <= hits.Length - 1) {
             try {
     			rcHit = hits[i];
