@@ -41,7 +41,7 @@ public class BulletNapalmMissile : BulletHomingMissile {
             damageReduceDist = Mathf.Max(0f, damageReduceDist);
             SetDamage(col, myTransform.position, damageReduceDist, false, false, false);
             hits++;
-            if (hits > maxHits) {
+            if (hits >= maxHits) {
                 break;
             }
         }
