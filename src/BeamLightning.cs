@@ -190,7 +190,7 @@ public class BeamLightning : Bullet
     /// </summary>
     protected Transform FindNewTargetAdvanced()
     {
-        targetDistance = shootDistance;
+        targetDistance = shootDistance + 1.0f;
         target = null;
         scTemp.Clear();
 
