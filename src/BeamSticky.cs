@@ -92,8 +92,8 @@ public class BeamSticky : Bullet
             {
                 targetDirection = target.position - myTransform.position;
                 
-                // targetDirection is set only here. The damage raycast below reuses it, so it
-                // reflects this frame's target position.
+                // The damage raycast below takes targetDirection afresh, since the search in
+                // between may pick a new target.
                 if ( Mathf.Abs ( Vector3.Angle ( parentTransform.forward, targetDirection ) ) > lockAngle )
                 {
                     target = null;
@@ -113,6 +113,7 @@ public class BeamSticky : Bullet
             {
                 if ( target != null )
                 {
+                    targetDirection = target.position - myTransform.position;
                     if ( Physics.Raycast( myTransform.position, targetDirection, out hit, shootDistance, layerMask ) && hitCoolDownTime > hetEverySeconds )
                     {
                         SetDamage( hit.collider, hit.point, 1.0f, false, false );
