@@ -178,7 +178,7 @@ public class BeamSticky : Bullet
     {
         Vector3 rply = myTransform.position;
         
-        for ( int r = 0; r < segmentsCount - 1; r++ )
+        for ( int r = 0; r < segmentsCount; r++ )
         {
             lineRenderer.SetPosition( r, rply );
         }
