@@ -66,6 +66,7 @@ public class BulletMortar : Bullet {
             directHitCollider = rcHit.collider;
             explosionPos = rcHit.point;
         } else {
+            directHitCollider = null;
             // With no ray hit, the point snaps to a NavMesh position within 1 unit if there is
             // one.
             if (NavMesh.SamplePosition(explosionPos, out nmHit, 1f, NavMesh.AllAreas)) {
@@ -76,31 +77,30 @@ public class BulletMortar : Bullet {
         if (fakeBullet != null) {
             // The falling visual starts 100 units above the impact and is told to travel those 100
             // units.
-            fakeBullet.Spawn(explosionPos + new Vector3(0, 100, 0), Quaternion.Euler(90, 0, 0));
-            fakeBullet.GetComponent<FakeFastBullet>().SetDistance(100);
+            fakeBullet.Spawn(explosionPos + new Vector3(0, 100, 0), Quaternion.Euler(90, 0, 0))
+                .GetComponent<FakeFastBullet>().SetDistance(100);
         }
 
         hitEffectPrefab.Spawn(explosionPos, Quaternion.identity);
         colliders = null;
 		colliders = Physics.OverlapSphere(explosionPos, explosionRadius, hittableLayerMask);
 		hits = 0;
-        // A direct hit takes full damage alone, and the splash loop is skipped.
+        // A direct hit takes full damage, and the splash loop skips that collider.
         if (directHitCollider != null) {
             SetDamage(directHitCollider, explosionPos, 1f, false, false);
-        } else {
-            foreach (var col in colliders) {
-                if (col == directHitCollider) {
-                    break;
-                }
-                // Linear falloff: a collider at half the radius gets factor 0.5.
-                damageReduceDist = 1f - Vector3.Distance(col.transform.position, explosionPos) / explosionRadius;
-                damageReduceDist = Mathf.Max(0f, damageReduceDist);
-                SetDamage(col, explosionPos, damageReduceDist, false, false, false);
+        }
+        foreach (var col in colliders) {
+            if (col == directHitCollider) {
+                continue;
+            }
+            // Linear falloff: a collider at half the radius gets factor 0.5.
+            damageReduceDist = 1f - Vector3.Distance(col.transform.position, explosionPos) / explosionRadius;
+            damageReduceDist = Mathf.Max(0f, damageReduceDist);
+            SetDamage(col, explosionPos, damageReduceDist, false, false, false);
 
-                hits++;
-                if (hits > maxHits) {
-                    break;
-                }
+            hits++;
+            if (hits > maxHits) {
+                break;
             }
         }
     }
