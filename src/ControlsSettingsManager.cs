@@ -258,6 +258,7 @@ public class ControlsSettingsManager : MonoBehaviour
     /// </summary>
     public void ResetToDefaults()
     {
+        ControlElement selectedControlElement = activeControlElement;
         for (int i = 0; i < controlElements.Length; i++)
         {
             activeControlElement = controlElements[i];
@@ -273,6 +274,7 @@ public class ControlsSettingsManager : MonoBehaviour
                 activeControlElement.rectTransformChildMirror.sizeDelta = activeControlElement.defaultSizeChild;
             }
         }
+        activeControlElement = selectedControlElement;
 
         settingsChanged = true;
 
@@ -390,6 +392,7 @@ public class ControlsSettingsManager : MonoBehaviour
     /// </summary>
     public void Save()
     {
+        ControlElement selectedControlElement = activeControlElement;
         for (int i = 0; i < controlElements.Length; i++)
         {
             activeControlElement = controlElements[i];
@@ -425,6 +428,7 @@ public class ControlsSettingsManager : MonoBehaviour
             PlayerPrefs.SetFloat(activeControlElement.ppKey + enddingS, activeControlElement.currentScale);
             PlayerPrefs.Save();
         }
+        activeControlElement = selectedControlElement;
 
         settingsChanged = false;
     }

@@ -147,6 +147,12 @@ public class MenuTests
         Assert.Equal(240f, stick.sizeDelta.x, 3);
         Again("load game_level0; frames 10; click RespawnButton; frames 15");
         Assert.Equal(new Vector2(-300, -180), Find<RectTransform>("MoveJoystick").anchoredPosition);
+
+        // The control selected before Reset or Save stays the one the slider scales and the drag moves.
+        p = Run(open + "down MoveJoystickMirror; click ResetControlsButton; slider ScaleSlider 1.2; click SaveControlsButton; prefs;" +
+            "drag MoveJoystickMirror 10 10; slider ScaleSlider 0.8; click SaveControlsButton; prefs").Split("> drag");
+        Has(p[0], "pref AbilityBtnS1 = 1\n", "pref MoveJoyS1 = 1.2");
+        Has(p[1], "pref AbilityBtnS1 = 1\n", "pref MoveJoyS1 = 0.8", "pref MoveJoyX1 = -340");
     }
 
     [Fact]
