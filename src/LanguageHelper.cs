@@ -9,7 +9,7 @@ public class LanguageHelper {
 		var systemLanguage = Application.systemLanguage;
 
 		// Languages with no case below return this value.
-		string lang = "EN";
+		string lang = "en";
 
 		// Each string goes straight to LanguageManager.ChangeLanguage, so it must match a language
 		// name in the localisation data. Changing one changes which texts load.
@@ -24,7 +24,7 @@ public class LanguageHelper {
 			lang = "eu";
 			break;
 		case SystemLanguage.Belarusian:
-			lang = "by";
+			lang = "be";
 			break;
 		case SystemLanguage.Bulgarian:
 			lang = "bg";
@@ -39,7 +39,7 @@ public class LanguageHelper {
 			lang = "cs";
 			break;
 		case SystemLanguage.Danish:
-			lang = "ds";
+			lang = "da";
 			break;
 		case SystemLanguage.Dutch:
 			lang = "nl";

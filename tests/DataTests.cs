@@ -32,7 +32,12 @@ public class DataTests
 
         string lang = Environment.GetEnvironmentVariable("LANGUAGE");
         Environment.SetEnvironmentVariable("LANGUAGE", "de_DE.UTF-8");
-        try { Assert.Equal("de", LanguageHelper.Get2LetterISOCodeFromSystemLanguage()); }
+        try
+        {
+            Assert.Equal("de", LanguageHelper.Get2LetterISOCodeFromSystemLanguage());
+            Environment.SetEnvironmentVariable("LANGUAGE", "da_DK.UTF-8");
+            Assert.Equal("da", LanguageHelper.Get2LetterISOCodeFromSystemLanguage());
+        }
         finally { Environment.SetEnvironmentVariable("LANGUAGE", lang); }
 
         Commands.Run(new[] { "load game_level0", "frames 2" }, Scratch.File());
