@@ -53,6 +53,8 @@ public class UISingleScreenBase : MonoBehaviour
         ActionsOnActivation();
 
 
+        // Stops a running fade-out so it cannot hide the screen after this fade-in has started.
+        StopAllCoroutines();
         StartCoroutine(ActivateScreenCor());
     }
 

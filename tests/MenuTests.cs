@@ -153,6 +153,8 @@ public class MenuTests
             "drag MoveJoystickMirror 10 10; slider ScaleSlider 0.8; click SaveControlsButton; prefs").Split("> drag");
         Has(p[0], "pref AbilityBtnS1 = 1\n", "pref MoveJoyS1 = 1.2");
         Has(p[1], "pref AbilityBtnS1 = 1\n", "pref MoveJoyS1 = 0.8", "pref MoveJoyX1 = -340");
+        // Reopened while it still fades out, the panel stays open.
+        Assert.Contains("panel ControlsSettingsPanel", Exec("click CloseControlsButton; frames 2; click ControlsSettingsButton; seconds 0.5; screens"));
     }
 
     [Fact]
