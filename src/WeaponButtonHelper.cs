@@ -35,6 +35,7 @@ public class WeaponButtonHelper : MonoBehaviour {
 		
 	void OnEnable() {
 		errorImage.gameObject.SetActive (false);
+		errorIsShown = false;
 
 		SetHeat (0);
 	}

@@ -92,6 +92,11 @@ public class LevelTests
         Assert.True(Mathf.DeltaAngle(yaw, platform.eulerAngles.y) < -5);
         Assert.True(Mathf.Abs(Mathf.DeltaAngle(platform.eulerAngles.y, Camera.main.transform.eulerAngles.y)) < 5);
         Assert.True(int.Parse(Find<Text>("WeaponButton1/Text").text) < 10);
+
+        // A weapon fired dry flashes its error; the pause screen hides the flash, and after it the error flashes again.
+        Do("down TouchPad 350 -200", "seconds 12", "click PauseButton", "seconds 0.5", "click ResumeButton", "seconds 0.5");
+        Assert.True(Find<Transform>("WeaponButton1").Find("ErrorImage").gameObject.activeSelf);
+        Do("up TouchPad");
     }
 
     [Fact]
