@@ -79,7 +79,7 @@ public class WeaponSpecialButtonHelper : MonoBehaviour {
 
 	public void ResetCooldown() {
 		cooldownTime = 1f;
-		timeLeft = 1f * (1-fillProportion);
+		timeLeft = 1f * fillProportion;
 		isReady = false;
 	}
 
