@@ -97,7 +97,7 @@ public class RemoteSettingsManager : MonoBehaviour {
 			bool b = float.TryParse (s, out levelRiseSpeed);
 			
 			if (!b) {
-				levelRiseSpeed = defaultStartExpCount;
+				levelRiseSpeed = defaultLevelRiseSpeed;
 			}
 		} else {
 			levelRiseSpeed = defaultLevelRiseSpeed;
