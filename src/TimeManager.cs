@@ -14,6 +14,7 @@ public class TimeManager : MonoBehaviour {
 		WWW www = new WWW(Environment.GetEnvironmentVariable("TIME_SERVER_URL") ?? "http://203.0.113.10/~gameserver/gettime.php");
 		yield return www;
 		if (www.error != null) {
+			Debug.LogError("Daily bonus process: TIME REQUEST FAIL. ERROR: " + www.error);
 		} else {
 			action(www.text);
 		}
