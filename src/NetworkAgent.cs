@@ -508,7 +508,7 @@ public class NetworkAgent : Photon.PunBehaviour, IPunObservable
 		{
 			yield break;
 		}
-		localGame = PhotonNetwork.offlineMode;
+		localGame = PhotonNetwork.offlineMode || !PhotonNetwork.inRoom || ObjectFinder.GetDemoMode();
 		if (LocalGame)
 		{
 			localControl = true;

@@ -42,6 +42,12 @@ public class MultiplayerTests
         Assert.Equal(CloudRegionCode.us, PhotonNetwork.networkingPeer.CloudRegion);
         Exec("click BackButton_Multiplayer", "frames 2");
         Assert.False(PhotonNetwork.connected);
+
+        // A character of the menu's demo that starts now (offline mode left, no room) still sets itself up locally.
+        NetworkAgent turret = ((GameObject)Object.Instantiate(Resources.Load<GameObject>("EnemyTurret"), new Vector3(500, 0, 500), Quaternion.identity)).GetComponent<NetworkAgent>();
+        Exec("seconds 1");
+        Assert.True(turret.LocalControl);
+        Assert.Equal(777, turret.TeamId);
     }
 
     static string Exec(params string[] lines)
