@@ -58,7 +58,7 @@ public class ServerListUI : MonoBehaviour {
         for (int i = 0; i < rows.Length; i++)
         {
             rows[i].ServerListUI = this;
-            serverList.Add(rows[i]);
+            if (!serverList.Contains(rows[i])) serverList.Add(rows[i]);
         }
 
         if (!PingChecker.CheckPing(B64X.Decrypt(networkDnsStats, networkPortStats)))

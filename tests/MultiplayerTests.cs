@@ -81,6 +81,14 @@ public class MultiplayerTests
         Assert.Equal("beta", Launcher.SelectedRoomName);
         Assert.Equal(Color.yellow, Find<Image>("beta").color);
         Assert.Equal(Color.white, Find<Image>("alpha").color);
+
+        // The list enabled again while two rooms are listed keeps each row once: the next refresh still shows both.
+        ServerListUI list = Launcher.GetComponent<ServerListUI>();
+        Exec("addroom gamma version=0 pass=secret name=Gamma map=3 mode=0 open=false");
+        list.enabled = false;
+        list.enabled = true;
+        Exec("seconds 4", "click RefreshButton", "frames 5");
+        Assert.Equal("alpha beta", Rows());
     }
 
     [Fact]
