@@ -141,7 +141,7 @@ public class NetworkTransformAgent : MonoBehaviour, IPunObservable
 
     void UpdateRotation()
     {
-        if (!m_ReceivedNetworkUpdate)
+        if (!m_ReceivedNetworkUpdate || !syncRotation)
         {
             return;
         }

@@ -187,6 +187,15 @@ public class MultiplayerTests
         Assert.Contains("scene menu", o);
         Assert.Contains("panel DisconnectedPanel", o);
         Assert.True(PhotonNetwork.offlineMode);
+
+        // A vehicle whose navmesh agent cannot turn syncs no rotation: its copy keeps the facing it was made with.
+        Run(CreateTeamDeathmatch.Concat(new[] { "join Bob 10", "frames 2" }).ToArray());
+        UnityEngine.AI.NavMeshAgent nav = Resources.Load<GameObject>("PlayerModel6").GetComponent<UnityEngine.AI.NavMeshAgent>();
+        nav.angularSpeed = 0;
+        try { Exec("click RespawnButton", "remote PlayerModel6(Clone)", "seconds 1"); }
+        finally { nav.angularSpeed = 120; }
+        Transform[] both = Object.FindObjectsOfType<NetworkTransformAgent>().Select(x => x.transform).ToArray();
+        Assert.Equal(both[0].eulerAngles.y, both[1].eulerAngles.y, 1);
     }
 
     [Fact]
