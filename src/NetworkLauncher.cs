@@ -45,6 +45,8 @@ public class NetworkLauncher : Photon.PunBehaviour {
     string selectedRoomVersion;
 
     bool isConnecting;
+    // The random join or room creation asked for while disconnected, made once the lobby is joined.
+    System.Action connectedAction;
 
     public string SelectedRoomName
     {
@@ -169,6 +171,7 @@ public class NetworkLauncher : Photon.PunBehaviour {
         {
             LogFeedback("Connecting...");
             connectingStatusPanel.SetActive(true);
+            connectedAction = JoinRandom;
 
             // #Critical, we must first and foremost connect to Photon Online Server.
             PhotonNetwork.ConnectUsingSettings(_gameVersion);
@@ -217,6 +220,7 @@ public class NetworkLauncher : Photon.PunBehaviour {
         {
             LogFeedback("Connecting...");
             connectingStatusPanel.SetActive(true);
+            connectedAction = () => CreateRoom(maxPlayers, serverPassword, serverName, map, mode);
 
             // #Critical, we must first and foremost connect to Photon Online Server.
             PhotonNetwork.ConnectUsingSettings(_gameVersion);
@@ -289,6 +293,8 @@ public class NetworkLauncher : Photon.PunBehaviour {
     {
         base.OnJoinedLobby();
         connectingStatusPanel.SetActive(false);
+        if (connectedAction != null) connectedAction();
+        connectedAction = null;
     }
 
     public override void OnReceivedRoomListUpdate()
@@ -307,6 +313,7 @@ public class NetworkLauncher : Photon.PunBehaviour {
         LogFeedback("<Color=Red>Disconnected</Color>");
         Debug.LogError("<Color=Red>Disconnected/Color>");
         isConnecting = false;
+        connectedAction = null;
     }
 
     public void OnConnectionFail()
