@@ -65,6 +65,7 @@ public class NetworkAgent : Photon.PunBehaviour, IPunObservable
 	private float forceFieldScalePrev = -1;
 	private bool bonusSpawned = false;
 	private bool isSetedUp = false;
+	private UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoadedHandler;
 
 	public float CurrentHealth
 	{
@@ -400,7 +401,7 @@ public class NetworkAgent : Photon.PunBehaviour, IPunObservable
 	private void Start()
     {
 		StartCoroutine (AutoSetCharacter ());
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded +=
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += sceneLoadedHandler =
         (Scene scene, UnityEngine.SceneManagement.LoadSceneMode loadingMode) =>
 		{
             CalledOnLevelWasLoaded(scene.buildIndex);
@@ -838,6 +839,11 @@ public class NetworkAgent : Photon.PunBehaviour, IPunObservable
 				LocalPlayerInstance = null;
 			}
 		}
+	}
+
+	private void OnDestroy()
+	{
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= sceneLoadedHandler;
 	}
 
 	public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
