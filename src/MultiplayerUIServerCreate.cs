@@ -82,7 +82,7 @@ public class MultiplayerUIServerCreate : MonoBehaviour
             // caption is written directly.
             serverMapDropdown.captionText.text = serverMapDropdown.options[serverMapSelectedId].text;
             // Added after value is set, so restoring the saved choice plays no click.
-            serverMapDropdown.onValueChanged.AddListener(delegate { ObjectFinder.GetMenuManager().clickPlay(); });
+            serverMapDropdown.onValueChanged.AddListener(delegate { if (ObjectFinder.GetMenuManager() != null) ObjectFinder.GetMenuManager().clickPlay(); });
         }
 
         if(serverModeDropdown != null)
@@ -95,7 +95,7 @@ public class MultiplayerUIServerCreate : MonoBehaviour
                 serverModeSelectedId = 0;
             }
             serverModeDropdown.value = serverModeSelectedId;
-            serverModeDropdown.onValueChanged.AddListener(delegate { ObjectFinder.GetMenuManager().clickPlay(); });
+            serverModeDropdown.onValueChanged.AddListener(delegate { if (ObjectFinder.GetMenuManager() != null) ObjectFinder.GetMenuManager().clickPlay(); });
         }
 
         if (playerCountSlider != null)
