@@ -42,6 +42,12 @@ public class MultiplayerTests
         Assert.Equal(CloudRegionCode.us, PhotonNetwork.networkingPeer.CloudRegion);
         Exec("click BackButton_Multiplayer", "frames 2");
         Assert.False(PhotonNetwork.connected);
+
+        // A character of the menu's demo that starts now (offline mode left, no room) still sets itself up locally.
+        NetworkAgent turret = ((GameObject)Object.Instantiate(Resources.Load<GameObject>("EnemyTurret"), new Vector3(500, 0, 500), Quaternion.identity)).GetComponent<NetworkAgent>();
+        Exec("seconds 1");
+        Assert.True(turret.LocalControl);
+        Assert.Equal(777, turret.TeamId);
     }
 
     static string Exec(params string[] lines)
@@ -75,6 +81,14 @@ public class MultiplayerTests
         Assert.Equal("beta", Launcher.SelectedRoomName);
         Assert.Equal(Color.yellow, Find<Image>("beta").color);
         Assert.Equal(Color.white, Find<Image>("alpha").color);
+
+        // The list enabled again while two rooms are listed keeps each row once: the next refresh still shows both.
+        ServerListUI list = Launcher.GetComponent<ServerListUI>();
+        Exec("addroom gamma version=0 pass=secret name=Gamma map=3 mode=0 open=false");
+        list.enabled = false;
+        list.enabled = true;
+        Exec("seconds 4", "click RefreshButton", "frames 5");
+        Assert.Equal("alpha beta", Rows());
     }
 
     [Fact]
@@ -173,6 +187,15 @@ public class MultiplayerTests
         Assert.Contains("scene menu", o);
         Assert.Contains("panel DisconnectedPanel", o);
         Assert.True(PhotonNetwork.offlineMode);
+
+        // A vehicle whose navmesh agent cannot turn syncs no rotation: its copy keeps the facing it was made with.
+        Run(CreateTeamDeathmatch.Concat(new[] { "join Bob 10", "frames 2" }).ToArray());
+        UnityEngine.AI.NavMeshAgent nav = Resources.Load<GameObject>("PlayerModel6").GetComponent<UnityEngine.AI.NavMeshAgent>();
+        nav.angularSpeed = 0;
+        try { Exec("click RespawnButton", "remote PlayerModel6(Clone)", "seconds 1"); }
+        finally { nav.angularSpeed = 120; }
+        Transform[] both = Object.FindObjectsOfType<NetworkTransformAgent>().Select(x => x.transform).ToArray();
+        Assert.Equal(both[0].eulerAngles.y, both[1].eulerAngles.y, 1);
     }
 
     [Fact]
