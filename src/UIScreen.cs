@@ -129,6 +129,8 @@ public class UIScreen : MonoBehaviour {
 		ActionsOnDeactivation();
 
 		screenActivated = false;
+		// Stops a running fade-in so it cannot make the hiding screen clickable again.
+		StopAllCoroutines();
 		StartCoroutine(DeactivateScreenCor());
 	}
 

@@ -22,7 +22,7 @@ public class MultiplayerTests
 
     static NetworkLauncher Launcher { get { return Object.FindObjectOfType<NetworkLauncher>(); } }
 
-    static readonly string[] Open = { "frames 3", "click MultiplayerButton", "frames 3" };
+    static readonly string[] Open = { "frames 3", "click MultiplayerButton", "seconds 0.25" };
 
     [Fact]
     public void Job18_ConnectsWithStatusPanelAndDisconnectsOnLeaving()
@@ -37,7 +37,7 @@ public class MultiplayerTests
         Assert.Contains("text RoundTripTimeValue: 30", Exec("texts"));
 
         o = Exec("click BackButton_Multiplayer", "seconds 0.5", "click SettingsButton", "seconds 0.5", "dropdown RegionDropdown 1",
-            "click BackButton_Settings", "seconds 0.5", "click MultiplayerButton", "frames 3");
+            "click BackButton_Settings", "seconds 0.5", "click MultiplayerButton", "seconds 0.25");
         Assert.Contains("Connect to Manually chosen region: us", o);
         Assert.Equal(CloudRegionCode.us, PhotonNetwork.networkingPeer.CloudRegion);
         Exec("click BackButton_Multiplayer", "frames 2");
@@ -191,9 +191,10 @@ public class MultiplayerTests
         // A vehicle whose navmesh agent cannot turn syncs no rotation: its copy keeps the facing it was made with.
         Run(CreateTeamDeathmatch.Concat(new[] { "join Bob 10", "frames 2" }).ToArray());
         UnityEngine.AI.NavMeshAgent nav = Resources.Load<GameObject>("PlayerModel6").GetComponent<UnityEngine.AI.NavMeshAgent>();
+        float turn = nav.angularSpeed;
         nav.angularSpeed = 0;
         try { Exec("click RespawnButton", "remote PlayerModel6(Clone)", "seconds 1"); }
-        finally { nav.angularSpeed = 120; }
+        finally { nav.angularSpeed = turn; }
         Transform[] both = Object.FindObjectsOfType<NetworkTransformAgent>().Select(x => x.transform).ToArray();
         Assert.Equal(both[0].eulerAngles.y, both[1].eulerAngles.y, 1);
     }
