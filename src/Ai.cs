@@ -466,13 +466,13 @@ public class Ai : MonoBehaviour
             rotationSpeedCorrect = rotationSpeedClose;
             if (activeVeaponNum != weaponManager.energyWeaponNum) WeaponChange(weaponManager.energyWeaponNum);
             // Re-read from the network agent after the change.
-            activeVeaponNum = networkAgent.ActiveVeaponNum;
+            if (networkAgent != null) activeVeaponNum = networkAgent.ActiveVeaponNum;
         }
         else
         {
             rotationSpeedCorrect = rotationSpeedFar;
             if (activeVeaponNum != weaponManager.primaryWeaponNum) WeaponChange(weaponManager.primaryWeaponNum);
-            activeVeaponNum = networkAgent.ActiveVeaponNum;
+            if (networkAgent != null) activeVeaponNum = networkAgent.ActiveVeaponNum;
         }
     }
 
@@ -542,8 +542,9 @@ public class Ai : MonoBehaviour
     private Transform FindNewTarget()
     {
         target = null;
-        myTeamId = networkAgent.TeamIdAi;
-        myPlayerId = networkAgent.PlayerId;
+        // A unit with no NetworkAgent takes the ids its weapons shoot with, the enemies' 777.
+        myTeamId = networkAgent != null ? networkAgent.TeamIdAi : 777;
+        myPlayerId = networkAgent != null ? networkAgent.PlayerId : 777;
         searchableCharacters = CharacterStats.searhableCharacters;
 
         if (healer)

@@ -154,6 +154,20 @@ public class LevelTests
         Assert.Contains(formation.getFormationPosition(new GameObject("Healer2").transform, true), formation.formationPositions);
         Do("click DroneModeButton", "frames 1");
         Assert.False(DroneModeControl.DefenceMode || drone.Protector);
+
+        // A unit with no NetworkAgent controls itself: it finds the player in its range and aims at him.
+        Kill(drone.GetComponent<CharacterStats>());
+        GameObject holder = new GameObject("Holder");
+        holder.SetActive(false);
+        GameObject loner = Object.Instantiate(LevelPrefabs.Prefab("EnemyTank"), holder.transform);
+        loner.transform.position = Player.transform.position + new Vector3(-10, 0, 0);
+        Object.Destroy(loner.GetComponent<NetworkAgent>());
+        Do("frames 1");
+        holder.SetActive(true);
+        Do("seconds 2");
+        Transform aim = loner.GetComponent<ComponentFinder>().WeaponPlatform();
+        Vector3 toPlayer = Player.transform.position - aim.position;
+        Assert.True(loner.GetComponent<Ai>().CalculateDirection && Vector3.Angle(aim.forward, new Vector3(toPlayer.x, 0, toPlayer.z)) < 15);
     }
 
     [Fact]
