@@ -85,7 +85,7 @@ public class PlayerController : MonoBehaviour
 
     void Update()
     {
-        if (networkAgent == null)
+        if (networkAgent == null && localControl)
         {
             Moving();
 
@@ -99,7 +99,7 @@ public class PlayerController : MonoBehaviour
             }
             Shooting();
         }
-        else
+        else if (networkAgent != null)
         {
             if (localControl)
             {

@@ -92,6 +92,18 @@ public class LevelTests
         Assert.True(Mathf.DeltaAngle(yaw, platform.eulerAngles.y) < -5);
         Assert.True(Mathf.Abs(Mathf.DeltaAngle(platform.eulerAngles.y, Camera.main.transform.eulerAngles.y)) < 5);
         Assert.True(int.Parse(Find<Text>("WeaponButton1/Text").text) < 10);
+
+        // A vehicle that turns out to have no NetworkAgent counts as remote: the move axis leaves it standing.
+        GameObject holder = new GameObject("Holder");
+        holder.SetActive(false);
+        GameObject loner = Object.Instantiate(LevelPrefabs.Prefab("PlayerModel6"), holder.transform);
+        loner.transform.position = Player.transform.position + new Vector3(-10, 0, 10);
+        Object.Destroy(loner.GetComponent<NetworkAgent>());
+        Do("frames 1");
+        holder.SetActive(true);
+        Vector3 stand = loner.transform.position;
+        Do("frames 3", "axis Horizontal 1", "seconds 1", "axis Horizontal 0");
+        Assert.Equal(stand, loner.transform.position);
     }
 
     [Fact]
