@@ -619,7 +619,7 @@ public class PlayerSpawner : Photon.PunBehaviour {
         Transform tmpTransform;
 
         float tmpPlayerDist = 0f;
-        float maxDistance = 0f;
+        float maxDistance = -1f;
 
         enemyTransforms.Clear();
 
@@ -643,14 +643,15 @@ public class PlayerSpawner : Photon.PunBehaviour {
             for (int i = 0; i < respawnPositions.Length; i++)
             {
                 tmpTransform = respawnPositions[i].transform;
+                tmpPlayerDist = float.MaxValue;
                 for (int j = 0; j < enemyTransforms.Count; j++)
                 {
-                    tmpPlayerDist = Vector3.Distance(tmpTransform.position, enemyTransforms[j].position);
-                    if (tmpPlayerDist > maxDistance)
-                    {
-                        maxDistance = tmpPlayerDist;
-                        outputTransform = tmpTransform;
-                    }
+                    tmpPlayerDist = Mathf.Min(tmpPlayerDist, Vector3.Distance(tmpTransform.position, enemyTransforms[j].position));
+                }
+                if (tmpPlayerDist > maxDistance)
+                {
+                    maxDistance = tmpPlayerDist;
+                    outputTransform = tmpTransform;
                 }
             }
         }

@@ -255,6 +255,15 @@ public class LevelTests
         Assert.Contains("text RewardValue: 10", output);
         Assert.Equal(1, PlayerPrefs.GetInt("VictoryCount"));
         Assert.Contains("scene menu", Do("click LeaveButton_GameOver", "frames 3", "screens"));
+
+        // Deathmatch: a respawn takes the spawn point whose nearest enemy player is farthest.
+        Play(Prefs("i\tGameMode\t1"));
+        Transform a = Spawn("PlayerModel7", GameObject.Find("RespawnPoint0").transform.position).transform;
+        Transform b = Spawn("PlayerModel7", GameObject.Find("RespawnPoint2").transform.position).transform;
+        Do("seconds 1");
+        Kill(Player.GetComponent<CharacterStats>());
+        Do("frames 15", "click RespawnButton", "frames 15");
+        Assert.True(Vector3.Distance(Player.transform.position, a.position) > 50 && Vector3.Distance(Player.transform.position, b.position) > 50);
     }
 
     [Fact]
