@@ -164,9 +164,9 @@ public class Ai : MonoBehaviour
         {
             protector = false;
             protectableObjectTransform = null;
-            // After leaving defence mode the speed stays halved, because only protector mode calls
-            // SlowDownProtector(false).
-            SlowDownProtector(true);
+            // Leaving defence mode restores the full speed here, because outside protector mode
+            // nothing else calls SlowDownProtector.
+            SlowDownProtector(false);
         }
     }
 

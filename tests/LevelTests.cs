@@ -167,6 +167,8 @@ public class LevelTests
         Do("click DroneModeButton", "frames 1");
         Assert.False(DroneModeControl.DefenceMode || drone.Protector);
 
+        // Out of defence mode the drone has its full speed again.
+        Assert.Equal(LevelPrefabs.Prefab("ProtectorDrone").GetComponent<UnityEngine.AI.NavMeshAgent>().speed, drone.MaxSpeed);
         // A unit with no NetworkAgent controls itself: it finds the player in its range and aims at him.
         Kill(drone.GetComponent<CharacterStats>());
         GameObject holder = new GameObject("Holder");
