@@ -487,10 +487,10 @@ public class Ai : MonoBehaviour
         {
             if (targetTransform == null)
             {
-                randomPos = myTransform.position + myTransform.forward * 20;
+                randomPos = myTransform.forward * 20;
                 randomRot = UnityEngine.Random.Range(0f, 360f);
                 randomPos = Quaternion.Euler(0, randomRot, 0) * randomPos;
-                tp = randomPos;
+                tp = myTransform.position + randomPos;
             }
             else
             {

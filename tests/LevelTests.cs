@@ -151,7 +151,7 @@ public class LevelTests
         Assert.DoesNotContain("PlayerModel6(Clone) team 0 health 252/252", output.Split("> chars")[1]);
         CharacterStats turret = Char("EnemyTurret0");
         turret.TakeDamage(60, turret.transform.position, Bullet.BulletType.Energy, 0);
-        Spawn("EnemyHealerDrone", turret.transform.position + new Vector3(4, 0, 0));
+        Spawn("EnemyHealerDrone", turret.transform.position + new Vector3(12, 0, 0));
         Do("seconds 4");
         Assert.True(turret.currentHealth > 45);
         Do("click SpecialButton0", "click SpecialButton3", "seconds 3");
@@ -169,6 +169,14 @@ public class LevelTests
 
         // Out of defence mode the drone has its full speed again.
         Assert.Equal(LevelPrefabs.Prefab("ProtectorDrone").GetComponent<UnityEngine.AI.NavMeshAgent>().speed, drone.MaxSpeed);
+        // A unit with no target wanders to a point 20 units from itself.
+        Ai wanderer = Spawn("EnemyTank", new Vector3(40, 0, 40), 225).GetComponent<Ai>();
+        var tp = typeof(Ai).GetField("tp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Do("frames 5");
+        for (int i = 0; i < 150; i++, Do("frames 1"))
+        {
+            Assert.True(Vector3.Distance((Vector3)tp.GetValue(wanderer), wanderer.transform.position) < 20.1f);
+        }
         // A unit with no NetworkAgent controls itself: it finds the player in its range and aims at him.
         Kill(drone.GetComponent<CharacterStats>());
         GameObject holder = new GameObject("Holder");
