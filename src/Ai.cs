@@ -263,6 +263,7 @@ public class Ai : MonoBehaviour
 
     private void LookForNewTarget()
     {
+        Transform lastTargetTransform = targetTransform;
         if (targetTransform == null)
             targetTransform = FindNewTarget();
         else
@@ -276,6 +277,10 @@ public class Ai : MonoBehaviour
             }
             findNewTagretIterations++;
         }
+        // A new target starts from its own position, so its first velocity is not measured from
+        // the origin or the previous target.
+        if (targetTransform != null && targetTransform != lastTargetTransform)
+            targetOneFrameAgoPosition = targetTransform.position;
         // A guard with no guard point moves at half speed until one is found.
         if (protector)
         {
