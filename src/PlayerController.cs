@@ -202,7 +202,7 @@ public class PlayerController : MonoBehaviour
             direction_z = joystickInput.y;
             // Any stick input past the deadzone switches to gamepad mode, which enables the
             // gamepad buttons in Shooting.
-            if (Mathf.Abs(direction_x + direction_z) > 0.1f)
+            if (Mathf.Abs(direction_x) + Mathf.Abs(direction_z) > 0.1f)
             {
                 useGamepad = true;
             }
