@@ -164,9 +164,9 @@ public class Ai : MonoBehaviour
         {
             protector = false;
             protectableObjectTransform = null;
-            // After leaving defence mode the speed stays halved, because only protector mode calls
-            // SlowDownProtector(false).
-            SlowDownProtector(true);
+            // Leaving defence mode restores the full speed here, because outside protector mode
+            // nothing else calls SlowDownProtector.
+            SlowDownProtector(false);
         }
     }
 
@@ -263,6 +263,7 @@ public class Ai : MonoBehaviour
 
     private void LookForNewTarget()
     {
+        Transform lastTargetTransform = targetTransform;
         if (targetTransform == null)
             targetTransform = FindNewTarget();
         else
@@ -276,6 +277,10 @@ public class Ai : MonoBehaviour
             }
             findNewTagretIterations++;
         }
+        // A new target starts from its own position, so its first velocity is not measured from
+        // the origin or the previous target.
+        if (targetTransform != null && targetTransform != lastTargetTransform)
+            targetOneFrameAgoPosition = targetTransform.position;
         // A guard with no guard point moves at half speed until one is found.
         if (protector)
         {
@@ -466,13 +471,13 @@ public class Ai : MonoBehaviour
             rotationSpeedCorrect = rotationSpeedClose;
             if (activeVeaponNum != weaponManager.energyWeaponNum) WeaponChange(weaponManager.energyWeaponNum);
             // Re-read from the network agent after the change.
-            activeVeaponNum = networkAgent.ActiveVeaponNum;
+            if (networkAgent != null) activeVeaponNum = networkAgent.ActiveVeaponNum;
         }
         else
         {
             rotationSpeedCorrect = rotationSpeedFar;
             if (activeVeaponNum != weaponManager.primaryWeaponNum) WeaponChange(weaponManager.primaryWeaponNum);
-            activeVeaponNum = networkAgent.ActiveVeaponNum;
+            if (networkAgent != null) activeVeaponNum = networkAgent.ActiveVeaponNum;
         }
     }
 
@@ -487,10 +492,10 @@ public class Ai : MonoBehaviour
         {
             if (targetTransform == null)
             {
-                randomPos = myTransform.position + myTransform.forward * 20;
+                randomPos = myTransform.forward * 20;
                 randomRot = UnityEngine.Random.Range(0f, 360f);
                 randomPos = Quaternion.Euler(0, randomRot, 0) * randomPos;
-                tp = randomPos;
+                tp = myTransform.position + randomPos;
             }
             else
             {
@@ -542,8 +547,9 @@ public class Ai : MonoBehaviour
     private Transform FindNewTarget()
     {
         target = null;
-        myTeamId = networkAgent.TeamIdAi;
-        myPlayerId = networkAgent.PlayerId;
+        // A unit with no NetworkAgent takes the ids its weapons shoot with, the enemies' 777.
+        myTeamId = networkAgent != null ? networkAgent.TeamIdAi : 777;
+        myPlayerId = networkAgent != null ? networkAgent.PlayerId : 777;
         searchableCharacters = CharacterStats.searhableCharacters;
 
         if (healer)

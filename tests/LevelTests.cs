@@ -97,6 +97,17 @@ public class LevelTests
         Do("down TouchPad 350 -200", "seconds 12", "click PauseButton", "seconds 0.5", "click ResumeButton", "seconds 0.5");
         Assert.True(Find<Transform>("WeaponButton1").Find("ErrorImage").gameObject.activeSelf);
         Do("up TouchPad");
+        // A vehicle that turns out to have no NetworkAgent counts as remote: the move axis leaves it standing.
+        GameObject holder = new GameObject("Holder");
+        holder.SetActive(false);
+        GameObject loner = Object.Instantiate(LevelPrefabs.Prefab("PlayerModel6"), holder.transform);
+        loner.transform.position = Player.transform.position + new Vector3(-10, 0, 10);
+        Object.Destroy(loner.GetComponent<NetworkAgent>());
+        Do("frames 1");
+        holder.SetActive(true);
+        Vector3 stand = loner.transform.position;
+        Do("frames 3", "axis Horizontal 1", "seconds 1", "axis Horizontal 0");
+        Assert.Equal(stand, loner.transform.position);
     }
 
     [Fact]
@@ -150,7 +161,7 @@ public class LevelTests
         Assert.DoesNotContain("PlayerModel6(Clone) team 0 health 252/252", output.Split("> chars")[1]);
         CharacterStats turret = Char("EnemyTurret0");
         turret.TakeDamage(60, turret.transform.position, Bullet.BulletType.Energy, 0);
-        Spawn("EnemyHealerDrone", turret.transform.position + new Vector3(4, 0, 0));
+        Spawn("EnemyHealerDrone", turret.transform.position + new Vector3(12, 0, 0));
         Do("seconds 4");
         Assert.True(turret.currentHealth > 45);
         Do("click SpecialButton0", "click SpecialButton3", "seconds 3");
@@ -165,6 +176,30 @@ public class LevelTests
         Assert.Contains(formation.getFormationPosition(new GameObject("Healer2").transform, true), formation.formationPositions);
         Do("click DroneModeButton", "frames 1");
         Assert.False(DroneModeControl.DefenceMode || drone.Protector);
+
+        // Out of defence mode the drone has its full speed again.
+        Assert.Equal(LevelPrefabs.Prefab("ProtectorDrone").GetComponent<UnityEngine.AI.NavMeshAgent>().speed, drone.MaxSpeed);
+        // A unit with no target wanders to a point 20 units from itself.
+        Ai wanderer = Spawn("EnemyTank", new Vector3(40, 0, 40), 225).GetComponent<Ai>();
+        var tp = typeof(Ai).GetField("tp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Do("frames 5");
+        for (int i = 0; i < 150; i++, Do("frames 1"))
+        {
+            Assert.True(Vector3.Distance((Vector3)tp.GetValue(wanderer), wanderer.transform.position) < 20.1f);
+        }
+        // A unit with no NetworkAgent controls itself: it finds the player in its range and aims at him.
+        Kill(drone.GetComponent<CharacterStats>());
+        GameObject holder = new GameObject("Holder");
+        holder.SetActive(false);
+        GameObject loner = Object.Instantiate(LevelPrefabs.Prefab("EnemyTank"), holder.transform);
+        loner.transform.position = Player.transform.position + new Vector3(-10, 0, 0);
+        Object.Destroy(loner.GetComponent<NetworkAgent>());
+        Do("frames 1");
+        holder.SetActive(true);
+        Do("seconds 2");
+        Transform aim = loner.GetComponent<ComponentFinder>().WeaponPlatform();
+        Vector3 toPlayer = Player.transform.position - aim.position;
+        Assert.True(loner.GetComponent<Ai>().CalculateDirection && Vector3.Angle(aim.forward, new Vector3(toPlayer.x, 0, toPlayer.z)) < 15);
     }
 
     [Fact]
@@ -240,6 +275,15 @@ public class LevelTests
         Assert.Contains("text RewardValue: 10", output);
         Assert.Equal(1, PlayerPrefs.GetInt("VictoryCount"));
         Assert.Contains("scene menu", Do("click LeaveButton_GameOver", "frames 3", "screens"));
+
+        // Deathmatch: a respawn takes the spawn point whose nearest enemy player is farthest.
+        Play(Prefs("i\tGameMode\t1"));
+        Transform a = Spawn("PlayerModel7", GameObject.Find("RespawnPoint0").transform.position).transform;
+        Transform b = Spawn("PlayerModel7", GameObject.Find("RespawnPoint2").transform.position).transform;
+        Do("seconds 1");
+        Kill(Player.GetComponent<CharacterStats>());
+        Do("frames 15", "click RespawnButton", "frames 15");
+        Assert.True(Vector3.Distance(Player.transform.position, a.position) > 50 && Vector3.Distance(Player.transform.position, b.position) > 50);
     }
 
     [Fact]
