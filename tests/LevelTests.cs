@@ -44,6 +44,19 @@ public class LevelTests
         return (GameObject)Object.Instantiate(LevelPrefabs.Prefab(prefab), at, Quaternion.Euler(0, yaw, 0));
     }
 
+    // Made inactive, so its NetworkAgent is gone before any of its components starts.
+    static GameObject SpawnWithoutNetworkAgent(string prefab, Vector3 at)
+    {
+        GameObject holder = new GameObject("Holder");
+        holder.SetActive(false);
+        GameObject loner = Object.Instantiate(LevelPrefabs.Prefab(prefab), holder.transform);
+        loner.transform.position = at;
+        Object.Destroy(loner.GetComponent<NetworkAgent>());
+        Do("frames 1");
+        holder.SetActive(true);
+        return loner;
+    }
+
     [Fact]
     public void Job11_LevelSelectStartsTheLevelOfflineAndRespawnSpawnsTheModelAtItsSpawnPoint()
     {
@@ -98,13 +111,7 @@ public class LevelTests
         Assert.True(Find<Transform>("WeaponButton1").Find("ErrorImage").gameObject.activeSelf);
         Do("up TouchPad");
         // A vehicle that turns out to have no NetworkAgent counts as remote: the move axis leaves it standing.
-        GameObject holder = new GameObject("Holder");
-        holder.SetActive(false);
-        GameObject loner = Object.Instantiate(LevelPrefabs.Prefab("PlayerModel6"), holder.transform);
-        loner.transform.position = Player.transform.position + new Vector3(-10, 0, 10);
-        Object.Destroy(loner.GetComponent<NetworkAgent>());
-        Do("frames 1");
-        holder.SetActive(true);
+        GameObject loner = SpawnWithoutNetworkAgent("PlayerModel6", Player.transform.position + new Vector3(-10, 0, 10));
         Vector3 stand = loner.transform.position;
         Do("frames 3", "axis Horizontal 1", "seconds 1", "axis Horizontal 0");
         Assert.Equal(stand, loner.transform.position);
@@ -189,13 +196,7 @@ public class LevelTests
         }
         // A unit with no NetworkAgent controls itself: it finds the player in its range and aims at him.
         Kill(drone.GetComponent<CharacterStats>());
-        GameObject holder = new GameObject("Holder");
-        holder.SetActive(false);
-        GameObject loner = Object.Instantiate(LevelPrefabs.Prefab("EnemyTank"), holder.transform);
-        loner.transform.position = Player.transform.position + new Vector3(-10, 0, 0);
-        Object.Destroy(loner.GetComponent<NetworkAgent>());
-        Do("frames 1");
-        holder.SetActive(true);
+        GameObject loner = SpawnWithoutNetworkAgent("EnemyTank", Player.transform.position + new Vector3(-10, 0, 0));
         Do("seconds 2");
         Transform aim = loner.GetComponent<ComponentFinder>().WeaponPlatform();
         Vector3 toPlayer = Player.transform.position - aim.position;
