@@ -554,8 +554,8 @@ public class Ai : MonoBehaviour
 
         if (healer)
         {
-            float a = 0;
-            float minA = 1;
+            float healScore = 0;
+            float minHealScore = 1;
             float healRadius = 0;
             // A guard heals only within shooting range; otherwise it heals across the whole scan
             // radius.
@@ -568,9 +568,9 @@ public class Ai : MonoBehaviour
                 if (searchableCharacter.scTransform == myTransform) continue;
                 if (searchableCharacter.scTeamId != myTeamId)
                     continue;
-                a = searchableCharacter.csCharacterStats.currentHealth / searchableCharacter.csCharacterStats.maxHealth;
+                healScore = searchableCharacter.csCharacterStats.currentHealth / searchableCharacter.csCharacterStats.maxHealth;
                 // Allies at full health are skipped.
-                if (a >= 1)
+                if (healScore >= 1)
                     continue;
                 distance = Vector3.Distance(searchableCharacter.scTransform.position, myTransform.position);
                 if (distance > healRadius)
@@ -580,8 +580,8 @@ public class Ai : MonoBehaviour
                     // Cubing ranks the owner's player and bases ahead of others, and the cubed
                     // value also feeds the score below. The owner's player is taken at once below
                     // 0.95 cubed, which is roughly 98.3% health.
-                    a = Mathf.Pow(a, 3);
-                    if (searchableCharacter.scPlayerId == myPlayerId && a < 0.95f)
+                    healScore = Mathf.Pow(healScore, 3);
+                    if (searchableCharacter.scPlayerId == myPlayerId && healScore < 0.95f)
                     {
                         target = searchableCharacter.scTransform;
                         break;
@@ -589,12 +589,12 @@ public class Ai : MonoBehaviour
                 }
                 // Lower score wins: the health ratio divided by 1 + tan(90° × (1 − d/R)). At d = R
                 // the score is the ratio itself, at d = R/2 it is halved, and near d = 0 it tends
-                // to 0. Closer and more hurt allies are preferred. minA starts at 1, so any hurt
+                // to 0. Closer and more hurt allies are preferred. minHealScore starts at 1, so any hurt
                 // ally in range can win.
-                a = a / (1 + Mathf.Tan(90 * Mathf.Deg2Rad * (1 - distance / healRadius)));
-                if (a < minA)
+                healScore = healScore / (1 + Mathf.Tan(90 * Mathf.Deg2Rad * (1 - distance / healRadius)));
+                if (healScore < minHealScore)
                 {
-                    minA = a;
+                    minHealScore = healScore;
                     target = searchableCharacter.scTransform;
                 }
             }
