@@ -652,14 +652,14 @@ public class NetworkAgent : Photon.PunBehaviour, IPunObservable
 		{
 			return;
 		}
-		GameObject obj = PhotonNetwork.Instantiate(prefabName, pos, rot, 0);
-		NetworkAgent agent = obj.GetComponent<NetworkAgent>();
+		GameObject spawnedObject = PhotonNetwork.Instantiate(prefabName, pos, rot, 0);
+		NetworkAgent agent = spawnedObject.GetComponent<NetworkAgent>();
 		if(agent != null)
 		{
 			agent.SetCharacter(playerId, teamId);
 			agent.SetMaterial();
 		}
-		Ai ai = obj.GetComponent<Ai>();
+		Ai ai = spawnedObject.GetComponent<Ai>();
 		if (ai != null)
 		{
 			ai.Protector = setProtector;
