@@ -26,8 +26,7 @@ public class LocalHover : MonoBehaviour
             currentLerpTime = 0.0f;
         }
 
-        var target = Mathf.Sin(currentLerpTime) * hoverDiap;
-        var yPos = target;
+        var yPos = Mathf.Sin(currentLerpTime) * hoverDiap;
 
         targetPosition = new Vector3(transform.localPosition.x, yPos, transform.localPosition.z);
         // A Lerp factor of Time.deltaTime makes the position trail the sine curve.
