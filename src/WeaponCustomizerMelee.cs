@@ -128,13 +128,13 @@ public class WeaponCustomizerMelee : MonoBehaviour
 
     private void SetPsColor(Color _color)
     {
-        int meshCount = psRenderers.Length;
-        if (meshCount <= 0 || !changePsColor)
+        int psCount = psRenderers.Length;
+        if (psCount <= 0 || !changePsColor)
         {
             return;
         }
 
-        for (int i = 0; i < meshCount; i++)
+        for (int i = 0; i < psCount; i++)
         {
             var main = psRenderers[i].main;
             main.startColor = _color;
