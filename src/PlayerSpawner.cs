@@ -424,7 +424,7 @@ public class PlayerSpawner : Photon.PunBehaviour {
                 dirToSpawn = directorSurvive;
                 break;
         }
-        instantiatedDierectorObject = PhotonNetwork.InstantiateSceneObject(dirToSpawn.name, Vector3.zero, Quaternion.identity, 0, null) as GameObject;
+        instantiatedDierectorObject = PhotonNetwork.InstantiateSceneObject(dirToSpawn.name, Vector3.zero, Quaternion.identity, 0, null);
     }
 
     void SpawnScoreCounter(int newPlayerId, int newTeamId, string newPlayername)
