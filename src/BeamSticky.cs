@@ -176,11 +176,11 @@ public class BeamSticky : Bullet
 
     void ReloadLineRenderer()
     {
-        Vector3 rply = myTransform.position;
+        Vector3 origin = myTransform.position;
         
         for ( int r = 0; r < segmentsCount; r++ )
         {
-            lineRenderer.SetPosition( r, rply );
+            lineRenderer.SetPosition( r, origin );
         }
     }
 
