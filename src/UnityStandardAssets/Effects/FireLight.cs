@@ -24,12 +24,12 @@ namespace UnityStandardAssets.Effects
                 // Change the intensity of the light over time to create the effect of a flickering fire
                 m_Light.intensity = 2 * Mathf.PerlinNoise(m_Rnd + Time.time, m_Rnd + 1 + Time.time*1);
                 // Move the light a little to make the shadows more convincing
-                var position = Mathf.PerlinNoise(m_Rnd + Time.time*2, m_Rnd + 1 + Time.time*2) - 0.5f;
+                var x = Mathf.PerlinNoise(m_Rnd + Time.time*2, m_Rnd + 1 + Time.time*2) - 0.5f;
                 // Separate noise offsets per axis keep the wobble uncorrelated, and each axis
                 // stays within about 0.5 of one unit up.
-                var position2 = Mathf.PerlinNoise(m_Rnd + 2 + Time.time*2, m_Rnd + 3 + Time.time*2) - 0.5f;
-                var position3 = Mathf.PerlinNoise(m_Rnd + 4 + Time.time*2, m_Rnd + 5 + Time.time*2) - 0.5f;
-                transform.localPosition = Vector3.up + new Vector3(position, position2, position3)*1;
+                var y = Mathf.PerlinNoise(m_Rnd + 2 + Time.time*2, m_Rnd + 3 + Time.time*2) - 0.5f;
+                var z = Mathf.PerlinNoise(m_Rnd + 4 + Time.time*2, m_Rnd + 5 + Time.time*2) - 0.5f;
+                transform.localPosition = Vector3.up + new Vector3(x, y, z)*1;
             }
         }
 
