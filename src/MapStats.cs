@@ -33,10 +33,10 @@ public class MapStatsContainer
 
         StringReader reader = new StringReader(_xml.text);
 
-        MapStatsContainer images = serializer.Deserialize(reader) as MapStatsContainer;
+        MapStatsContainer mapStatsContainer = serializer.Deserialize(reader) as MapStatsContainer;
 
         reader.Close();
 
-        return images;
+        return mapStatsContainer;
     }//Load
 }//class
