@@ -42,12 +42,12 @@ public sealed class ActiveCharactersHelper : MonoBehaviour {
     }
     
     if (!instance.activeCharacters.ContainsKey(charTag)) {
-      List<Transform> l = new List<Transform>();
-      instance.activeCharacters.Add(charTag, l);
-      l.Add(charTransform);
+      List<Transform> charTransforms = new List<Transform>();
+      instance.activeCharacters.Add(charTag, charTransforms);
+      charTransforms.Add(charTransform);
     } else {
-      List<Transform> scripts;
-      bool hasVal = instance.activeCharacters.TryGetValue(charTag, out scripts);
+      List<Transform> charTransforms;
+      bool hasVal = instance.activeCharacters.TryGetValue(charTag, out charTransforms);
       if (hasVal) {
         instance.activeCharacters[charTag].Add(charTransform);
       }      
@@ -56,11 +56,11 @@ public sealed class ActiveCharactersHelper : MonoBehaviour {
     tempList = new List<string>(instance.activeCharacters.Keys);
     
     foreach (string charTagN in tempList) {
-      List<Transform> scripts;
-      bool hasVal = instance.activeCharacters.TryGetValue(charTagN, out scripts);
+      List<Transform> charTransforms;
+      bool hasVal = instance.activeCharacters.TryGetValue(charTagN, out charTransforms);
       
       if (hasVal) {
-        for (int i = 0; i < scripts.Count; i++) {
+        for (int i = 0; i < charTransforms.Count; i++) {
         }
       }
     }
