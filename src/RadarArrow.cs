@@ -49,7 +49,6 @@ public class RadarArrow : MonoBehaviour
         {
             arrowTypeIndex = newArrowTypeIndex;
             index = 0;
-            index = 0;
             while (index < arrowRenderers.Length)
             {
                 arrowRenderers[index].enabled = false;
