@@ -10,7 +10,7 @@ public class LocalisationManager : MonoBehaviour {
 	private GameObject translatableText;
 	private GameObject[] translatableTexts;
 	private Text[] allTexts;
-	private string correntKey;
+	private string translatedText;
 
 
 
@@ -50,9 +50,9 @@ public class LocalisationManager : MonoBehaviour {
 			// A failure on one object, such as no Text component, is swallowed so the rest still
 			// translate.
 			try{
-				correntKey = SmartLocalization.LanguageManager.Instance.GetTextValue (obj.name);
-				if(correntKey != null){
-					obj.GetComponent<Text> ().text = correntKey;
+				translatedText = SmartLocalization.LanguageManager.Instance.GetTextValue (obj.name);
+				if(translatedText != null){
+					obj.GetComponent<Text> ().text = translatedText;
 				}
 			}
 			catch{
@@ -71,9 +71,9 @@ public class LocalisationManager : MonoBehaviour {
             if (obj.CompareTag("TranslatableText"))
             {
                 try {
-				    correntKey = SmartLocalization.LanguageManager.Instance.GetTextValue (obj.name);
-				    if (correntKey != null) {
-					    obj.text = correntKey;
+				    translatedText = SmartLocalization.LanguageManager.Instance.GetTextValue (obj.name);
+				    if (translatedText != null) {
+					    obj.text = translatedText;
 				    }
 			    } catch {
 			    }
@@ -86,11 +86,11 @@ public class LocalisationManager : MonoBehaviour {
         currentLang = LanguageHelper.Get2LetterISOCodeFromSystemLanguage();
         SmartLocalization.LanguageManager.Instance.ChangeLanguage (currentLang);
 
-        correntKey = SmartLocalization.LanguageManager.Instance.GetTextValue (key);
+        translatedText = SmartLocalization.LanguageManager.Instance.GetTextValue (key);
         // A key with no value gives an empty string.
-        if (correntKey != null)
+        if (translatedText != null)
         {
-            return correntKey;
+            return translatedText;
         }
 
 	    return string.Empty;
